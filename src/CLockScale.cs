@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CLockScale : MonoBehaviour
+{
+    void LateUpdate()
+    {
+        transform.localScale = Vector3.one;
+    }
+}

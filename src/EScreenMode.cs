@@ -1,0 +1,11 @@
+public enum EScreenMode
+{
+	e_Full,
+	e_Wide,
+	e_FitHeight,
+	e_Nb,
+	/// <summary>
+	/// Declared after e_Nb so the alias adds no mode; e_Nb stays 3.
+	/// </summary>
+	e_Default = e_Wide,
+};
