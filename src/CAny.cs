@@ -127,6 +127,8 @@ public class CImageCache
         }
     }
 
+    public CImage Load(string Name) { return Load(Name, true); }
+
     public CImage Load(string Name, bool Needed)
     {
         int MinRunFlag = 0;

@@ -30,26 +30,26 @@ public static class CClassCopyGenerator
         return
             (MyType.IsClass || ForArray) &&
             ((CToo.GetChar(TypeName, 0) == 'S' || CToo.GetChar(TypeName, 0) == 'C') && CToo.IsUpper(CToo.GetChar(TypeName, 1))) &&
-            TypeName != nameof(CPlayerDesc) &&
-            TypeName != nameof(CBlendShape) &&
-            TypeName != nameof(CStadiumDesc) &&
-            TypeName != nameof(CSection) &&
-            TypeName != nameof(CEntry) &&
+            TypeName != "CPlayerDesc" &&
+            TypeName != "CBlendShape" &&
+            TypeName != "CStadiumDesc" &&
+            TypeName != nameof(CTooIni.CSection) &&
+            TypeName != nameof(CTooIni.CEntry) &&
             TypeName != nameof(CTooIni) &&
-            TypeName != nameof(CSkinMeshLayer) &&
-            TypeName != nameof(CStadium) &&
-            TypeName != nameof(CAnim3D) &&
-            TypeName != nameof(CCrowdAnimator) &&
-            TypeName != nameof(CAnimator) &&
-            TypeName != nameof(CObject3D) &&
-            TypeName != nameof(CBlendNormalJobManager) &&
-            TypeName != nameof(CCustomizeOutfitJobManager) &&
-            TypeName != nameof(CMirrorAnimation) &&
-            TypeName != nameof(CInterpolableObject3D) &&
-            TypeName != nameof(CInterpolation) &&
-            TypeName != nameof(SOutfitCfg) &&
-            TypeName != nameof(CPlayerBnk) &&
-            TypeName != nameof(CIniEntry) &&
+            TypeName != "CSkinMeshLayer" &&
+            TypeName != "CStadium" &&
+            TypeName != "CAnim3D" &&
+            TypeName != "CCrowdAnimator" &&
+            TypeName != "CAnimator" &&
+            TypeName != "CObject3D" &&
+            TypeName != "CBlendNormalJobManager" &&
+            TypeName != "CCustomizeOutfitJobManager" &&
+            TypeName != "CMirrorAnimation" &&
+            TypeName != "CInterpolableObject3D" &&
+            TypeName != "CInterpolation" &&
+            TypeName != "SOutfitCfg" &&
+            TypeName != "CPlayerBnk" &&
+            TypeName != nameof(CGameSys.CIniEntry) &&
             TypeName != nameof(CMenu) &&
             TypeName != nameof(CTooInterface) &&
             TypeName != nameof(CMenuObject3d) &&

@@ -1861,7 +1861,7 @@ public class CGameSys : MonoBehaviour
 #elif UNITY_ANDROID
     EAchievementStat StatID = EAchievementStat.e_PlayTimeAndroid;
 #else
-    EAchievementStat StatID = EAchievementStat.e_PlayTimeWindows;
+    EAchievementStat StatID = EAchievementStat.e_PlayTimeWin;
 #endif
         CAchievements.IncreaseStat(StatID, Mathf.RoundToInt(UnityEngine.Time.unscaledTime - m_LastUnscaledPlayTime));
         m_LastUnscaledPlayTime = UnityEngine.Time.unscaledTime;

@@ -60,6 +60,12 @@ public class CMenuItem
 		e_Format_NbSys,
 	}
 
+	public enum EState
+	{
+		e_S_Unselected,
+		e_S_Selected
+	}
+
 	[Flags]
 	public enum EFlag
 	{
@@ -88,6 +94,11 @@ public class CMenuItem
 		es_Integer			= 1 << 17,
 		es_Lang				= 1 << 17,
 		es_CurrentMenuSet	= 1 << 18,
+		/// <summary>
+		/// Shares bit 18 with es_CurrentMenuSet: DoAction masks that bit off the request, so only
+		/// actions without it run.
+		/// </summary>
+		es_UnitTest			= 1 << 18,
 
 		es_OnEnterReal      = 1 << 19,
 		es_OnExit			= 1 << 20,
@@ -587,8 +598,8 @@ public class CMenuItem
 			Action.Action = CMenuItem.EAction.e_MenuBack;
 			// A MenuBack only becomes the menu's back link if there is no back link yet and this
 			// item is visible and selectable. The first one wins.
-			if( pMenu.m_pItemLink[(int)EItemLink.e_IL_BackLink] == null && (m_Flag & (EFlag.es_Invisible | EFlag.es_Unselectable)) == 0 )
-				pMenu.m_pItemLink[(int)EItemLink.e_IL_BackLink] = this;
+			if( pMenu.m_pItemLink[(int)EItemLink.e_IL_DefaultBack] == null && (m_Flag & (EFlag.es_Invisible | EFlag.es_Unselectable)) == 0 )
+				pMenu.m_pItemLink[(int)EItemLink.e_IL_DefaultBack] = this;
 		} else if( Str == "menuexit" ) {
 			Action.Action = CMenuItem.EAction.e_MenuExit;
 		} else if( Str == "setcfg" || Str == "togglecfg" || Str == "slidecfg" || Str == "listcfg" || 
@@ -1342,7 +1353,7 @@ public class CMenuItem
 				// When the set value equals the entry's current value, this item becomes the
 				// menu's initial focus. m_NbItem is its index because it isn't counted yet.
 				if (Action.pCfg.GetString(-1).Equals(Action.pCfg.GetString (0), StringComparison.OrdinalIgnoreCase)) {
-					pMenu.m_pItemLink[(int)EItemLink.e_IL_SelectedOnEnter] = this;
+					pMenu.m_pItemLink[(int)EItemLink.e_IL_Focus] = this;
 					pMenu.m_FocusItemNum = pMenu.m_NbItem;
 				}
 			} else if( s.Equals("!Apply", StringComparison.OrdinalIgnoreCase) ) {
@@ -2254,7 +2265,7 @@ public class CMenuItem
 				continue;
 			}
 			if( s == "selected" ) {
-				pMenu.m_pItemLink[(int)EItemLink.e_IL_SelectedOnEnter] = this;
+				pMenu.m_pItemLink[(int)EItemLink.e_IL_Focus] = this;
 				pMenu.m_FocusItemNum = pMenu.m_NbItem;
 				continue;
 			}
@@ -2287,14 +2298,14 @@ public class CMenuItem
 				continue;
 			}
 			if( s == "defaultback" ) {
-				pMenu.m_pItemLink[(int)EItemLink.e_IL_BackLink] = this;
+				pMenu.m_pItemLink[(int)EItemLink.e_IL_DefaultBack] = this;
 				s = CToo.GetString(Buf, ref Offset, true);
 				pMenu.m_TimeBack = pMenu.GetVariableFloat( s );
 				continue;
 			}
 			if( s == "nodefaultback" ) {
-				if( pMenu.m_pItemLink[(int)EItemLink.e_IL_BackLink] == this )
-					pMenu.m_pItemLink[(int)EItemLink.e_IL_BackLink] = null;
+				if( pMenu.m_pItemLink[(int)EItemLink.e_IL_DefaultBack] == this )
+					pMenu.m_pItemLink[(int)EItemLink.e_IL_DefaultBack] = null;
 				continue;
 			}
 			if( s == "checkbutton" ) {
@@ -2983,8 +2994,8 @@ public class CMenuItem
 					pCurrentMenu = CMenuManagerSys.m_pCurrentMenu;
 					TopMenu = CMenuManagerSys.m_pTopMenu;
 					SetSubMenuParam( NewParam, pMenu );
-					if(!DoRender && this == pMenu.m_pItemLink[(int)EItemLink.e_IL_SelectedOnEnter] ) {
-						m_pSubMenu.m_pMenuBackLink[(int)EItemLink.e_IL_SelectedOnEnter] = pMenu;
+					if(!DoRender && this == pMenu.m_pItemLink[(int)EItemLink.e_IL_Focus] ) {
+						m_pSubMenu.m_pMenuBackLink[(int)EItemLink.e_IL_Focus] = pMenu;
 					}
 					// If the submenu's OnEnter changed the top menu, drawing stops here.
 					if( CMenuManagerSys.m_pTopMenu != TopMenu ) {
@@ -3004,9 +3015,9 @@ public class CMenuItem
 					CMenuManagerSys.SetCurrentMenu( pCurrentMenu );
 					CGui.m_ShrinkLx = pCurrentMenu.m_ShrinkLx;
 					CGui.m_ShrinkRx = pCurrentMenu.m_ShrinkRx;
-					if( pMenu.m_pItemLink[(int)EItemLink.e_IL_BackLink] == null && m_pSubMenu.m_pItemLink[(int)EItemLink.e_IL_BackLink] != null &&
-					    ( m_pSubMenu.m_pItemLink[(int)EItemLink.e_IL_BackLink].m_Flag & CMenuItem.EFlag.es_Invisible ) == 0 ) {
-						pMenu.m_pItemLink[(int)EItemLink.e_IL_BackLink] = this;
+					if( pMenu.m_pItemLink[(int)EItemLink.e_IL_DefaultBack] == null && m_pSubMenu.m_pItemLink[(int)EItemLink.e_IL_DefaultBack] != null &&
+					    ( m_pSubMenu.m_pItemLink[(int)EItemLink.e_IL_DefaultBack].m_Flag & CMenuItem.EFlag.es_Invisible ) == 0 ) {
+						pMenu.m_pItemLink[(int)EItemLink.e_IL_DefaultBack] = this;
 						pMenu.m_Flag |= CMenu.EFlag.es_BackFromSubMenu;
 					}
 				} else if (m_pCfg.GetValue((int)ECfg.e_Cfg_RenderSubMenu) == 0){
@@ -3017,7 +3028,7 @@ public class CMenuItem
 			} else {
 				m_pCfg.SetValue(0, (int)ECfg.e_Cfg_RenderSubMenu);
 				// If the cursor moves back while a subemnu in exited, the subemnu being invisible, its entry must be selected in its parent menu
-				if( ( this == pMenu.m_pItemLink[(int)EItemLink.e_IL_SelectedOnEnter] ) && Selected ) {
+				if( ( this == pMenu.m_pItemLink[(int)EItemLink.e_IL_Focus] ) && Selected ) {
 					CMenuManagerSys.m_pFocusItem = this;
 					CMenuManagerSys.m_pFocusMenu = pMenu;	// pMenu is probably CMenuManagerSys.m_pMainMenu
 					CMenuManagerSys.SelectItem(0);
@@ -3471,7 +3482,7 @@ public class CMenuItem
 					pItem = pParamTree.m_Object as CMenuItem;
 					if( ( pItem.m_Flag & CMenuItem.EFlag.es_Selectable ) == 0 || ( pItem.m_Flag & CMenuItem.EFlag.es_Invisible ) != 0) {
 						OkMatchItemLink = false;
-					} else if( pMenu.m_Selected && pMenu.m_pItemLink[(int)EItemLink.e_IL_SelectedOnEnter] == pItem && !CMenuManagerSys.m_LastFocusWasIndirect ) {
+					} else if( pMenu.m_Selected && pMenu.m_pItemLink[(int)EItemLink.e_IL_Focus] == pItem && !CMenuManagerSys.m_LastFocusWasIndirect ) {
 						Rect	ItemOffLimit;
 						float	Lx, Ly;
 						

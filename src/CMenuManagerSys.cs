@@ -4143,7 +4143,7 @@ public partial class CMenuManagerSys
 
 	private void GuiCrash()
 	{
-		if ((double)CLoop.m_AnyLastCrashTime < CToo.m_Time - 180.0 || CLoop.m_NeedToSendReport != ELoopCrashStatus.e_Nothing)
+		if ((double)CLoop.m_AnyLastCrashTime < CToo.m_Time - 180.0 || CLoop.m_NeedToSendReport != CLoop.EReport.e_Off)
 		{
 			return;
 		}

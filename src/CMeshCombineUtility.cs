@@ -38,7 +38,7 @@ public class CMeshCombineUtility
     {
         if (AllMaterial == null)
         {
-            Mesh combinedMesh = new Mesh();
+            Mesh combinedMeshUnity = new Mesh();
             CombineInstance[] combineInstances = new CombineInstance[combines.Count];
             uint TotalCount = 0;
             int i = 0;
@@ -58,8 +58,8 @@ public class CMeshCombineUtility
                 Debug.LogWarningFormat("Warning: Too many Indexes when combining to mesh {0} = {1}\n",
                     Name, TotalCount);
             }
-            combinedMesh.CombineMeshes(combineInstances);
-            return combinedMesh;
+            combinedMeshUnity.CombineMeshes(combineInstances);
+            return combinedMeshUnity;
         }
 
         bool SingleMaterial = AllMaterial == null;

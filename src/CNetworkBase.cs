@@ -6,7 +6,7 @@ using UnityEngine;
 // Available only for LiteNet
 using LiteNetLib;
 
-public class CNetworkBase : CNetworkRoot, INetEventListener, INetLogger, IDeliveryEventListener
+public class CNetworkBase : CNetworkRoot, INetEventListener, INetLogger
 {
     public static NetManager m_NetServer;
 	/// <summary>
@@ -30,7 +30,7 @@ public class CNetworkBase : CNetworkRoot, INetEventListener, INetLogger, IDelive
 	{
 		// The "0-" prefix marks an address remembered from a closed session rather than a live
 		// peer.
-		return m_MyPeer != null ? "" + m_MyPeer.EndPoint.Address : "0-" + m_LastPeerAddress;
+		return m_MyPeer != null ? "" + m_MyPeer.Address : "0-" + m_LastPeerAddress;
 	}
 
 	public void Init()
@@ -121,10 +121,10 @@ public class CNetworkBase : CNetworkRoot, INetEventListener, INetLogger, IDelive
 	// Called when we connect to a server
 	public void OnPeerConnected(NetPeer Peer)
 	{
-		Debug.Log("[SERVER] We have new peer " + Peer.EndPoint);
+		Debug.Log("[SERVER] We have new peer " + Peer);
 		m_MyPeer = Peer;
-		PeerConnected(Peer.EndPoint.ToString(), Peer);
-		m_LastPeerAddress = "" + m_MyPeer.EndPoint.Address; // Backup so it can be used after session closing.
+		PeerConnected(Peer.ToString(), Peer);
+		m_LastPeerAddress = "" + m_MyPeer.Address; // Backup so it can be used after session closing.
 	}
 
 	// Called when someone connects to us
@@ -138,10 +138,10 @@ public class CNetworkBase : CNetworkRoot, INetEventListener, INetLogger, IDelive
 
     public void OnPeerDisconnected(NetPeer Peer, DisconnectInfo disconnectInfo)
     {
-        Debug.Log("[SERVER] peer disconnected " + Peer.EndPoint + ", info: " + disconnectInfo.Reason);
+        Debug.Log("[SERVER] peer disconnected " + Peer + ", info: " + disconnectInfo.Reason);
 		if (Peer == m_MyPeer)
 			m_MyPeer = null;
-		PeerDisconnected(Peer.EndPoint.ToString(), Peer);
+		PeerDisconnected(Peer.ToString(), Peer);
     }
 
     public void OnNetworkError(IPEndPoint endPoint, System.Net.Sockets.SocketError socketErrorCode)
@@ -194,7 +194,7 @@ public class CNetworkBase : CNetworkRoot, INetEventListener, INetLogger, IDelive
 		}
     }
 
-    public void OnNetworkReceive(NetPeer Peer, NetPacketReader Reader, DeliveryMethod deliveryMethod)
+    public void OnNetworkReceive(NetPeer Peer, NetPacketReader Reader, byte Channel, DeliveryMethod deliveryMethod)
     {
 		int PacketIndex = System.Threading.Interlocked.Increment (ref m_PacketIndex);
 		CPacket Packet = m_Packet[(PacketIndex % m_Packet.Length)];
@@ -221,8 +221,8 @@ public class CNetworkBase : CNetworkRoot, INetEventListener, INetLogger, IDelive
 		
 	public static int GetNonSequentialMessageSendingPendingCount(object PeerObj)
 	{
-		NetPeer peer = PeerObj as LiteNetLib.NetPeer;
-		// A non-NetPeer argument gives a null peer here.
-		return peer.GetUnreliableChannelPendingMessageCount ();
+		// LiteNetLib 2.1.5 gives no count of a peer's unreliable queue (only of its reliable ones);
+		// nothing calls this.
+		return 0;
 	}
 };

@@ -811,6 +811,8 @@ public class CTooIni
 		return true;
 	}
 
+	public string GetString(string SectionName, string EntryName) { return GetString(SectionName, EntryName, string.Empty); }
+
 	public string GetString(string SectionName, string EntryName, string Default)
 	{
 		CEntry Entry = FindEntry(SectionName, EntryName);
@@ -1329,5 +1331,10 @@ public class CTooIni
         {
             return SetValue(EntryName, (Value) ? 1.0 : 0.0, pParent);
         }
+
+        // Without the parent: the section belongs to the game's ini, CToo.m_Ini.
+        public bool SetValue(string EntryName, string Value) { return SetValue(EntryName, Value, CToo.m_Ini); }
+        public bool SetValue(string EntryName, double Value) { return SetValue(EntryName, Value, CToo.m_Ini); }
+        public bool SetValue(string EntryName, bool Value) { return SetValue(EntryName, Value, CToo.m_Ini); }
     };
 };

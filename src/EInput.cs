@@ -15,5 +15,6 @@ public enum EInput
 	e_Joystick3,
 	e_Joystick4,
 	e_Joystick5,
-	e_Joystick6
+	e_Joystick6,
+	e_Max
 }

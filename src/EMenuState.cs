@@ -6,5 +6,7 @@ public enum EMenuState
 	e_Off = -2,
 	e_Unititalized,
 	e_Closed,
-	e_Running
+	e_Running,
+	e_NeedDelayedInit,
+	e_InitializationFailed
 }

@@ -14,4 +14,8 @@ public enum EMusic
 	e_Music_Menu,
 	e_Music_MenuInGame,
 	e_NbMusicSys,
+	/// <summary>
+	/// No track of its own among the 5 that CGameSys loads: an in-game sub-menu keeps the in-game menu track.
+	/// </summary>
+	e_Music_MenuHiscore = e_Music_MenuInGame,
 };

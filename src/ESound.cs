@@ -12,5 +12,9 @@ public enum ESound
 	e_Sound_MenuOut,
 	e_Sound_MenuBuzz,
 
-	e_Sound_TotalSys
+	e_Sound_TotalSys,
+	/// <summary>
+	/// The game's own sounds start here; PlaySound takes them from the fx section.
+	/// </summary>
+	e_MenuSound1 = e_Sound_TotalSys
 };
