@@ -113,6 +113,7 @@ public class CGameSys : MonoBehaviour
     public static CKeyboardHook m_KeyboardHook;
     public const string m_DefaultIni = "MyGame.ini";
     public static CMenuManagerSys m_pMenuManager;
+    public static CNetworkSys m_pNetwork;
     public GUISkin m_MyGuiSkin;
     public static AppId_t m_SteamAppID;
 
@@ -277,6 +278,10 @@ public class CGameSys : MonoBehaviour
         m_DevModeTest = CToo.m_Ini.GetInt("3dEngine", "DevModeTest", 0);
 
         CToo.m_Ini.m_pAlternate = new CTooIni("Specifics/Ini/GameSys.ini", true, false);
+        if (m_GameBuild == 0)
+        {
+            m_GameBuild = (uint) CToo.m_Ini.m_pAlternate.GetInt("Game", "Build");   // The build the network reports
+        }
         var Lang = GetLangage();
         Debug.LogFormat("\tLanguage = {0}\n", Lang);
         {
@@ -408,6 +413,14 @@ public class CGameSys : MonoBehaviour
         {
             // Only one instance, with the first (hard coded !) controller class
             m_pMenuManager = new CMenuManagerSys();
+        }
+        if (m_pNetwork == null)
+        {
+            m_pNetwork = new CNetworkSys();
+            if (!m_pNetwork.Init())
+            {
+                m_pNetwork = null;  // No network for a modded trial
+            }
         }
         if (m_MaxPlayers == 0)
         {
@@ -1668,6 +1681,22 @@ public class CGameSys : MonoBehaviour
     // Only called when Active()
     public virtual void Update()
     {
+        if (m_pNetwork != null)
+        {
+            CLoop.Enter(ELoop.e_Network);
+            try
+            {
+                m_pNetwork.Process();
+                CNetworkSys.ChatInput(CMenuManagerSys.m_pTopMenu != null && CMenuManagerSys.m_pTopMenu == CMenuManagerSys.GetMenu("HudChat"));
+                CNetworkSys.GlobalServerContact();
+                CLoop.Exit(ELoop.e_Network);
+            }
+            catch (Exception Crash)
+            {
+                CLoop.Log("Crashing in Network", Crash, string.Empty);
+                CLoop.Check(ELoop.e_Network, Crash);
+            }
+        }
         if (!m_Active)
         {
             return;
@@ -1820,6 +1849,11 @@ public class CGameSys : MonoBehaviour
             CToo.ShellOpen(DocName);
         }
 
+        if (m_pNetwork != null)
+        {
+            CNetworkSys.Uninit();
+            m_pNetwork = null;
+        }
         LastUninit();
     }
 

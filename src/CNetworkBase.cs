@@ -71,7 +71,7 @@ public class CNetworkBase : CNetworkRoot, INetEventListener, INetLogger
 			}
 			m_NetServer.Stop ();
 		}
-		bool Rc = m_NetServer.Start(Port);
+		bool Rc = m_NetServer.Start(Port) || m_NetServer.Start(0);	// Port taken (another player on this machine): any port
 		UsedPort = m_NetServer.LocalPort;
 		return Rc;
 	}

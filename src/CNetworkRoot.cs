@@ -40,7 +40,7 @@ public class CNetworkRoot
 		CBanned Ban = m_Banned.m_First as CBanned;
 		while (Ban != null)
 		{
-			if (Ban.m_Address == Address)
+			if (Address.StartsWith(Ban.m_Address + ":"))
 				return true;
 			Ban = Ban.m_Next as CBanned;
 		}

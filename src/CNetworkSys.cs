@@ -565,12 +565,17 @@ public class CNetworkSys : CNetworkBase
 		CToo.m_Ini.SetValue("NW_Intern", "ChatOtherTyping", string.Empty);
 
 		m_PushThroughKeepAliveDelay = CToo.m_Ini.GetFloat("Network", "PushThroughKA", 9);
+		m_pServerUrl = CToo.m_Ini.GetString("Network", "ServerUrl", null);
+		m_pServerListUrl = CToo.m_Ini.GetString("Network", "ServerListUrl", null);
+		m_pKeepSessionAliveUrl = CToo.m_Ini.GetString("Network", "KeepSessionAliveUrl", null);
+		m_pChatLogUrl = CToo.m_Ini.GetString("Network", "ChatLogUrl", null);
 
         base.Init();
         for (int i=0; i<m_HostedGame.Length; ++i)
         {
             m_HostedGame[i].m_AppInfo = NewHostedGameAppInfo();
         }
+        m_pHostAppData = NewHostedGameAppInfo();
 
         InitRouter();
 
@@ -1187,7 +1192,7 @@ public class CNetworkSys : CNetworkBase
 					{
 						m_Sending.Start(CNetworkRoot.EFreeMessage.e_PokingServer);
 						m_Sending.AddInt(m_PublicId);
-						string pDestAddress = i == 0 ? "www.northwind.example" : (i == 1 ? "203.0.113.72" : "2001:db8:2:5a48::");
+						string pDestAddress = CToo.m_Ini.GetString("Network", "PushThroughHost" + i, i == 0 ? "www.northwind.example" : (i == 1 ? "203.0.113.72" : "2001:db8:2:5a48::"));
 						bool Success = m_Sending.Send(pDestAddress + ":" + m_PushThroughPort);
 						if (i == 2)
 						{
@@ -1318,7 +1323,7 @@ public class CNetworkSys : CNetworkBase
         for (int i=0; i<m_Peer.Length; ++i)
         {
             if (m_Peer[i].IsUsed())
-                CNetworkRoot.m_Banned.Add(new CNetworkRoot.CBanned(m_Peer[i].m_Address));
+                CNetworkRoot.m_Banned.Add(new CNetworkRoot.CBanned(m_Peer[i].m_Address.Substring(0, m_Peer[i].m_Address.LastIndexOf(':'))));
         }
     }
 
@@ -2104,7 +2109,7 @@ public class CNetworkSys : CNetworkBase
         m_LastContactTime = CToo.m_SystemTime;
         CAssert.Check(m_pKeepSessionAliveUrl != null);
 
-		string Url = string.Format("{0}?sid={1:X}&kc={2}&emc={3:X}&cs={4:D}", m_pKeepSessionAliveUrl, m_SessionId, m_KeyCode, m_EmailCode, !Active);
+		string Url = string.Format("{0}?sid={1:X}&kc={2}&emc={3:X}&cs={4:D}", m_pKeepSessionAliveUrl, m_SessionId, m_KeyCode, m_EmailCode, CToo.Index(!Active));
 
 		UnityWebRequest Www = UnityWebRequest.Get(Url);
 		yield return CInternet.SendRequest(Www);
@@ -2146,7 +2151,7 @@ public class CNetworkSys : CNetworkBase
         m_LastContactTime = CToo.m_SystemTime;
 		ushort Reput = (ushort) ((Reputation & 3) + (Mathf.Min(MatchTime / 30, 63) << 2) ^ 199);
 		string Url = string.Format("{0}?sid={1:X}&kc={2}&emc={3:X}&cs={4:D}&p={5:X}&o={6:X}&l={7:D}",
-            m_pKeepSessionAliveUrl, m_SessionId, m_KeyCode, m_EmailCode, false, Reput, m_OpponentId ^ 324508639, Lost);
+            m_pKeepSessionAliveUrl, m_SessionId, m_KeyCode, m_EmailCode, 0, Reput, m_OpponentId ^ 324508639, CToo.Index(Lost));
 
 		yield return CInternet.LoadUrlAsync(Url, OnUrlLoaded);
 
@@ -2246,7 +2251,7 @@ public class CNetworkSys : CNetworkBase
 			SUrlParam[] Param =
 			{
 				new SUrlParam { Code = "c", String = CGameSys.m_UserCode, Mode = EUrlParam.e_UP_Str },
-				new SUrlParam { Code = "t", Value = (int) (CToo.m_Time / 1000), Mode = EUrlParam.e_UP_Hex },
+				new SUrlParam { Code = "t", Value = (int) CToo.m_Time, Mode = EUrlParam.e_UP_Hex },
 				new SUrlParam { Code = "l", String = Text, Mode = EUrlParam.e_UP_Str },
 				new SUrlParam { Code = "o", String = pIp, Mode = EUrlParam.e_UP_Str },
 				new SUrlParam { Code = "r", Value = Other, Mode = EUrlParam.e_UP_Dec }
@@ -2422,6 +2427,11 @@ public class CNetworkSys : CNetworkBase
                 Peer.m_Address = Address;
                 Peer.m_NetObj = NetObj;
                 ++CNetworkRoot.m_NbPeer;
+                if (m_Status == EStatus.e_HostWaiting)
+                {
+                    m_Status = EStatus.e_Connected;
+                    GlobalServerContact(true);
+                }
                 return;
             }
         }
@@ -2442,6 +2452,8 @@ public class CNetworkSys : CNetworkBase
                 {
                     Debug.LogErrorFormat("Bugged: m_NbPeer < 0 !!\n");
                 }
+                if (CNetworkRoot.m_NbPeer == 0)
+                    ConnectionLost();
                 return;
             }
         }
