@@ -18,6 +18,8 @@ public partial class CMenuManagerSys
 	// A key or joystick binding being waited for, so its action is suspended until /Intern/WaitingInput drops.
 	private static CMenuItem.SAction m_pWaitingAction;
 
+	private static long m_WaitingFrame;
+
 	/// <summary>
 	/// Runs action ActionIndex of pItem. Returns true to suspend (DoAction resumes at ActionIndex + 1 in a
 	/// later frame); ActionIndex = -1 stops the remaining actions. Ret false closes the menu, Sound is the
@@ -43,7 +45,7 @@ public partial class CMenuManagerSys
 			}
 			// Params 1..5 become the menu's $1..$5, evaluated while the calling menu is still current.
 			pMenu.SetParamSet();
-			for (int i = 1; i <= es_NbMenuParam; i++)
+			for (int i = 1; i <= CMenu.es_NbParam; i++)
 			{
 				if (i < n) pMenu.m_ParamSet.SetValue(i - 1, c.GetParam(i)); else pMenu.m_ParamSet.SetValue(i - 1, 0.0);
 			}
@@ -109,15 +111,16 @@ public partial class CMenuManagerSys
 		}
 		case CMenuItem.EAction.e_MenuBack:
 		{
-			// A back asked while a menu is being set or drawn is done next frame, as an Escape.
-			if (m_SettingTopMenu || m_Rendering)
+			// A back asked while a menu is drawn is done next frame, as an Escape.
+			if (m_Rendering)
 			{
 				m_ForceEscape = true;
 				break;
 			}
+			// Going back cancels the settings not applied (RestoreCfg), except from the ConfirmBox.
 			bool FromBox = m_pTopMenu != null && m_pTopMenu.m_Name.Equals(es_ConfirmMenu, StringComparison.OrdinalIgnoreCase);
 			Sound = 0;
-			Ret &= MenuBack(false, !FromBox);
+			Ret &= MenuBack(!FromBox, !FromBox);
 			if (FromBox && m_pConfirmItem != null)
 			{
 				CMenuItem pConfirmed = m_pConfirmItem;
@@ -159,7 +162,7 @@ public partial class CMenuManagerSys
 			}
 			CMenuParamBak pBak = m_MenuParamFuncBak[m_NbRecursFuncCall++];
 			pBak.m_Menu = pMenu;
-			for (int i = 0; i < es_NbMenuParam; i++)
+			for (int i = 0; i < CMenu.es_NbParam; i++)
 			{
 				pBak.m_Param[i].SetBasics(pMenu.m_ParamSet.m_Param[i]);
 				if (i + 2 < n) pMenu.m_ParamSet.SetValue(i, c.GetParam(i + 2));
@@ -170,7 +173,7 @@ public partial class CMenuManagerSys
 			if (pBak.m_Menu != null)
 			{
 				pMenu.SetParamSet();
-				for (int i = 0; i < es_NbMenuParam; i++) pMenu.m_ParamSet.m_Param[i].SetBasics(pBak.m_Param[i]);
+				for (int i = 0; i < CMenu.es_NbParam; i++) pMenu.m_ParamSet.m_Param[i].SetBasics(pBak.m_Param[i]);
 			}
 			pBak.Clear();
 			break;
@@ -660,7 +663,8 @@ public partial class CMenuManagerSys
 	/// </summary>
 	private static bool WaitForInput(CMenuItem.SAction Action, IEnumerator Job, ref int ActionIndex)
 	{
-		if (m_pWaitingAction != Action)
+		// A wait not resumed in the previous frame was dropped (its menu left), so this is a new binding.
+		if (m_pWaitingAction != Action || m_WaitingFrame < CGameSys.m_NbFrame - 1)
 		{
 			m_pWaitingAction = Action;
 			CToo.m_Ini.SetValue("Intern", "WaitingInput", true);
@@ -671,9 +675,8 @@ public partial class CMenuManagerSys
 			m_pWaitingAction = null;
 			return false;
 		}
+		m_WaitingFrame = CGameSys.m_NbFrame;
 		ActionIndex--;
 		return true;
 	}
-
-	private const int es_NbMenuParam = 5;
 }
