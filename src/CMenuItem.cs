@@ -840,12 +840,11 @@ public class CMenuItem
 			if (Str == "sysopenlang") {
 				Action.Flag |= EFlag.es_AbsDelta;
 			}
-			// This loops while ParseParam fails and stops on the first success, so at most one
-			// parameter is kept. The m_NbParam == 0 check below only catches the case where no Cfg
-			// params were added.
+			// Reads parameters until ParseParam fails, as for 'menu'. The m_NbParam == 0 check below
+			// catches a missing one.
 			do {
 				Offset = Action.pCfg.ParseParam(Buf, Offset, this, pMenu, -2, false);
-			} while (!CCfg.m_ParseOk);
+			} while (CCfg.m_ParseOk);
 			if (Action.pCfg.m_NbParam == 0) {
 				Debug.LogWarningFormat ("Warning: no parameter specified after 'SysOpen' {0}\n", 
 					GetCurrentParsedItemInfo ());
@@ -1425,7 +1424,7 @@ public class CMenuItem
 				string InputText = ActionType != CMenuItem.EAction.e_JoyCfg ? "PressKey" : "PressButton";
 				if( Action.pCfg.m_NbParam < i )
 					Action.pCfg.SetValue (1, -2);
-				Action.pCfg.SetCodeText (InputText, Action.pCfg.m_NbParam > i ? 0 : -2);
+				Action.pCfg.SetCodeText (InputText, Action.pCfg.m_NbParam > i ? i : -2);
 			}
 		}
 
