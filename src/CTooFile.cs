@@ -1445,7 +1445,7 @@ public class CTooFile
         // Already ending with Ext, the name is returned unchanged. For example, PutExt("a.jpg",
         // ".png") gives "a.png", and "a" gives "a.png". An empty Ext strips the extension.
         int     Pt          = Name.LastIndexOf(Ext);
-        if (Pt >= 0 && Pt == Name.Length - Ext.Length)
+        if (Ext.Length > 0 && Pt >= 0 && Pt == Name.Length - Ext.Length)
             return Name;
 
         Pt          = Name.LastIndexOf(".");
