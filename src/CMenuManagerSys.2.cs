@@ -393,9 +393,9 @@ public partial class CMenuManagerSys
 			return TextInput(pItem, a);
 		case CMenuItem.EAction.e_KeyCfg:
 		case CMenuItem.EAction.e_AnyKeyCfg:
-			return WaitForInput(a, KeyCfg(a), ref ActionIndex);
+			return WaitForInput(pItem, a, KeyCfg(a), ref ActionIndex, Way, pApplyOnItem);
 		case CMenuItem.EAction.e_JoyCfg:
-			return WaitForInput(a, JoyCfg(a), ref ActionIndex);
+			return WaitForInput(pItem, a, JoyCfg(a), ref ActionIndex, Way, pApplyOnItem);
 		case CMenuItem.EAction.e_SetKeyCfg:
 			SetKeyCfg(c.m_pEntry, c.GetString(0), true);
 			break;
@@ -658,10 +658,11 @@ public partial class CMenuManagerSys
 	}
 
 	/// <summary>
-	/// Starts a binding coroutine once, then keeps its action suspended (re-run each frame) while
-	/// /Intern/WaitingInput is set, so the actions after it see the new binding.
+	/// Starts a binding coroutine once, then has this same action run again next frame while
+	/// /Intern/WaitingInput is set, so the actions after it see the new binding. DoAction only resumes
+	/// after a suspended action, so the resume point is written here and the other actions stop.
 	/// </summary>
-	private static bool WaitForInput(CMenuItem.SAction Action, IEnumerator Job, ref int ActionIndex)
+	private static bool WaitForInput(CMenuItem pItem, CMenuItem.SAction Action, IEnumerator Job, ref int ActionIndex, int Way, CMenuItem pApplyOnItem)
 	{
 		// A wait not resumed in the previous frame was dropped (its menu left), so this is a new binding.
 		if (m_pWaitingAction != Action || m_WaitingFrame < CGameSys.m_NbFrame - 1)
@@ -676,7 +677,14 @@ public partial class CMenuManagerSys
 			return false;
 		}
 		m_WaitingFrame = CGameSys.m_NbFrame;
-		ActionIndex--;
-		return true;
+		CSuspended pSuspended = m_Suspended[m_NbRecursFuncCall];
+		pSuspended.m_pItem = pItem;
+		pSuspended.m_pApplyOnItem = pApplyOnItem;
+		pSuspended.m_Link = EItemLink.e_IL_None;
+		pSuspended.m_Way = Way;
+		pSuspended.m_Flag = 0;
+		pSuspended.m_CurrentIndex = ActionIndex;
+		ActionIndex = -1;
+		return false;
 	}
 }
