@@ -1624,7 +1624,7 @@ public partial class CMenuManagerSys
 			CGameSys.m_pCurrent.UpdateFxVolume();
 			CGameSys.UpdateMusicVolume();
 			CGameSys.m_pCurrent.InitInterface();
-			if (CNetworkSys.m_pChatEntry.Length > 0)
+			if (!string.IsNullOrEmpty(CNetworkSys.m_pChatEntry))
 			{
 				CMenuManagerSys.ClearCfg("NW_Intern", CNetworkSys.m_pChatEntry, string.Empty, true, 16);
 			}
