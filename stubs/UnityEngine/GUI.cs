@@ -206,7 +206,7 @@ namespace UnityEngine
             m_NextName = null;
             Text = Text ?? string.Empty;
             if (Name != null && Name == m_FocusedName && Input.GetMouseButtonDown(0) && !Clicked(R)) m_FocusedName = string.Empty;
-            else if (Name != null && Name == m_FocusedName)
+            else if (Name != null && Name == m_FocusedName && Event.current.type == EventType.Repaint)
             {
                 foreach (char C in Input.inputString)
                 {

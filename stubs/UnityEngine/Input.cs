@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Input: reads a key, text and mouse state that the player or a test sets.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -20,6 +21,7 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode Key) { return !m_Reset && m_Down.Contains(Key); }
         public static bool GetKeyUp(KeyCode Key) { return !m_Reset && m_Up.Contains(Key); }
         public static bool GetMouseButtonDown(int Button) { return GetKeyDown(KeyCode.Mouse0 + Button); }
+        internal static List<KeyCode> KeysDown() { return m_Reset ? new List<KeyCode>() : m_Down.Where(K => K < KeyCode.Mouse0).ToList(); }
 
         // Axes of the default input manager: the mouse moves with Unity's sensitivity 0.1 a pixel; no joystick is
         // connected, so joystick axes (and unknown names) read 0.

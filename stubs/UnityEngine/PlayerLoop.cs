@@ -80,6 +80,13 @@ namespace UnityEngine
             foreach (var B in All)
                 if (B.m_Started && Live(B) && B.GetComponent<Camera>() is Camera Cam && Cam.isActiveAndEnabled)
                     Send(B, "OnPreRender");
+            foreach (var Key in Input.KeysDown())
+            {
+                GUI.BeginFrame();   // a key event before the repaint, as Unity sends OnGUI once an event
+                Event.current.type = EventType.KeyDown;
+                Event.current.keyCode = Key;
+                SendAll(All, "OnGUI");
+            }
             GUI.BeginFrame();
             SendAll(All, "OnGUI");
             RunCoroutines(true);
