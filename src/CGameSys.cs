@@ -1687,7 +1687,12 @@ public class CGameSys : MonoBehaviour
             try
             {
                 m_pNetwork.Process();
-                CNetworkSys.ChatInput(CMenuManagerSys.m_pTopMenu != null && CMenuManagerSys.m_pTopMenu == CMenuManagerSys.GetMenu("HudChat"));
+                bool Chat = CMenuManagerSys.m_pTopMenu != null && CMenuManagerSys.m_pTopMenu == CMenuManagerSys.GetMenu("HudChat");
+                CNetworkSys.ChatInput(Chat && !CMenuManagerSys.m_EscPressed);
+                if (Chat && CMenuManagerSys.m_EscPressed)
+                {
+                    CMenuManagerSys.MenuBack();     // Escape ends the chat
+                }
                 CNetworkSys.GlobalServerContact();
                 CLoop.Exit(ELoop.e_Network);
             }

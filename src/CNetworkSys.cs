@@ -2427,7 +2427,7 @@ public class CNetworkSys : CNetworkBase
                 Peer.m_Address = Address;
                 Peer.m_NetObj = NetObj;
                 ++CNetworkRoot.m_NbPeer;
-                if (m_Status == EStatus.e_HostWaiting)
+                if (m_Hosting && m_Status < EStatus.e_Connected)
                 {
                     m_Status = EStatus.e_Connected;
                     GlobalServerContact(true);

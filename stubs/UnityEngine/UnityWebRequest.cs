@@ -32,7 +32,7 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Get(string Uri)
         {
-            return new UnityWebRequest { url = Uri };
+            return new UnityWebRequest { url = Uri.Contains("://") ? Uri : "http://" + Uri };  // Unity assumes http:// without a scheme
         }
 
         public AsyncOperation Send()
