@@ -380,7 +380,7 @@ public class CGameSys : MonoBehaviour
         m_MeshLod = CToo.m_Ini.GetInt("3dEngine", "MeshLOD", 0);
         m_Modded = CTooFile.m_ModPath != null && CTooFile.m_ModPath.m_Count > 0 || (CTooFile.m_AllMod != null && CTooFile.m_AllMod.Length > 0);
 
-        if (CTooFile.Exist(m_DataFolder + "Menu"))
+        if (Directory.Exists(m_DataFolder + "Menu"))
         {
 
             Debug.Log("'Menu' folder exists");
@@ -390,7 +390,7 @@ public class CGameSys : MonoBehaviour
         {
             Debug.Log("No Extra Menu\n");
         }
-        if (CTooFile.Exist(m_DataFolder + "Models"))
+        if (Directory.Exists(m_DataFolder + "Models"))
         {
 
             Debug.Log("'Models' folder exists\n");
@@ -1505,7 +1505,7 @@ public class CGameSys : MonoBehaviour
         CToo.m_Ini.SetValue("Intern", "GameBuild", GetBuildPlusSubBuild());
         CToo.m_Ini.SetValue("NW_Intern", "LocalGameBuild", m_GameBuild);
         CToo.m_Ini.SetValue("Intern", "Trial", m_Trial);
-        CToo.m_Ini.SetValue("Intern", "Mod", CTooFile.m_ModIni.GetString("Mod", "Name", "-1"));
+        CToo.m_Ini.SetValue("Intern", "Mod", CTooFile.m_ModIni != null ? CTooFile.m_ModIni.GetString("Mod", "Name", "-1") : "-1");
 
         Debug.Log("\n=====> Menu init <=====\n");
         m_pBigFont = new CTooFontEx("HugeChars") { m_BackgroundType = CTooFont.EBackgroundType.e_Rectangle };
@@ -1789,7 +1789,7 @@ public class CGameSys : MonoBehaviour
 
         CAchievements.StoreStats();
 
-        CModPath pMod = CTooFile.m_ModPath.m_First as CModPath;
+        CModPath pMod = CTooFile.m_ModPath != null ? CTooFile.m_ModPath.m_First as CModPath : null;
         while (pMod != null)
         {
             pMod.SaveIni();

@@ -159,7 +159,8 @@ public class CTooFile
 
             // Load is a comma list. "<None>" is skipped and "<All>" adds every folder and every
             // non-addon workshop item. A "Steam->" prefix names a workshop item; anything else is
-            // a folder under the base mods path. The list order sets the mod search order.
+            // a folder under the base mods path. The list order sets the mod search order: each
+            // entry goes to the head of the chain, so the last listed mod is searched first.
             if (ModLoad != null)
             {
                 m_ModPath                   = new CChainList();
@@ -249,9 +250,9 @@ public class CTooFile
         }
         else
         {
-            // A path listed again with ReOrder moves to the end of the chain. Lookups walk the
-            // chain from the first element, so its position decides which mod wins.
-            if (ReOrder && Add.m_Prev != null)      // If ReOrder, move it at the end of chain
+            // A path listed again with ReOrder moves to the head of the chain, as a new one does.
+            // Lookups walk the chain from the first element, so its position decides which mod wins.
+            if (ReOrder && Add.m_Prev != null)      // If ReOrder, move it at the head of chain
             {
                 m_ModPath.Remove(Add);
                 m_ModPath.Add(Add);
@@ -260,7 +261,7 @@ public class CTooFile
 
         // Get the mod in all mod if it exist ... this move will allow to reorder the mod in the mod select menu
 
-        for (int i = 0; i < m_AllMod.Length; i++)
+        for (int i = 0; m_AllMod != null && i < m_AllMod.Length; i++)
         {
             // Compares paths with ordinal case-sensitive equality, unlike the chain lookup above.
             if (m_AllMod[i].m_Path == Add.m_Path)
@@ -1034,7 +1035,7 @@ public class CTooFile
         // When listing under the base path, names are returned relative to the searched folder so
         // that lists from different roots can be compared.
         bool            FirstSearchPath     = AddBasePath;
-        if (AddBasePath)
+        if (AddBasePath && m_ModPath != null)
         {
             CModPath   ModPath     = (CModPath)m_ModPath.m_First;
             while (ModPath != null)
@@ -1066,11 +1067,10 @@ public class CTooFile
         string[]    FilesFoundLowerCase             = FilesFound != null ? CToo.GetLowerCase(FilesFound) : null;
         bool[]      FilesFoundDuplicate             = FilesFound != null ? new bool[FilesFound.Length] : null;
 
-        // BaseFiles is stored lowercased, so the output holds the lowercase forms of those names.
-        BaseFiles     = CToo.GetLowerCase(BaseFiles);
+        // BaseFiles go to the set lowercased; the output keeps their own case (case-sensitive file systems).
         if (BaseFiles != null)
             for (int i = 0; i < BaseFiles.Length; i++)
-                m_FoundFileHash.Add(BaseFiles[i]);
+                m_FoundFileHash.Add(BaseFiles[i].ToLowerInvariant());
 
         int     DuplicateCount      = 0;
         int     FullFileList        = BaseFiles != null ? BaseFiles.Length : 0;
@@ -1087,7 +1087,7 @@ public class CTooFile
             FullFileList    += FilesFoundLowerCase.Length;
         }
 
-        if (AddBasePath)
+        if (AddBasePath && m_ModPath != null)
         {
             for (CModPath ModPath = (CModPath)m_ModPath.m_First; ModPath != null; ModPath = (CModPath)ModPath.m_Next)
             {
@@ -1115,7 +1115,7 @@ public class CTooFile
         if (FilesFound != null && FilesFound.Length > 0)
             Pt      = CopyFileList(FinalFileFound, Pt, FilesFound, FilesFoundDuplicate);
         
-        if (AddBasePath)
+        if (AddBasePath && m_ModPath != null)
         {
             for (CModPath ModPath = (CModPath)m_ModPath.m_First; ModPath != null; ModPath = (CModPath)ModPath.m_Next)
             {
@@ -1130,7 +1130,7 @@ public class CTooFile
 
         // **** START : Free all fields that were not necessary (lower case are not taken into count since they are not filled when the list is null/empty) ****
 
-        if (AddBasePath)
+        if (AddBasePath && m_ModPath != null)
         {
             CModPath   ModPath     = (CModPath)m_ModPath.m_First;
             while (ModPath != null)
