@@ -90,6 +90,22 @@ public static class Program
                 }
                 Console.Out.Flush();
                 return 0;
+            case "images":
+                foreach (var Image in GUI.DrawnImages)
+                {
+                    Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}x{3} {4} {5:0.###} {6:0.###} {7:0.###} {8:0.###}", Math.Round(Image.Rect.y), Math.Round(Image.Rect.x),
+                        Math.Round(Image.Rect.width), Math.Round(Image.Rect.height), Image.Texture, Image.Color.r, Image.Color.g, Image.Color.b, Image.Color.a));
+                }
+                Console.Out.Flush();
+                return 0;
+            case "focus":
+                if (Words.Length == 2 && (Words[1] == "on" || Words[1] == "off"))
+                {
+                    PlayerLoop.SetFocus(Words[1] == "on");
+                    Console.WriteLine("time {0} scale {1}", Time.time.ToString("0.##", CultureInfo.InvariantCulture), Time.timeScale.ToString(CultureInfo.InvariantCulture));
+                    return 1;
+                }
+                break;
             case "wait":
                 if (Words.Length == 2 && int.TryParse(Words[1], out var N) && N >= 0)
                 {

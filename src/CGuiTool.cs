@@ -287,7 +287,7 @@ public class CCodeText : CChainElement
                 Start += 2;
 
                 string RefLang = Text.Substring(Start, End - Start);
-                Code = CMenuSys.GetCodeText(RefLang, true);
+                Code = CMenuSys.GetCodeText(RefLang, false);
                 // An unknown code leaves its name in the text: "See [>K1]" with no code K1 gives
                 // "See K1".
                 Result += Code != null ? Code.m_Text[i] : RefLang;

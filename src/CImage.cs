@@ -934,8 +934,7 @@ public class CImage : CReference {
 
 	private static void InitHasAlpha() {
 		for (int i = 0; i < m_TextureWithAlpha.Length; i++) {
-			// Add throws on a duplicate key, so this may only run once per process.
-			m_HasAlpha.Add(m_TextureWithAlpha[i], true);
+			m_HasAlpha[m_TextureWithAlpha[i]] = true;
 		}
 	}
 

@@ -155,6 +155,9 @@ namespace UnityEngine
     {
         public struct DrawnText { public Rect Rect; public string Text; }
         public static List<DrawnText> DrawnTexts = new List<DrawnText>();
+        public struct DrawnImage { public Rect Rect; public string Texture; public Color Color; }
+        /// <summary>Every texture drawn this frame (GUI.DrawTexture, Graphics.DrawTexture) with its colour, on screen.</summary>
+        public static List<DrawnImage> DrawnImages = new List<DrawnImage>();
 
         static GUISkin m_Skin;
         public static GUISkin skin { get { return m_Skin ?? (m_Skin = new GUISkin()); } set { m_Skin = value; } }
@@ -171,6 +174,7 @@ namespace UnityEngine
         public static void BeginFrame()
         {
             DrawnTexts.Clear();
+            DrawnImages.Clear();
             m_Groups.Clear();
             m_Offset = Vector2.zero;
             GUIUtility.m_NextControlId = 0;
@@ -192,6 +196,11 @@ namespace UnityEngine
         static void Record(Rect R, string Text)
         {
             if (!string.IsNullOrEmpty(Text)) DrawnTexts.Add(new DrawnText { Rect = ToScreen(R), Text = Text });
+        }
+
+        internal static void RecordImage(Rect R, Texture Image, Color C)
+        {
+            DrawnImages.Add(new DrawnImage { Rect = ToScreen(R), Texture = Image != null ? Image.name : string.Empty, Color = C });
         }
 
         static bool Clicked(Rect R)
@@ -241,9 +250,9 @@ namespace UnityEngine
             return Selected;
         }
 
-        public static void DrawTexture(Rect Position, Texture Image) { }
-        public static void DrawTexture(Rect Position, Texture Image, ScaleMode Mode, bool AlphaBlend = true) { }
-        public static void DrawTextureWithTexCoords(Rect Position, Texture Image, Rect TexCoords) { }
+        public static void DrawTexture(Rect Position, Texture Image) { RecordImage(Position, Image, color); }
+        public static void DrawTexture(Rect Position, Texture Image, ScaleMode Mode, bool AlphaBlend = true) { RecordImage(Position, Image, color); }
+        public static void DrawTextureWithTexCoords(Rect Position, Texture Image, Rect TexCoords) { RecordImage(Position, Image, color); }
 
         public static void BeginGroup(Rect Position)
         {

@@ -51,6 +51,8 @@ namespace UnityEngine
         public void SetFloat(string Name, float Value) { m_Values[Shader.PropertyToID(Name)] = Value; }
         public void SetTexture(int Id, Texture Value) { m_Values[Id] = Value; }
         public void SetMatrix(string Name, Matrix4x4 Value) { m_Values[Shader.PropertyToID(Name)] = Value; }
+        public Color GetColor(int Id) { object O; return m_Values.TryGetValue(Id, out O) ? (Color)O : Color.white; }
+        public Matrix4x4 GetMatrix(string Name) { object O; return m_Values.TryGetValue(Shader.PropertyToID(Name), out O) ? (Matrix4x4)O : Matrix4x4.identity; }
 
         // The placeholder shader has _Color and _MainTex; other properties exist once set.
         public bool HasProperty(string Name) { return Name == "_Color" || Name == "_MainTex" || m_Values.ContainsKey(Shader.PropertyToID(Name)); }
@@ -62,9 +64,10 @@ namespace UnityEngine
         public static GraphicsTier activeTier = GraphicsTier.Tier3;
         public static void Blit(Texture Source, RenderTexture Dest) { }
         public static void Blit(Texture Source, RenderTexture Dest, Material Mat, int Pass = -1) { }
-        public static void DrawTexture(Rect ScreenRect, Texture Tex, Material Mat = null, int Pass = -1) { }
-        public static void DrawTexture(Rect ScreenRect, Texture Tex, Rect SourceRect, int LeftBorder, int RightBorder, int TopBorder, int BottomBorder, Material Mat = null, int Pass = -1) { }
-        public static void DrawTexture(Rect ScreenRect, Texture Tex, Rect SourceRect, int LeftBorder, int RightBorder, int TopBorder, int BottomBorder, Color C, Material Mat = null, int Pass = -1) { }
+        // Recorded in GUI.DrawnImages with the material's colour (or the colour given).
+        public static void DrawTexture(Rect ScreenRect, Texture Tex, Material Mat = null, int Pass = -1) { GUI.RecordImage(ScreenRect, Tex, Mat != null ? Mat.color : Color.white); }
+        public static void DrawTexture(Rect ScreenRect, Texture Tex, Rect SourceRect, int LeftBorder, int RightBorder, int TopBorder, int BottomBorder, Material Mat = null, int Pass = -1) { GUI.RecordImage(ScreenRect, Tex, Mat != null ? Mat.color : Color.white); }
+        public static void DrawTexture(Rect ScreenRect, Texture Tex, Rect SourceRect, int LeftBorder, int RightBorder, int TopBorder, int BottomBorder, Color C, Material Mat = null, int Pass = -1) { GUI.RecordImage(ScreenRect, Tex, C); }
     }
 
     public static class GL
