@@ -1680,6 +1680,10 @@ public class CGameSys : MonoBehaviour
         }
         ProcessAllInput();
         CToo.Process(m_Active);
+        if (CInput.GetKeyDown(EKey.e_Screenshot))
+        {
+            SaveScreenshotJpg(CTooFile.GetNumeratedName("Screenshot.jpg"));
+        }
         if (m_Menu == EMenuState.e_Running)
         {
             if (!CMenuManagerSys.Process())
