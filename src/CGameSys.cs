@@ -64,15 +64,15 @@ public class CGameSys : MonoBehaviour
 
     public static CMenuObject3d m_VisibilityCameraMenu3D;
 
-    public static string[] DftJoyIniString = { "Up",          "AnalogAxeNeg 1"
-                                        , "Down",			  "AnalogAxePos 1"
-                                        , "Left",			  "AnalogAxeNeg 0"
-                                        , "Right",			  "AnalogAxePos 0"
-                                        , "MenuAction",	      "Button 0"
-                                        , "MenuBack",	      "Button 1"
-                                        , "MenuLower",	      "Button 2"
-                                        , "MenuRaise",	      "Button 3"
-                                        , "Menu",			  "Button 5"
+    public static string[] DftJoyIniString = { "Up",          "AnalogAxeNeg 2"
+                                        , "Down",			  "AnalogAxePos 2"
+                                        , "Left",			  "AnalogAxeNeg 1"
+                                        , "Right",			  "AnalogAxePos 1"
+                                        , "MenuAction",	      "Button 1"
+                                        , "MenuBack",	      "Button 2"
+                                        , "MenuLower",	      "Button 3"
+                                        , "MenuRaise",	      "Button 4"
+                                        , "Menu",			  "Button 6"
                                         };
     public static string[] DftKeyIniString = { "Up",          "UpArrow"
                                         , "Down",			  "DownArrow"
