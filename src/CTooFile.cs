@@ -1444,8 +1444,9 @@ public class CTooFile
 
         // Already ending with Ext, the name is returned unchanged. For example, PutExt("a.jpg",
         // ".png") gives "a.png", and "a" gives "a.png". An empty Ext strips the extension.
+        // .NET 5+ finds an empty Ext at Name.Length (Unity's runtime at Length - 1), so it is skipped.
         int     Pt          = Name.LastIndexOf(Ext);
-        if (Pt >= 0 && Pt == Name.Length - Ext.Length)
+        if (Ext.Length > 0 && Pt >= 0 && Pt == Name.Length - Ext.Length)
             return Name;
 
         Pt          = Name.LastIndexOf(".");
