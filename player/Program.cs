@@ -124,7 +124,7 @@ public static class Program
     public static void BuildBootScene()
     {
         var Background = new GameObject("Background3D");
-        var Quad = new Mesh();
+        var Quad = new Mesh { name = "Quad" };     // Unity's built-in quad (CMenu's 3D background tests the name)
         Quad.vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0) };
         Quad.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
         Quad.SetTriangles(new[] { 0, 3, 1, 3, 0, 2 }, 0, true);

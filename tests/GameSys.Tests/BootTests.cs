@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -9,6 +10,18 @@ public class BootTests
         return Path.Combine(Path.GetTempPath(), "GameSysTests", Name);
     }
 
+    static void Press(KeyCode Key)
+    {
+        Input.PressKey(Key);
+        CTestGame.Frames(5);
+    }
+
+    // The y of the drawn selection mark, as `screen` prints it.
+    static string FocusY()
+    {
+        return CTestGame.Screen().Split('\n').Single(L => L.EndsWith(" ▶")).Split(' ')[0];
+    }
+
     [Fact]
     public void BootShowsMainMenuUnderTrialNotice()
     {
@@ -17,5 +30,42 @@ public class BootTests
         Assert.Contains(" Main menu", Screen);
         Assert.Contains(" Settings", Screen);
         Assert.Contains(" This is the trial version.", Screen);
+    }
+
+    [Fact]
+    public void ArrowsMoveTheFocus()
+    {
+        CTestGame.Boot(UserDir("Focus"));
+        Press(KeyCode.Return);                  // closes the trial notice
+        Assert.DoesNotContain("trial", CTestGame.Screen());
+        var First = FocusY();
+        Press(KeyCode.DownArrow);
+        Assert.NotEqual(First, FocusY());
+        Press(KeyCode.UpArrow);
+        Assert.Equal(First, FocusY());
+    }
+
+    // The joystick's default MenuAction is "Button 1", its first button (the key config menu counts from 1).
+    [Fact]
+    public void JoystickFirstButtonIsMenuAction()
+    {
+        CTestGame.Boot(UserDir("Joystick"));
+        Press(KeyCode.Joystick1Button0);
+        Assert.DoesNotContain("trial", CTestGame.Screen());
+        Assert.Contains(" Main menu", CTestGame.Screen());
+    }
+
+    [Fact]
+    public void EscapeOnMainQuitsAndSavesTheProfileIni()
+    {
+        var Dir = UserDir("Quit");
+        CTestGame.Boot(Dir);
+        Press(KeyCode.Escape);                  // closes the trial notice
+        Assert.False(PlayerLoop.QuitRequested);
+        Press(KeyCode.Escape);                  // backs out of Main: the game exits
+        Assert.True(PlayerLoop.QuitRequested);
+        File.Delete(Path.Combine(Dir, "MyGame.ini"));
+        PlayerLoop.Quit();
+        Assert.Contains("DataFolder", File.ReadAllText(Path.Combine(Dir, "MyGame.ini")));
     }
 }
