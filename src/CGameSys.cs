@@ -139,7 +139,7 @@ public class CGameSys : MonoBehaviour
 
     public static string[] m_pMusicMask;
     public static string[][] m_pMusicFile;
-    public static EMusic m_CurrentMusic;
+    public static EMusic m_CurrentMusic = EMusic.e_None;
     public static int m_NbSound;
     public static int m_NbMusic;
 

@@ -32,6 +32,19 @@ public class BootTests
         Assert.Contains(" This is the trial version.", Screen);
     }
 
+    // Turning the music on at boot restarts the last music: there is none yet, the menu then starts its own.
+    [Fact]
+    public void BootAsksForNoGameMusic()
+    {
+        var Log = new StringWriter();
+        var Error = System.Console.Error;
+        System.Console.SetError(Log);
+        CTestGame.Boot(UserDir("Music"));
+        System.Console.SetError(Error);
+        Assert.DoesNotContain("music 'Game/", Log.ToString());
+        Assert.Contains("music 'Menu/", Log.ToString());
+    }
+
     [Fact]
     public void ArrowsMoveTheFocus()
     {
