@@ -176,9 +176,10 @@ public class CCombineChildren : MonoBehaviour {
                     if (m > 0) //on split le mesh en autant de sous mesh qu'il y a de matériaux
                         combine = new CMeshCombineUtility.MeshInstance(combine);
 
-                    // Clamped so a renderer with more materials than submeshes reuses the last
-                    // submesh instead of indexing past the end.
-                    combine.subMeshIndex = Mathf.Min(m, combine.mesh.subMeshCount - 1);
+                    // A renderer with more materials than submeshes draws its last submesh again
+                    // with each extra one; the combiner clamps the index where it reads the mesh,
+                    // so only the first instance (index 0) brings the vertices.
+                    combine.subMeshIndex = m;
                     CChainList PrevChain;
                     Material CurrentMaterial = materials[m];
                     // Instances are grouped per material; each group becomes one submesh or one

@@ -44,9 +44,11 @@ public class CMeshCombineUtility
             int i = 0;
             foreach (MeshInstance combine in combines)
             {
-                TotalCount += combine.mesh.GetIndexCount(combine.subMeshIndex);
+                // An extra material past the last submesh draws the last submesh again.
+                int Sub = Mathf.Min(combine.subMeshIndex, combine.mesh.subMeshCount - 1);
+                TotalCount += combine.mesh.GetIndexCount(Sub);
                 combineInstances[i].mesh = combine.mesh;
-                combineInstances[i].subMeshIndex = combine.subMeshIndex;
+                combineInstances[i].subMeshIndex = Sub;
                 combineInstances[i].transform = combine.transform;
                 i++;
             }
@@ -192,16 +194,17 @@ public class CMeshCombineUtility
                             }
                             else
                             {
-                                // SharedMaterials is indexed by sub-mesh, so it needs at least
-                                // subMeshCount entries.
-                                for (int j = 0; j < combine.mesh.subMeshCount; j++)
+                                // SharedMaterials is indexed by sub-mesh; an extra material past the
+                                // last submesh draws the last submesh again.
+                                for (int j = 0; j < SharedMaterials.Length; j++)
                                 {
                                     if (SharedMaterials[j] == material)
                                     {
-                                        int Count = combine.mesh.GetTriangles(j).Length;
+                                        int SubIndex = Mathf.Min(j, combine.mesh.subMeshCount - 1);
+                                        int Count = combine.mesh.GetTriangles(SubIndex).Length;
                                         if (f == 0) TriangleIndex += Count; else
                                         {
-                                            int[] triangles = combine.mesh.GetTriangles(j);
+                                            int[] triangles = combine.mesh.GetTriangles(SubIndex);
                                             // A mirrored transform reverses winding, so swapping
                                             // the last two corners of each triangle keeps the
                                             // faces pointing outward.
@@ -225,13 +228,13 @@ public class CMeshCombineUtility
 
                                     }
                                 }
-                                // This runs even when no sub-mesh matched, because the vertices
-                                // were copied regardless of material.
-                                VertexOffset += combine.mesh.vertexCount;
                             }
+                            // This runs even when no sub-mesh matched (or the entry has no
+                            // materials), because the vertices were copied regardless of material.
+                            VertexOffset += combine.mesh.vertexCount;
                         }
                     }
-                    CAssert.Check(Offset == vertexcount);
+                    CAssert.Check(VertexOffset == vertexcount);
                     if (f == 0)
                     {
                         combinedMeshTriangles = new int[TriangleIndex];

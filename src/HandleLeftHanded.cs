@@ -25,6 +25,8 @@ public class HandleLeftHanded : MonoBehaviour
 
         m_PrevScaleX = transform.localScale.x;
         m_PlantHeel = GetComponent<PlantHeels>();
+        ik.solver.OnPreUpdate += OnPreUpdate;
+        ik.solver.OnPostUpdate += OnPostUpdate;
     }
 
     private void Update()
@@ -41,10 +43,10 @@ public class HandleLeftHanded : MonoBehaviour
 		}
     }
 
-    // Invert stuff
+    // Invert stuff, only while left-handed (the sign Update last saw); the solver runs these around each solve
     void OnPreUpdate()
     {
-        if (!enabled)
+        if (!enabled || m_PrevScaleX > 0)
         {
             return;
         }
@@ -62,7 +64,7 @@ public class HandleLeftHanded : MonoBehaviour
     // Restore the transform
     void OnPostUpdate()
     {
-        if (!enabled)
+        if (!enabled || m_PrevScaleX > 0)
         {
             return;
         }
@@ -72,6 +74,11 @@ public class HandleLeftHanded : MonoBehaviour
 
     void OnDestroy()
     {
+        if (ik != null)
+        {
+            ik.solver.OnPreUpdate -= OnPreUpdate;
+            ik.solver.OnPostUpdate -= OnPostUpdate;
+        }
     }
 
     void InvertHandScale(bool SetToRightHanded)

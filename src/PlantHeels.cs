@@ -31,6 +31,7 @@ public class PlantHeels : MonoBehaviour
             enabled = false;
             return;
         }
+        StartCoroutine(DelayedStart());
     }
 
     public IEnumerator DelayedStart(bool AllowDelaying = true)

@@ -53,13 +53,19 @@ namespace RootMotion.FinalIK
         public Vector3 positionOffset;
     }
 
-    // The full-body solve itself is not rebuilt: an update runs the hooks and consumes the per-frame effector offsets.
+    // The full-body solve itself is not rebuilt: an update runs the hooks, moves the pelvis (and what hangs under it) by the
+    // body effector's offset (effectors[0]) and consumes the per-frame effector offsets.
     public class IKSolverFullBodyBiped : IKSolver
     {
         public IKEffector[] effectors = { new IKEffector(), new IKEffector(), new IKEffector(), new IKEffector(), new IKEffector(), new IKEffector(), new IKEffector(), new IKEffector(), new IKEffector() };
+        internal Transform m_Pelvis;
 
         protected override bool OnInitiate() { return root != null; }
-        protected override void OnUpdate() { foreach (IKEffector e in effectors) e.positionOffset = Vector3.zero; }
+        protected override void OnUpdate()
+        {
+            if (m_Pelvis != null) m_Pelvis.position += effectors[0].positionOffset;
+            foreach (IKEffector e in effectors) e.positionOffset = Vector3.zero;
+        }
     }
 
     public class FullBodyBipedIK : MonoBehaviour
@@ -67,7 +73,7 @@ namespace RootMotion.FinalIK
         public BipedReferences references = new BipedReferences();
         public IKSolverFullBodyBiped solver = new IKSolverFullBodyBiped();
 
-        void Start() { solver.Initiate(references.root != null ? references.root : transform); }
+        void Start() { solver.m_Pelvis = references.pelvis; solver.Initiate(references.root != null ? references.root : transform); }
         void LateUpdate() { solver.Update(); }
     }
 

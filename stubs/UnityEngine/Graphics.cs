@@ -49,6 +49,7 @@ namespace UnityEngine
 
         public void SetColor(int Id, Color Value) { m_Values[Id] = Value; }
         public void SetFloat(string Name, float Value) { m_Values[Shader.PropertyToID(Name)] = Value; }
+        public float GetFloat(string Name) { object O; return m_Values.TryGetValue(Shader.PropertyToID(Name), out O) ? (float)O : 0f; }
         public void SetTexture(int Id, Texture Value) { m_Values[Id] = Value; }
         public void SetMatrix(string Name, Matrix4x4 Value) { m_Values[Shader.PropertyToID(Name)] = Value; }
 

@@ -253,6 +253,7 @@ namespace UnityEngine
         Material[] m_Materials = new Material[0];
         bool m_Instanced;
         public bool enabled = true;
+        public bool isVisible { get; internal set; }      // set by the player loop's camera pass
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         public bool receiveShadows = true;
         public LightProbeUsage lightProbeUsage = LightProbeUsage.BlendProbes;

@@ -80,6 +80,7 @@ namespace UnityEngine
             foreach (var B in All)
                 if (B.m_Started && Live(B) && B.GetComponent<Camera>() is Camera Cam && Cam.isActiveAndEnabled)
                     Send(B, "OnPreRender");
+            Render();
             GUI.BeginFrame();
             SendAll(All, "OnGUI");
             RunCoroutines(true);
@@ -129,6 +130,59 @@ namespace UnityEngine
             FrameCount = 0;
             Time.Reset();
             QuitRequested = false;
+        }
+
+        // The cameras' part: for each active camera (Camera.current), OnWillRenderObject on the objects of the renderers in
+        // its view, then OnRenderImage(source, null = the screen) on the camera's own behaviours. A renderer that came into or
+        // went out of every view gets OnBecameVisible/OnBecameInvisible. In view: the centre or a corner of its world box
+        // inside the camera's frustum.
+        static void Render()
+        {
+            var Renderers = new List<Renderer>();
+            foreach (var Go in m_Objects.ToArray())
+                foreach (var C in Go.m_Components)
+                    if (C is Renderer R)
+                        Renderers.Add(R);
+            var Seen = new HashSet<Renderer>();
+            foreach (var Go in m_Objects.ToArray())
+            {
+                if (!(Go.GetComponent<Camera>() is Camera Cam) || !Cam.isActiveAndEnabled)
+                    continue;
+                Camera.current = Cam;
+                foreach (var R in Renderers)
+                    if (R.enabled && R.gameObject.activeInHierarchy && InView(Cam, R.bounds))
+                    {
+                        Seen.Add(R);
+                        SendTo(R.gameObject, "OnWillRenderObject");
+                    }
+                SendTo(Go, "OnRenderImage", new RenderTexture(Screen.width, Screen.height, 24), null);
+            }
+            Camera.current = null;
+            foreach (var R in Renderers)
+                if (R.isVisible != Seen.Contains(R))
+                {
+                    R.isVisible = !R.isVisible;
+                    SendTo(R.gameObject, R.isVisible ? "OnBecameVisible" : "OnBecameInvisible");
+                }
+        }
+
+        static bool InView(Camera Cam, Bounds B)
+        {
+            for (int i = 0; i < 9; i++)
+            {
+                Vector3 Corner = new Vector3((i & 1) != 0 ? 1 : -1, (i & 2) != 0 ? 1 : -1, (i & 4) != 0 ? 1 : -1);
+                Vector3 S = Cam.WorldToScreenPoint(B.center + (i == 8 ? Vector3.zero : Vector3.Scale(B.extents, Corner)));
+                if (S.z >= Cam.nearClipPlane && S.z <= Cam.farClipPlane && Cam.pixelRect.Contains(S))
+                    return true;
+            }
+            return false;
+        }
+
+        static void SendTo(GameObject Go, string Message, params object[] Args)
+        {
+            foreach (var C in Go.m_Components.ToArray())
+                if (C is MonoBehaviour B && B.m_Started && Live(B))
+                    Send(B, Message, Args);
         }
 
         static bool Live(MonoBehaviour B) { return !B.m_Destroyed && B.isActiveAndEnabled; }
