@@ -214,6 +214,7 @@ public class CGameSys : MonoBehaviour
 
         CMenuManagerSys.SetSysCursor(CMenuManagerSys.ESystemCursor.e_Everywhere, true);
         Application.SetStackTraceLogType(UnityEngine.LogType.Log, StackTraceLogType.None);
+        string ModMagic = CTooFile.InitModding("Steam->");    // before Images.ini is read: its mods' Images_Mod.ini apply
         CImage.StaticInit();
         CGui.StaticInit();
 
@@ -234,7 +235,6 @@ public class CGameSys : MonoBehaviour
         var EmailIsFromSteam = false;
         string AccountName = pIniDft;
         m_pIniDft = pIniDft;
-        string ModMagic = CTooFile.InitModding("Steam->");
         CToo.m_Ini = GetDefaultIni(AccountName);
         m_Profile = CTooFile.GetBasePath();
 

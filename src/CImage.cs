@@ -934,7 +934,8 @@ public class CImage : CReference {
 
 	private static void InitHasAlpha() {
 		for (int i = 0; i < m_TextureWithAlpha.Length; i++) {
-			m_HasAlpha[m_TextureWithAlpha[i]] = true;
+			// Add throws on a duplicate key, so this may only run once per process.
+			m_HasAlpha.Add(m_TextureWithAlpha[i], true);
 		}
 	}
 

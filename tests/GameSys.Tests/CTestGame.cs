@@ -9,8 +9,8 @@ using UnityEngine;
 // Boots the game's boot scene through the player loop, as the player does (player/Program.cs).
 public static class CTestGame
 {
-    // A fresh game in UserDir (made empty), run until the main menu is drawn.
-    public static void Boot(string UserDir)
+    // A fresh game in UserDir (made empty, then Files written in it: name, text, name, text …), run until the main menu is drawn.
+    public static void Boot(string UserDir, params string[] Files)
     {
         PlayerLoop.Reset();
         ResetStatics();
@@ -19,6 +19,11 @@ public static class CTestGame
             Directory.Delete(UserDir, true);
         }
         Application.persistentDataPath = UserDir;
+        for (var I = 0; I + 1 < Files.Length; I += 2)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(UserDir, Files[I])));
+            File.WriteAllText(Path.Combine(UserDir, Files[I]), Files[I + 1]);
+        }
         Program.BuildBootScene();
         PlayerLoop.RunFrame();
         PlayerLoop.SetFocus(true);

@@ -1,73 +1,84 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class ModsImagesLanguageTests
 {
-    static string NewUser()
+    static string UserDir(string Name)
     {
-        PlayerLoop.Reset();
-        string Dir = Path.Combine(Path.GetTempPath(), "mil_" + System.Guid.NewGuid().ToString("N"));
-        Application.persistentDataPath = Dir;
-        CTooFile.m_ModPath = null;
-        CTooFile.m_AllMod = null;
-        CTooFile.m_ModIni = null;
-        return Dir;
+        return Path.Combine(Path.GetTempPath(), "GameSysTests", "ModsImagesLanguage" + Name);
     }
 
-    static void Write(string Dir, string Name, string Text)
+    static void Press(KeyCode Key, int Times = 1)
     {
-        Name = Path.Combine(Dir, Name);
-        Directory.CreateDirectory(Path.GetDirectoryName(Name));
-        File.WriteAllText(Name, Text);
+        for (var I = 0; I < Times; ++I)
+        {
+            Input.PressKey(Key);
+            CTestGame.Frames(5);
+        }
+    }
+
+    static void OpenSettings()
+    {
+        Press(KeyCode.Return);                  // closes the trial notice
+        Press(KeyCode.Return);                  // Settings
     }
 
     [Fact]
-    public void ModsOverlayFilesIniAndTextsLastListedFirst()
+    public void ModFolderTextAndIniValueReplaceTheShippedOnes()
     {
-        string User = NewUser();
-        Assert.Null(CTooFile.InitModding());                    // no Mods.ini: written with its defaults
+        CTestGame.Boot(UserDir("Mods"),
+            "Mods.ini", "[Mod]\r\nBasePath = Mods\r\nLoad = A,B\r\n",
+            "Mods/A/Text/lang_English_Mod.Txt", "MenuSettings Options A\nMenuQuit Leave\n",
+            "Mods/B/Text/lang_English_Mod.Txt", "MenuSettings Options B\n",
+            "Mods/A/Ini/Images_Mod.ini", "[Menu/SettingsBg]\r\nRgbGen = Fixed 0xFFFF0000\r\nAlphaGen = Fixed 0.5\r\n",
+            "Mods/B/Ini/Images_Mod.ini", "[Menu/SettingsBg]\r\nRgbGen = Fixed 0xFF00FF00\r\n");
+        Assert.True(CGameSys.m_Modded);         // with the trial: no network
+        Press(KeyCode.Return);
+        var Screen = CTestGame.Screen();
+        Assert.Contains(" Options B", Screen);  // the last listed mod wins
+        Assert.Contains(" Leave", Screen);
+        Press(KeyCode.Return);
+        Assert.Equal(new Color(0f, 1f, 0f, 0.5f), GUI.DrawnImages[0].Color);     // the background's colour: B's over A's
+    }
+
+    // Mods.ini written with its defaults; modding off and a named folder that no mod folder holds don't throw;
+    // a listed folder searched before the others; mod file names keep their case.
+    [Fact]
+    public void ModPathsRulesAndErrorPaths()
+    {
+        CTestGame.Boot(UserDir("ModRules"));
         Assert.Equal("<All>", new CTooIni("Mods.ini").GetString("Mod", "Load", null));
+        CTooFile.m_ModPath = null;              // -ModsIni #None#
+        Assert.Equal(new[] { "Main.menu" }, CTooFile.FindFiles("Menu/", "*.menu", true, false, new[] { "Main.menu" }));
 
-        Write(User, "Mods/A/Specifics/Ini/GameSys_Mod.ini", "[Game]\r\nMaxPlayers = 3\r\nLogGamePlay = 1\r\n");
-        Write(User, "Mods/B/Specifics/Ini/GameSys_Mod.ini", "[Game]\r\nMaxPlayers = 4\r\n");
-        Write(User, "Mods/A/Text/lang_English_Mod.Txt", "MenuQuit Leave A\nMenuBack Back A\n");
-        Write(User, "Mods/B/Text/lang_English_Mod.Txt", "MenuQuit Leave B\n");
-        Write(User, "Mods/A/Menu/Extra.menu", "item X\n");
-        Write(User, "Mods.ini", "[Mod]\r\nBasePath = Mods\r\nLoad = A,B\r\nProfile = Modded\r\n");
-        Assert.Equal("Modded", CTooFile.InitModding());
-
-        var Ini = new CTooIni("Specifics/Ini/GameSys.ini");     // shipped, then A's, then B's on top
-        Assert.Equal(4, Ini.GetInt("Game", "MaxPlayers", 0));
-        Assert.Equal(1, Ini.GetInt("Game", "LogGamePlay", 0));
-        Assert.Equal(30, Ini.GetInt("Game", "FrameBySecond", 0));
-        CToo.m_Ini = new CTooIni();
-        CGameSys.m_pDevMode = new CGameSys.CIniEntry();
-        CMenuSys.ParseLanguageFile("Text", "English", 0);
-        Assert.Equal("Leave B", CMenuSys.GetText("MenuQuit"));
-        Assert.Equal("Back A", CMenuSys.GetText("MenuBack"));
-        Assert.Equal("Settings", CMenuSys.GetText("MenuSettings"));
-        string[] Menus = CTooFile.FindFiles("Menu/", "*.menu", true, false, new[] { "Main.menu" });
-        Assert.Equal(new[] { "Main.menu", "Extra.menu" }, Menus);   // the names keep their case
-        Assert.NotNull(CTooFile.Open("Menu/" + Menus[1]));
-
-        Directory.Delete(Path.Combine(User, "Mods"), true);     // a named folder, no mod folder at all
-        Write(User, "Mods.ini", "[Mod]\r\nLoad = Gone\r\n");
+        var User = Application.persistentDataPath;
+        File.WriteAllText(Path.Combine(User, "Mods.ini"), "[Mod]\r\nLoad = Gone\r\n");
         CTooFile.InitModding();
-        CTooFile.m_ModPath = null;                              // modding off (-ModsIni #None#)
-        Assert.Equal(new[] { "main.menu" }, CTooFile.FindFiles("Menu/", "*.menu", true, false, new[] { "main.menu" }));
+        Directory.CreateDirectory(Path.Combine(User, "Mods/A/Menu"));
+        Directory.CreateDirectory(Path.Combine(User, "Mods/B/Menu"));
+        File.WriteAllText(Path.Combine(User, "Mods/A/Menu/Extra.menu"), "// A\n");
+        File.WriteAllText(Path.Combine(User, "Mods/B/Menu/Extra.menu"), "// B\n");
+        File.WriteAllText(Path.Combine(User, "Mods.ini"), "[Mod]\r\nLoad = <All>,A\r\n");
+        CTooFile.InitModding();
+        Assert.Equal(new[] { "Main.menu", "Extra.menu" }, CTooFile.FindFiles("Menu/", "*.menu", true, false, new[] { "Main.menu" }));
+        Assert.Equal("// A", CTooFile.ReadAllFile("Menu/Extra.menu").Trim());
     }
 
     [Fact]
-    public void ImageColourAndTextureMatrixFollowTheClock()
+    public void MenuBackgroundWaveAndTextureMatrixFollowTheClock()
     {
-        NewUser();
-        CImage.StaticInit();
+        CTestGame.Boot(UserDir("Images"));
+        OpenSettings();
+        var First = GUI.DrawnImages[0].Color;
+        CTestGame.Frames(30);
+        Assert.NotEqual(First.g, GUI.DrawnImages[0].Color.g);
+
         CImage Image = CImage.Get("Menu/SettingsBg");
-        Assert.NotNull(Image.m_Material);                       // two stages: the auto material OpaqueBlend
         Color[] Grey = new Color[2], Second = new Color[2];
         Matrix4x4[] Tc = new Matrix4x4[2];
-        for (int T = 0; T < 2; T++)
+        for (var T = 0; T < 2; T++)
         {
             CToo.m_Time = T;
             Grey[T] = Color.white;
@@ -75,27 +86,36 @@ public class ModsImagesLanguageTests
             Second[T] = Image.m_Material.GetColor(Shader.PropertyToID("_Color2"));
             Tc[T] = Image.m_Material.GetMatrix("_TextureMatrix");
         }
+        Image.Release();
         // RgbGen = Wave Sin 0.5 0.5 0 0.25: 0.5 at 0 s, 0.75 at 1 s; AlphaGen2 = Wave Triangle 0.2 0.2 0 0.5: 0.2, then 0.4
-        Assert.Equal(0.5f, Grey[0].g, 3);
-        Assert.Equal(0.75f, Grey[1].g, 3);
-        Assert.Equal(0.2f, Second[0].a, 3);
-        Assert.Equal(0.4f, Second[1].a, 3);
-        // TcMod = Scroll 0.1 0; Rotate 90: identity at 0 s; at 1 s a quarter turn after a 0.1 scroll
+        Assert.Equal(new[] { 0.5f, 0.75f, 0.2f, 0.4f }, new[] { Grey[0].g, Grey[1].g, Second[0].a, Second[1].a }.Select(V => Mathf.Round(V * 1000) / 1000));
+        // TcMod = Scroll 0.1 0; Rotate 90: identity at 0 s, at 1 s a quarter turn after a 0.1 scroll; stage 2 (no TcMod): identity
         Assert.Equal(new[] { 1f, 0f, 0f, 1f, 0f }, new[] { Tc[0].m00, Tc[0].m01, Tc[0].m03, Tc[0].m11, Tc[0].m13 });
-        Assert.Equal(0f, Tc[1].m00, 4);
-        Assert.Equal(1f, Tc[1].m01, 4);
-        Assert.Equal(-1f, Tc[1].m10, 4);
-        Assert.Equal(-0.1f, Tc[1].m13, 4);
-        Assert.Equal(1f, Tc[1].m20, 4);                         // stage 2 has no TcMod: its rows stay identity
+        Assert.Equal(new[] { 0f, 1f, -1f, -0.1f, 1f, 1f }, new[] { Tc[1].m00, Tc[1].m01, Tc[1].m10, Tc[1].m13, Tc[1].m20, Tc[1].m31 }.Select(V => Mathf.Round(V * 1000) / 1000));
     }
 
     [Fact]
-    public void LanguageFormsReferencesAlternatesAndBackToEnglish()
+    public void SecondLanguageFileChangesTheMenuTextsUntilEnglishIsChosen()
     {
-        string User = NewUser();
-        CToo.m_Ini = new CTooIni();
-        CGameSys.m_pDevMode = new CGameSys.CIniEntry();
-        Write(User, "Text/lang_Test.Txt", "// a second language\nMenuQuit Quitter\nMenuBack Retour[:|née] ici\n"
+        CTestGame.Boot(UserDir("Language"),
+            "MyGame.ini", "[Menu]\r\nLanguage = Français\r\n",
+            "Text/lang_Français.Txt", "MainTitle Menu principal\nMenuSettings Réglages\nSetLanguage Langue\n");
+        Assert.Contains(" Menu principal", CTestGame.Screen());
+        OpenSettings();
+        Assert.Contains(" Réglages", CTestGame.Screen());
+        Press(KeyCode.DownArrow, 5);
+        Press(KeyCode.Return);                  // Language: the next one offered, English
+        var Screen = CTestGame.Screen();
+        Assert.Contains(" Settings", Screen);
+        Assert.Contains("480 660 English", Screen);
+        Assert.Equal("English", CToo.m_Ini.GetString("Menu", "Language", null));
+    }
+
+    [Fact]
+    public void LanguageFormsReferencesAndAlternates()
+    {
+        CTestGame.Boot(UserDir("Forms"),
+            "Text/lang_Test.Txt", "// a second language\nMenuQuit Quitter\nMenuBack Retour[:|née] ici\n"
             + "MenuSettings Voir [>MenuQuit] et [>NoSuchCode]\nMenuProfile_F Profil\n#Alternate 1\nMenuQuit Sortir\n");
         CMenuSys.ParseLanguageFile("Text", "Test", 0);
         Assert.Equal("Retour ici", CMenuSys.GetText("MenuBack", true, 0));
@@ -103,11 +123,34 @@ public class ModsImagesLanguageTests
         Assert.Equal("Voir Quitter et NoSuchCode", CMenuSys.GetText("MenuSettings"));
         Assert.True(CMenuSys.GetCodeText("MenuProfile").m_Feminine);
         Assert.Equal("Main menu", CMenuSys.GetText("MainTitle"));  // not translated: English
-
         CMenuSys.ParseLanguageFile("Text", "Test", 1);
         Assert.Equal("Voir Sortir et NoSuchCode", CMenuSys.GetText("MenuSettings"));
-        CMenuSys.ParseLanguageFile("Text", "English", 0);
-        Assert.Equal("Quit", CMenuSys.GetText("MenuQuit"));
-        Assert.Equal("Settings", CMenuSys.GetText("MenuSettings"));
+    }
+
+    [Fact]
+    public void FocusLostFreezesTimeAndRegainedRestoresIt()
+    {
+        CTestGame.Boot(UserDir("AppFocus"));
+        Time.timeScale = 0.5f;                  // as a game running under the menus would have it
+        PlayerLoop.SetFocus(false);
+        Assert.Equal(0f, Time.timeScale);
+        double MenuTime = CToo.m_Time;
+        float GameTime = Time.time;
+        CTestGame.Frames(10);
+        Assert.Equal(MenuTime, CToo.m_Time);
+        Assert.Equal(GameTime, Time.time);
+        PlayerLoop.SetFocus(true);
+        Assert.Equal(0.5f, Time.timeScale);
+        CTestGame.Frames(2);
+        Assert.True(CToo.m_Time > MenuTime);
+    }
+
+    [Fact]
+    public void ScreenshotKeyWritesAJpgFile()
+    {
+        CTestGame.Boot(UserDir("Screenshot"));
+        Press(KeyCode.F12);
+        var Bytes = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "Screenshot001.jpg"));
+        Assert.Equal(new byte[] { 0xFF, 0xD8 }, Bytes.Take(2));
     }
 }
