@@ -128,6 +128,46 @@ public class ModsImagesLanguageTests
     }
 
     [Fact]
+    public void DisplaySettingsReachScreenAndQuality()
+    {
+        CTestGame.Boot(UserDir("Display"));
+        OpenSettings();
+        Press(KeyCode.Return);                  // Display: Window -> Full screen
+        Assert.True(UnityEngine.Screen.fullScreen);
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.Return);                  // Resolution: the next size of Screen.resolutions
+        Assert.NotEqual(1280, UnityEngine.Screen.width);
+        Assert.Contains(UnityEngine.Screen.width + "x" + UnityEngine.Screen.height, CTestGame.Screen());
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.Return);                  // Quality: Fantastic -> Fastest
+        Assert.Equal(0, QualitySettings.GetQualityLevel());
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.Return);                  // Vertical sync: On -> Off
+        Assert.Equal(0, QualitySettings.vSyncCount);
+        Assert.Contains(" Fastest", CTestGame.Screen());
+    }
+
+    // Settings loads its scene, shows its Title's 3D object while open, and Back, focused, pulses the scene object it names.
+    [Fact]
+    public void MenuSceneObject3dAndLinkedObjectHighlight()
+    {
+        CTestGame.Boot(UserDir("Menu3d"));
+        var Linked = GameObject.Find("Background3D").GetComponent<MeshRenderer>();
+        Linked.material = new Material(Shader.Find("Standard"));
+        OpenSettings();
+        CTestGame.Frames(2);
+        Assert.Equal("SettingsScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.NotNull(GameObject.Find("Gear").GetComponent<CMenuObject3d>());
+        Assert.True(CGameSys.m_pCurrent.m_CameraMenu3D.pixelRect.width > 0);
+        Press(KeyCode.UpArrow);                 // Back
+        var Pulse = Enumerable.Range(0, 20).Select(I => { CTestGame.Frames(1); return Linked.material.color.r; }).ToArray();
+        Assert.True(Pulse.Min() < 0.9f && Pulse.Max() > Pulse.Min());
+        Press(KeyCode.Escape);
+        Assert.Null(GameObject.Find("Gear"));   // hidden with its menu
+        Assert.Equal(1f, Linked.material.color.r);
+    }
+
+    [Fact]
     public void FocusLostFreezesTimeAndRegainedRestoresIt()
     {
         CTestGame.Boot(UserDir("AppFocus"));
