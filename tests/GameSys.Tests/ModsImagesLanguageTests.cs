@@ -186,11 +186,14 @@ public class ModsImagesLanguageTests
     }
 
     [Fact]
-    public void ScreenshotKeyWritesAJpgFile()
+    public void ScreenshotKeyWritesAJpgFileAndACrashKeepsOne()
     {
         CTestGame.Boot(UserDir("Screenshot"));
         Press(KeyCode.F12);
         var Bytes = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "Screenshot001.jpg"));
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, Bytes.Take(2));
+        CLoop.NeedToSendReport();               // a crash: the screenshot is kept for the report
+        CTestGame.Frames(2);
+        Assert.Equal(new byte[] { 0xFF, 0xD8 }, CGameSys.m_CrashScreenshot.Take(2));
     }
 }
