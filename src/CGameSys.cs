@@ -104,6 +104,7 @@ public class CGameSys : MonoBehaviour
     public static bool m_SoundFx = false;
     public static bool m_OnAnotherThread;
     public static bool m_PausedFromSteamOverlay;
+    public static int m_StatsVersion = 1;               // a new version resets the achievements (ResetAchievement)
 
     public static CTooIni.CSection m_pFxSection;
     public static CIniEntry m_pDevMode;
@@ -352,6 +353,9 @@ public class CGameSys : MonoBehaviour
         CToo.m_InBrowser = CToo.m_Ini.GetBool("3dEngine", "InBrowser", false);
         CDataPrivacy.SetAnalytics(CToo.m_Ini.GetBool("Game", "Analytics", false));
         CheckTrial();
+        // Stat and achievement ids are the enums' names without "e_" (the stat "StatsVersion" included)
+        var StatId = Enum.GetNames(typeof(EAchievementStat)).Take((int) EAchievementStat.e_Nb).Select(N => N.Substring(2)).ToArray();
+        CAchievements.Init(m_StatsVersion, Enum.GetNames(typeof(EAchievement)).Take((int) EAchievement.e_Nb).Select(N => N.Substring(2)).ToArray(), StatId, new CAchievements.EStatTypes[StatId.Length], ResetAchievementStatic);
 
         if (m_GameNameShort == null)
         {
@@ -571,7 +575,7 @@ public class CGameSys : MonoBehaviour
     void CheckSteamReview()
     {
         var SteamID = SteamUser.GetSteamID();
-        var Str = String.Format("https://steamcommunity.com/profiles/{0}/recommended/{1}/", SteamID, m_SteamAppID);
+        var Str = String.Format("https://{2}/profiles/{0}/recommended/{1}/", SteamID, m_SteamAppID, CToo.m_Ini.GetString("Menu", "SteamCommunityHost", "steamcommunity.com"));
         CInternet.LoadUrlAsync(Str, SteamReviewChecked);
     }
 
@@ -586,7 +590,7 @@ public class CGameSys : MonoBehaviour
                 var Asynch = String.Format("http://www.solrovia.example/SteamSupport.php?Game={0}&Id={1}", m_SteamAppID, SteamUser.GetSteamID());
                 CToo.ShellOpen(Asynch);
             }
-            CToo.m_Ini.GetBool("Menu", "SteamNegReview", Neg);
+            CToo.m_Ini.SetValue("Menu", "SteamNegReview", Neg);
         }
     }
 
@@ -2056,6 +2060,10 @@ public class CGameSys : MonoBehaviour
     public static bool ConsistencyTest(string Str, int Index, int Xor, int NbCrc = 1)
     { // Not enough consistency... anyway: bad keys are banned for multi-activation
         // Returns True if <Str> passes consistency test
+        if (Str.Length < Index + NbCrc)
+        {
+            return false;
+        }
         var Check = 0;
         for (int I = 0; I < Index; ++I)
         {
@@ -2114,12 +2122,11 @@ public class CGameSys : MonoBehaviour
 
             if (m_UserCode.Length < 16)
             {
-                m_InvalidKey = true;
-                return true;
+                m_InvalidKey = true;    // no key part below; the store checks still run
             }
 
             ulong CodeId;
-            int NbKey = m_UserCode.Length < 35 ? 1 : 2;
+            int NbKey = m_UserCode.Length < 16 ? 0 : m_UserCode.Length < 35 ? 1 : 2;
             CNetworkSys.m_KeyCode = m_UserCode;
             for (var K = 0; K < NbKey; ++K)
             {
@@ -2169,7 +2176,7 @@ public class CGameSys : MonoBehaviour
                     }
                     if (m_TrialCheckFile == null)
                     {
-                        SetTrial(ConsistencyTest(m_UserCode, 19, 49, 4));
+                        SetTrial(!ConsistencyTest(m_UserCode, 19, 49, 4));
 
                     }
                 }

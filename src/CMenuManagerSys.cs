@@ -235,6 +235,13 @@ public partial class CMenuManagerSys
 
 	public const string es_Website = "https://www.game-maker.example/";
 
+	/// <summary>The maker's site: http://[Menu]WebsiteHost/ when set (ini values can't hold "//"), else es_Website.</summary>
+	public static string GetWebsite()
+	{
+		string Host = CToo.m_Ini.GetString("Menu", "WebsiteHost", null);
+		return Host == null ? es_Website : "http://" + Host + "/";
+	}
+
 	private static KeyCode m_LastKeyDownForTextInput;
 
 	private static bool m_TextInputChangeSinceLastFrame;
@@ -2245,6 +2252,7 @@ public partial class CMenuManagerSys
 		Debug.Log(Url);
 		if (CToo.StartsWith(Url, CMenuManagerSys.es_Website, 0))
 		{
+			Url = CMenuManagerSys.GetWebsite() + Url.Substring(CMenuManagerSys.es_Website.Length);
 			bool HasGotId = false;
 			// The gap in days since the last check. A missing entry gives 7, so the first
 			// automatic or silent check always runs. Crossing the new year gives a negative gap,
@@ -2524,7 +2532,7 @@ public partial class CMenuManagerSys
 	public static IEnumerator Register(string pCustomerId, CCfg pResult, string FunctionOnDone)
 	{
 		pResult.SetValue(4.0, -1);
-		string Url = string.Format("https://www.game-maker.example/paypal/KeyRequest.php?g={0}&Id={1}&Os={2}", CGameSys.m_GameNameShort, pCustomerId, CToo.GetOsTag());
+		string Url = string.Format("{3}paypal/KeyRequest.php?g={0}&Id={1}&Os={2}", CGameSys.m_GameNameShort, pCustomerId, CToo.GetOsTag(), CMenuManagerSys.GetWebsite());
 		UnityWebRequest www = UnityWebRequest.Get(Url);
 		yield return CInternet.SendRequest(www);
 		// Any value other than e_Waiting (4) means the registration was cancelled or replaced

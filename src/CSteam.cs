@@ -72,6 +72,18 @@ public class CSteam : MonoBehaviour
 			m_OverlayOn = true;
 		else
 			m_OverlayOn = false;
+
+		// The overlay pauses a running game and resumes only what it paused itself.
+		if(m_OverlayOn && !CGameSys.m_Pause)
+		{
+			CGameSys.m_PausedFromSteamOverlay = true;
+			CGameSys.m_pCurrent.SetPause(true);
+		}
+		else if(!m_OverlayOn && CGameSys.m_PausedFromSteamOverlay)
+		{
+			CGameSys.m_PausedFromSteamOverlay = false;
+			CGameSys.m_pCurrent.SetPause(false);
+		}
 	}
 	
 	private void OnValidateAuthTicketResponse(ValidateAuthTicketResponse_t Callback)

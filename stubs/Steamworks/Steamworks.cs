@@ -1,6 +1,9 @@
 // Stand-in for the Steamworks.NET wrapper of the Steam client: the API members the game calls.
 // SteamAPI.Init succeeds. User stats and achievements are kept in memory and written to
-// <persistentDataPath>/Steam/stats.ini on StoreStats (read back by Init). Workshop items are the
+// <persistentDataPath>/Steam/stats.ini on StoreStats (read back by Init). The app's achievement
+// schema (the partner site's part) is <persistentDataPath>/Steam/Schema.ini: a section per achievement
+// with name=, desc= and, for one set by a stat, stat= and unlock= (the value that sets it on
+// StoreStats). Workshop items are the
 // folders <persistentDataPath>/Workshop/<id>; an optional Item.ini in one gives Title=,
 // Description= and key-value tags (any other Key=Value line). Callbacks and call results are
 // delivered by RunCallbacks. Licence and ownership calls answer "no licence".
@@ -376,6 +379,7 @@ namespace Steamworks
         static readonly HashSet<string> m_Unlocked = new HashSet<string>();   // since the last store
 
         static string FileName { get { return Path.Combine(SteamAPI.UserFolder("Steam"), "stats.ini"); } }
+        static string SchemaName { get { return Path.Combine(SteamAPI.UserFolder("Steam"), "Schema.ini"); } }
 
         static ulong GameId { get { return (ulong) new CGameID(SteamUtils.GetAppID()); } }
 
@@ -446,6 +450,18 @@ namespace Steamworks
         {
             if (!SteamAPI.m_Initialized)
                 return false;
+            // Achievements whose stat has reached their unlock value are set, as the client does.
+            var Inv = CultureInfo.InvariantCulture;
+            foreach (var A in SteamAPI.ReadIni(SchemaName))
+            {
+                string Stat, Unlock;
+                int Int;
+                float Float;
+                if (!A.Value.TryGetValue("stat", out Stat) || !A.Value.TryGetValue("unlock", out Unlock))
+                    continue;
+                if (m_Int.TryGetValue(Stat, out Int) ? Int >= float.Parse(Unlock, Inv) : GetStat(Stat, out Float) && Float >= float.Parse(Unlock, Inv))
+                    SetAchievement(A.Key);
+            }
             Save();
             ulong Game = GameId;
             SteamAPI.PostCallback(new UserStatsStored_t { m_nGameID = Game, m_eResult = EResult.k_EResultOK });
@@ -526,9 +542,13 @@ namespace Steamworks
             return true;
         }
 
-        /// <summary>No partner-site texts here: "name" gives the API name, other keys an empty text.</summary>
+        /// <summary>The schema's text for Key ("name", "desc"); without one, "name" gives the API name, other keys an empty text.</summary>
         public static string GetAchievementDisplayAttribute(string Name, string Key)
         {
+            Dictionary<string, string> A;
+            string Text;
+            if (SteamAPI.ReadIni(SchemaName).TryGetValue(Name, out A) && A.TryGetValue(Key, out Text))
+                return Text;
             return Key == "name" ? Name : string.Empty;
         }
     }
