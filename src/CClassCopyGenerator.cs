@@ -327,7 +327,7 @@ public static class CClassCopyGenerator
                 {
                     if (FieldTypeName != nameof(String))
                     {
-                        bool SubCopy = NeedSubCopy(FieldType, false);
+                        bool SubCopy = NeedSubCopy(MyArrayType, false);
                         for (int i = 0; i < MyArray.Length; i++)
                         {
                             if (SubCopy)

@@ -11,6 +11,12 @@ using UnityEngine;
         public CGeometry()
         { }
 
+        // Fills the table once, before the first lookup (CMat3D.GetSin/GetCos).
+        static CGeometry()
+        {
+            new CGeometry().Init();
+        }
+
 		/// <summary>
 		/// Fills one full turn of 4096 steps, so index 1024 holds sin(pi/2) = 1 and index 2048
 		/// holds sin(pi). It must run before any table lookup.

@@ -107,17 +107,17 @@ public class CMat3D
 	{
 		float CosTmp = 1 - CosAng;
 		
-		Matrix[0][0] = CosTmp * Axis.x * 2 + CosAng;
-		Matrix[0][1] = CosTmp * Axis.x * Axis.x - SinAng * Axis.z;
-		Matrix[0][2] = CosTmp * Axis.x * Axis.z + SinAng * Axis.x;
+		Matrix[0][0] = CosTmp * Axis.x * Axis.x + CosAng;
+		Matrix[0][1] = CosTmp * Axis.x * Axis.y - SinAng * Axis.z;
+		Matrix[0][2] = CosTmp * Axis.x * Axis.z + SinAng * Axis.y;
 		
-		Matrix[1][0] = CosTmp * Axis.x * Axis.x + SinAng * Axis.z;
-		Matrix[1][1] = CosTmp * Axis.x * 2 + CosAng;
-		Matrix[1][2] = CosTmp * Axis.x * Axis.z - SinAng * Axis.x;
+		Matrix[1][0] = CosTmp * Axis.x * Axis.y + SinAng * Axis.z;
+		Matrix[1][1] = CosTmp * Axis.y * Axis.y + CosAng;
+		Matrix[1][2] = CosTmp * Axis.y * Axis.z - SinAng * Axis.x;
 		
-		Matrix[2][0] = CosTmp * Axis.x * Axis.z - SinAng * Axis.x;
-		Matrix[2][1] = CosTmp * Axis.x * Axis.z + SinAng * Axis.x;
-		Matrix[2][2] = CosTmp * Axis.z * 2 + CosAng;
+		Matrix[2][0] = CosTmp * Axis.x * Axis.z - SinAng * Axis.y;
+		Matrix[2][1] = CosTmp * Axis.y * Axis.z + SinAng * Axis.x;
+		Matrix[2][2] = CosTmp * Axis.z * Axis.z + CosAng;
 	}
 	
 	/// <summary>

@@ -42,12 +42,13 @@ public static class CSystemImage
 
     static public Texture2D Scale( this Texture2D Src, float Coeff, bool HasAlpha = false, float Sharpness = es_DefaultBicubicSharpness, int Mipmap = 0, Color[] SrcPixels = null, Color[] OutPixels = null )
     {
-        int SrcWidth = Src.width >> Mipmap;
-        int SrcHeight = Src.height >> Mipmap;
+        int SrcWidth = Mathf.Max( 1, Src.width >> Mipmap );
+        int SrcHeight = Mathf.Max( 1, Src.height >> Mipmap );
 
-        // use the coefficient here so we can make it bigger or smaller
-        int DstWidth = Mathf.RoundToInt( SrcWidth * Coeff );
-        int DstHeight = Mathf.RoundToInt( SrcHeight * Coeff );
+        // use the coefficient here so we can make it bigger or smaller; a caller's buffer (a mip
+        // level) has the floored size, at least 1
+        int DstWidth = ( OutPixels == null ) ? Mathf.RoundToInt( SrcWidth * Coeff ) : Mathf.Max( 1, (int)( SrcWidth * Coeff ) );
+        int DstHeight = ( OutPixels == null ) ? Mathf.RoundToInt( SrcHeight * Coeff ) : Mathf.Max( 1, (int)( SrcHeight * Coeff ) );
 
         // Rounding can reach zero, e.g. a 1x1 source at Coeff 0.5 gives 0.5, rounded to 0, so no
         // texture is made.
@@ -141,15 +142,13 @@ public static class CSystemImage
 
         for ( int Mip = 1; Mip < Tex.mipmapCount; Mip++ )
         {
-            int nbPixels = ( ( Tex.width >> Mip ) * ( Tex.height >> Mip ) );
-            // A dimension shifted down to zero ends the chain before a buffer is allocated.
-            if ( nbPixels == 0 )
-                break;
+            // Each side of a level is at least 1, down to the last 1x1 level.
+            int nbPixels = ( Mathf.Max( 1, Tex.width >> Mip ) * Mathf.Max( 1, Tex.height >> Mip ) );
 
             Color[] Pixels = new Color[nbPixels];
 
-            // Scaling by 0.5 from level Mip - 1 matches the size of level Mip because both use the
-            // same right shift.
+            // Scaling by 0.5 from level Mip - 1 matches the size of level Mip because both floor the
+            // halved size.
             Tex.Scale( 0.5f, HasAlpha, Sharpness, Mip - 1, Last, Pixels );
 
             Tex.SetPixels( Pixels, Mip );

@@ -2198,7 +2198,12 @@ public class CTooFile
 
     public int          WriteChunk(ushort Id, int Size, byte[] Data)
     {
-        return 0;
+        // The header that GetChunkInfo reads (Version 0), then Size bytes of Data
+        WriteUShort(Id);
+        WriteInt(Size);
+        WriteByte(0);
+        Write(Data, Size);
+        return Size;
     }
 
     //--------------------------------------------------------
@@ -2243,6 +2248,14 @@ public class CTooFile
 
     public int          ReadChunk(ref ushort Id, ref int Size, byte[] Data, int MaxSize)
     {
-       return 0;
+        // Reads up to MaxSize bytes (-1: Data's length) of the next chunk into Data and skips the
+        // rest; returns the bytes read, 0 at the end of the list
+        int     Version;
+        if (!GetChunkInfo(out Id, out Size, out Version))
+            return 0;
+
+        int     Nb      = Read(Data, Mathf.Min(Size, MaxSize < 0 ? Data.Length : MaxSize));
+        SetPosition(GetPosition() + Size - Nb);
+        return Nb;
     }
 };
