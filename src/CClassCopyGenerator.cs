@@ -138,10 +138,11 @@ public static class CClassCopyGenerator
             if (FieldType.IsArray)
                 Sb += $"\n";
 
-            // Every field is first assigned by reference; the Array.Copy and Copy calls that
-            // follow then overwrite Dst's contents, so Dst must already own arrays and sub-objects
-            // of matching size.
-            Sb += $"\t\tDst.{ThisField.Name} = Src.{ThisField.Name};\n";
+            // Arrays and sub-objects that are copied into keep Dst's own (Dst must already own them,
+            // of matching size); any other field is assigned, a class by reference.
+            string Assign = $"\t\tDst.{ThisField.Name} = Src.{ThisField.Name};\n";
+            if (!FieldType.IsArray && !NeedSubCopy(FieldType, false))
+                Sb += Assign;
 
             string FieldTypeName = FieldType.Name;
             bool SingleType = true;
@@ -150,9 +151,12 @@ public static class CClassCopyGenerator
                 Type ArrayType = GetElementWithinArray(FieldType);
 
                 // Arrays whose innermost element is neither a sub-copy type nor an aliased
-                // built-in keep only the reference assignment above.
+                // built-in get only the reference assignment.
                 if (!NeedSubCopy(ArrayType, true) && !m_TypeAlias.ContainsKey(ArrayType))
+                {
+                    Sb += Assign;
                     continue;
+                }
 
                 SingleType = false;
                 Type MyArrayType = FieldType.GetElementType();
@@ -163,9 +167,13 @@ public static class CClassCopyGenerator
                     // Arrays nested three or more levels deep are left at the reference
                     // assignment.
                     if (SubArrayType.IsArray)
+                    {
+                        Sb += Assign;
                         continue;
+                    }
 
-                    if (MyArrayType.Name != nameof(String))
+                    // Rows of sub-copied elements are copied element by element below.
+                    if (!NeedSubCopy(SubArrayType, false))
                     {
                         // Copies row by row using Dst's row lengths, so each Dst row must be at
                         // least as long as the matching Src row.
@@ -195,7 +203,8 @@ public static class CClassCopyGenerator
                 }
                 else
                 {
-                    if (FieldTypeName != nameof(String))
+                    // Sub-copied elements are copied element by element below.
+                    if (!NeedSubCopy(MyArrayType, false))
                     {
                         Sb += $"\t\tArray.Copy(Src.{ThisField.Name}, Dst.{ThisField.Name}, Dst.{ThisField.Name}.Length);\n";
                     }
@@ -327,7 +336,7 @@ public static class CClassCopyGenerator
                 {
                     if (FieldTypeName != nameof(String))
                     {
-                        bool SubCopy = NeedSubCopy(MyArrayType, false);
+                        bool SubCopy = NeedSubCopy(FieldType, false);
                         for (int i = 0; i < MyArray.Length; i++)
                         {
                             if (SubCopy)

@@ -103,7 +103,7 @@ public static class CSoundEngine {
                     if (Version > 0) // Opti: Check for old version
                         s = Fp.ReadString();
                     if (s.Length > 0) {
-                        Channel.m_AudioSource.clip = LoadClip(CTooFile.GetName(s), false);
+                        Channel.m_AudioSource.clip = LoadClip(System.IO.Path.GetFileNameWithoutExtension(s), false);
                     } else {
                         Channel.m_AudioSource.clip = GetClip(Channel.m_ObjName, Channel.m_ClipName, Channel.m_ObjFamily);
                     }
@@ -719,7 +719,7 @@ public static class CSoundEngine {
                     AudioClip Clip = m_WwwLoader.GetAudioClip(true, Music);
                     if (Clip.loadState != AudioDataLoadState.Failed) {
                         // The full path becomes the clip name; Save stores it and Load reloads it
-                        // through CTooFile.GetName.
+                        // by its file name without the extension.
                         Clip.name = Path;
                         return Clip;
                     }
