@@ -242,7 +242,7 @@ public class CInterpreter
         var Part = Str.Split(m_SplitSeparator, StringSplitOptions.None);
         double Value1 = 0.0;
         // Parts are folded from right to left: Value1 holds the right-hand result and Value2 the
-        // part to its left. So "8/2/2" gives 2/2=1, then 8/1=8, and "2^3^2" gives 2^9=512.
+        // part to its left. So "2^3^2" gives 2^9=512 ('-' and '/' regroup to give the left-to-right result).
         for (int j = Part.Length - 1; j >= 0; --j)
         {
             double Value2;
@@ -330,7 +330,8 @@ public class CInterpreter
                         Value1 *= Value2;
                         break;
                     case EOperator.e_Divide:
-                        Value1 = Value2 / Value1;
+                        // As for '-': the rightmost divisors are multiplied, then the first part is divided by them.
+                        if (j > 0) Value1 *= Value2; else Value1 = Value2 / Value1;
                         break;
                     case EOperator.e_Power:
                         Value1 = Math.Pow(Value2, Value1);

@@ -207,6 +207,7 @@ public class CoreTests
         var Var = new Dictionary<string, double> { { "a", 2 }, { "b", 3 } };
         Assert.Equal(7, CInterpreter.Eval("1+2*3", Var));
         Assert.Equal(5, CInterpreter.Eval("10-2-3", Var));
+        Assert.Equal(2, CInterpreter.Eval("8/2/2", Var));
         Assert.Equal(7, CInterpreter.Eval("a*b+1", Var));
         Assert.Equal(1, CInterpreter.Eval("3>2&&1", Var));
         Assert.Equal(0, CInterpreter.Eval("a==b||0", Var));
