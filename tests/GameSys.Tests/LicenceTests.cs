@@ -7,48 +7,36 @@ using Xunit;
 
 public class LicenceTests
 {
-    // A start of the player in a fresh user folder holding Files (name, content); the statics the
-    // start reads are set back to their first values. Returns the user folder.
+    // A start of the player in a fresh user folder holding Files (name, content), which the start
+    // reads (CTestGame.Boot would empty the folder first). Returns the user folder.
     internal static string Start(params (string Name, string Text)[] Files)
     {
-        PlayerLoop.Quit();      // what a previous test left running quits (Steam shuts down)
-        PlayerLoop.Reset();
+        PlayerLoop.Quit();      // a game left running saves in its own folder
         var User = Path.Combine(Path.GetTempPath(), "GameSysTests", Guid.NewGuid().ToString("N"));
-        Application.persistentDataPath = User;
-        Directory.CreateDirectory(User);
         foreach (var (Name, Text) in Files)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(User, Name)));
             File.WriteAllText(Path.Combine(User, Name), Text);
         }
+        Application.persistentDataPath = User;
         Restart();
         return User;
     }
 
-    // Starts the player again in the current user folder.
-    internal static void Restart()
+    // The running game quits (its quit messages save), then the player starts again in the same
+    // user folder, with the statics put back as CTestGame.Boot does (then Set sets some).
+    internal static void Restart(Action Set = null)
     {
+        var User = Application.persistentDataPath;
         PlayerLoop.Quit();
         PlayerLoop.Reset();
-        CGameSys.m_GameName = null;
-        CGameSys.m_Steam = CGameSys.m_Store = CGameSys.m_InvalidKey = CGameSys.m_Pause = CGameSys.m_PausedFromSteamOverlay = false;
-        CGameSys.m_Trial = true;
-        CGameSys.m_UserName = CGameSys.m_UserEmail = CGameSys.m_UserCode = null;
-        typeof(CGameSys).GetField("m_TrialChecked", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        CSteam.m_WorkshopItem = null;
-        CImage.m_HasAlpha.Clear();
+        typeof(CTestGame).GetMethod("ResetStatics", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        Application.persistentDataPath = User;
+        Set?.Invoke();
         Program.BuildBootScene();
         PlayerLoop.RunFrame();
         PlayerLoop.SetFocus(true);      // as the player does once started
-        Frames(9);
-    }
-
-    internal static void Frames(int Nb)
-    {
-        for (var I = 0; I < Nb; ++I)
-        {
-            PlayerLoop.RunFrame();
-        }
+        CTestGame.Frames(9);
     }
 
     // The item's action, as a click on it does, then frames until the ini entry leaves Waiting.
@@ -62,7 +50,7 @@ public class LicenceTests
             System.Threading.Thread.Sleep(10);
             PlayerLoop.RunFrame();
         }
-        Frames(2);
+        CTestGame.Frames(2);
         return CToo.m_Ini.GetInt("Intern", Result, Waiting);
     }
 

@@ -27,21 +27,13 @@ public class SteamTests
         Start();
         CAchievements.IncreaseStat(EAchievementStat.e_NbAce, 4, false);
         CAchievements.IncreaseStat(EAchievementStat.e_NbAce, 6, false);
-        LicenceTests.Frames(90);           // play time
-        CGameSys.m_StatsVersion = 2;        // the next start has a new stats version
-        try
-        {
-            LicenceTests.Restart();         // quits (the stats are stored), then starts again
-            Assert.Equal(10, CAchievements.GetStatInt(EAchievementStat.e_NbAce));
-            Assert.True(CAchievements.GetStatInt(EAchievementStat.e_LastRunTime) > 0);
-            Assert.True(CAchievements.GetStatInt(EAchievementStat.e_PlayTimeWin) > 0);
-            Assert.Equal(2, CAchievements.GetStatInt(EAchievementStat.e_StatsVersion));
-            Assert.True(CGameSys.m_Trial);
-        }
-        finally
-        {
-            CGameSys.m_StatsVersion = 1;
-        }
+        CTestGame.Frames(90);           // play time
+        LicenceTests.Restart(() => CGameSys.m_StatsVersion = 2);    // quits (the stats are stored), then a new version starts
+        Assert.Equal(10, CAchievements.GetStatInt(EAchievementStat.e_NbAce));
+        Assert.True(CAchievements.GetStatInt(EAchievementStat.e_LastRunTime) > 0);
+        Assert.True(CAchievements.GetStatInt(EAchievementStat.e_PlayTimeWin) > 0);
+        Assert.Equal(2, CAchievements.GetStatInt(EAchievementStat.e_StatsVersion));
+        Assert.True(CGameSys.m_Trial);
     }
 
     [Fact]
