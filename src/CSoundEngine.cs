@@ -103,7 +103,7 @@ public static class CSoundEngine {
                     if (Version > 0) // Opti: Check for old version
                         s = Fp.ReadString();
                     if (s.Length > 0) {
-                        Channel.m_AudioSource.clip = LoadClip(CTooFile.GetName(s), false);
+                        Channel.m_AudioSource.clip = LoadClip(System.IO.Path.GetFileNameWithoutExtension(s), false);
                     } else {
                         Channel.m_AudioSource.clip = GetClip(Channel.m_ObjName, Channel.m_ClipName, Channel.m_ObjFamily);
                     }
@@ -132,9 +132,6 @@ public static class CSoundEngine {
                 Channel.m_AudioSource.loop = Fp.ReadBool();
 
                 if (IsTrack) {
-                    // This overrides the mode just read, so the track volume below is always the
-                    // ambience volume after a load.
-                    m_CurrentTrackMode = ETrackMode.e_Ambience;
                     Channel.m_AudioSource.volume = GetCurrentTrackVolume();
                     // At zero volume the track is treated as idle and its clip is not loaded.
                     Busy = !CMath.IsZero(Channel.m_AudioSource.volume);
@@ -219,7 +216,7 @@ public static class CSoundEngine {
         CBoundObj.m_Default = new CBoundObj();
         AudioListener.volume = CToo.m_Ini.GetFloat("Sound", "MasterVol", 1.0f);
         m_AmbienceVolume = CToo.m_Ini.GetFloat("Sound", "AmbienceVol", 0.6f);
-        m_MusicVolume = CToo.m_Ini.GetFloat("Sound", "MusicVolume", 1.0f);
+        m_MusicVolume = CToo.m_Ini.GetFloat("Sound", "MusicVolume", 0.8f);
 
         m_MusicPath = CToo.m_Ini.GetString("Sound", "MusicPath", "Music") + '/';
 
@@ -232,11 +229,7 @@ public static class CSoundEngine {
     // Index: 0 -- 1 -- 2 ----- 3 --- 4
     // Mode: Stereo 5.1 Surround Mono Pro-Logic
     public static AudioSpeakerMode[] m_ValidSpeakerMode = { AudioSpeakerMode.Stereo,
-        AudioSpeakerMode.Surround, AudioSpeakerMode.Surround,  AudioSpeakerMode.Mono, AudioSpeakerMode.Mode7point1};
-    /// <summary>
-    /// In m_ValidSpeakerMode, index 1 and index 2 both map to Surround, so a reverse lookup of
-    /// Surround always returns 1.
-    /// </summary>
+        AudioSpeakerMode.Mode5point1, AudioSpeakerMode.Surround,  AudioSpeakerMode.Mono, AudioSpeakerMode.Prologic};
     public const int es_1stSpeakerSurround = 2;
     public static int m_SpeakerMode;
     public static int m_DefaultSpeakerMode;
@@ -422,15 +415,15 @@ public static class CSoundEngine {
         float SpeedTo = (1.0f - StartToVolume)/3.0f;  // 3 s
         float SpeedFrom = (0.0f - StartFromVolume)/3.0f;  // 3 s
 
-        To.volume = StartToVolume;
         From.volume = StartFromVolume;
 
         while (true) {
-            To.volume += Time.unscaledDeltaTime * SpeedTo;
+            StartToVolume += Time.unscaledDeltaTime * SpeedTo;
             // The loop ends on the fade-in only. From has then dropped by about the same ratio and
             // is stopped.
-            if (To.volume >= 1) // Ensuring it will be 1
+            if (StartToVolume >= 1) // Ensuring it will be 1
                 break;
+            To.volume = StartToVolume * GetCurrentTrackVolume();
             From.volume += Time.unscaledDeltaTime * SpeedFrom;
 
             yield return null;
@@ -719,7 +712,7 @@ public static class CSoundEngine {
                     AudioClip Clip = m_WwwLoader.GetAudioClip(true, Music);
                     if (Clip.loadState != AudioDataLoadState.Failed) {
                         // The full path becomes the clip name; Save stores it and Load reloads it
-                        // through CTooFile.GetName.
+                        // by its file name.
                         Clip.name = Path;
                         return Clip;
                     }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's audio (AudioSource, AudioClip, AudioListener, AudioSettings, WWW for local sound files):
-// a device that keeps its state (clip, playing, volume, time) and records what plays.
+// a device that keeps its state (clip, playing, volume, time), records what plays and runs the filters
+// (OnAudioFilterRead) on a buffer of the output's channel count.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -99,6 +100,16 @@ namespace UnityEngine
             if (!m_Playing.Contains(this))
                 m_Playing.Add(this);
             Played.Add(new PlayedClip { Source = this, Clip = m_Clip, Volume = volume, Time = Time.unscaledTime });
+            MixBlock(new float[256 * AudioSettings.ChannelCount()]);
+        }
+
+        // The device's mixing of one block (Play mixes the first): the clip's frames, interleaved in the output's
+        // channel count (clips are blank: silence), go through the filters on the source's object.
+        public void MixBlock(float[] Data)
+        {
+            foreach (Component C in gameObject.m_Components.ToArray())
+                if (C is MonoBehaviour Mb && !Mb.m_Destroyed && Mb.isActiveAndEnabled)
+                    PlayerLoop.Send(Mb, "OnAudioFilterRead", Data, AudioSettings.ChannelCount());
         }
 
         public void Stop()
@@ -159,6 +170,19 @@ namespace UnityEngine
         public static AudioSpeakerMode driverCapabilities { get { return AudioSpeakerMode.Stereo; } }
 
         public static AudioConfiguration GetConfiguration() { return m_Configuration; }
+
+        internal static int ChannelCount()
+        {
+            switch (m_Configuration.speakerMode)
+            {
+                case AudioSpeakerMode.Mono: return 1;
+                case AudioSpeakerMode.Quad: return 4;
+                case AudioSpeakerMode.Surround: return 5;
+                case AudioSpeakerMode.Mode5point1: return 6;
+                case AudioSpeakerMode.Mode7point1: return 8;
+                default: return 2;
+            }
+        }
 
         // As in Unity, resetting the device stops every playing source.
         public static bool Reset(AudioConfiguration Config)

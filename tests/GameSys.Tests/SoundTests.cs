@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SoundTests
+{
+    // A fresh user folder; Sounds/ and Music/ get an Ogg file (headers only) of Seconds for each name.
+    static string NewUser(string SoundIni, string[] Sounds, string[] Music = null)
+    {
+        PlayerLoop.Reset();
+        AudioSource.Played.Clear();
+        AudioSettings.Reset(new AudioConfiguration { speakerMode = AudioSpeakerMode.Stereo });
+        var Dir = Path.Combine(Path.GetTempPath(), "SoundTests", Guid.NewGuid().ToString("N"));
+        Application.persistentDataPath = Dir;
+        Directory.CreateDirectory(Path.Combine(Dir, "Specifics/Ini"));
+        if (SoundIni != null)
+        {
+            File.WriteAllText(Path.Combine(Dir, "Specifics/Ini/Sound.ini"), SoundIni);
+        }
+        foreach (var Name in Sounds)
+        {
+            WriteOgg(Path.Combine(Dir, "Sounds", Name + ".ogg"), 1);
+        }
+        foreach (var Name in Music ?? new string[0])
+        {
+            WriteOgg(Path.Combine(Dir, "Music", Name + ".ogg"), 60);
+        }
+        CTooFile.m_ModPath = null;
+        CToo.m_Ini = new CTooIni();
+        CToo.m_RootMonoBehaviour = new GameObject("Root").AddComponent<CDspStereoUpmix>();
+        CSoundEngine.m_Ini = null;
+        CGameSys.m_SoundFx = true;
+        CSoundEngine.Init(4);
+        return Dir;
+    }
+
+    // One Ogg page: the Vorbis identification header (44100 Hz) and, as granule position, the length in samples.
+    static void WriteOgg(string FileName, int Seconds)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(FileName));
+        var Data = new byte[27 + 1 + 30];
+        System.Text.Encoding.ASCII.GetBytes("OggS").CopyTo(Data, 0);
+        BitConverter.GetBytes((long) Seconds * 44100).CopyTo(Data, 6);
+        Data[26] = 1;
+        Data[27] = 30;
+        Data[28] = 1;
+        System.Text.Encoding.ASCII.GetBytes("vorbis").CopyTo(Data, 29);
+        Data[39] = 2;
+        BitConverter.GetBytes(44100).CopyTo(Data, 40);
+        File.WriteAllBytes(FileName, Data);
+    }
+
+    static string Name(AudioClip Clip)
+    {
+        return Clip != null ? Path.GetFileNameWithoutExtension(Clip.name) : null;
+    }
+
+    static void RunFrames(int Count)
+    {
+        for (var I = 0; I < Count; ++I)
+        {
+            PlayerLoop.RunFrame();
+        }
+    }
+
+    [Fact]
+    public void SoundIniResolvesRedirFamiliesWeightsAndNone()
+    {
+        NewUser("[Menu]\nSound01 = Click1 0.5,Click2 . 3\nRedir = Base\n[Base]\nSound03 = BaseOut\n"
+            + "[Ogre]\nRedir = Monster\nStep = <None>\n[Monster]\nRoar = MonsterRoar\nStep = MonsterStep\n",
+            new[] { "Click1", "Click2", "BaseOut", "MonsterRoar", "MonsterStep", "GoblinHit" });
+        Assert.Equal("BaseOut", Name(CSoundEngine.GetClip("Menu", "Sound03", null)));          // Redir
+        Assert.Null(CSoundEngine.GetClip("Menu", "Sound09", null));                             // nowhere
+        Assert.Equal("MonsterRoar", Name(CSoundEngine.GetClip("Ogre", "Roar", null)));          // Redir
+        Assert.Equal("MonsterRoar", Name(CSoundEngine.GetClip("Goblin", "Roar", "Monster")));   // family
+        Assert.Equal("GoblinHit", Name(CSoundEngine.GetClip("Goblin", "Hit", "Monster")));      // <Obj><Clip> file
+        Assert.Null(CSoundEngine.GetClip("Ogre", "Step", "Monster"));                           // <None> wins
+
+        // Click2 weighs 3, Click1 1 (at half volume)
+        var Counts = new int[2];
+        for (var I = 0; I < 1000; ++I)
+        {
+            AudioSource.Played.Clear();
+            var Index = CSoundEngine.Play2D("Menu", "Sound01", null, 0.8f);
+            RunFrames(1);       // a clip loaded from a file plays once loaded
+            Counts[Index]++;
+            Assert.Equal(Index == 0 ? "Click1" : "Click2", Name(AudioSource.Played[0].Clip));
+            Assert.Equal(Index == 0 ? 0.4f : 0.8f, AudioSource.Played[0].Volume);
+            CSoundEngine.m_Channel[0].Stop();
+        }
+        Assert.InRange(Counts[1] / 1000.0, 0.7, 0.8);
+    }
+
+    [Fact]
+    public void NextTrackCrossFadesOverThreeSeconds()
+    {
+        NewUser(null, new string[0], new[] { "Menu/Theme", "Game/Match" });
+        CSoundEngine.PlayTrack("Menu/Theme");
+        var Old = CSoundEngine.GetTrack().m_AudioSource;
+        Assert.Equal(0.8f, Old.volume);
+        CSoundEngine.PlayTrack("Game/Match");
+        var New = CSoundEngine.GetTrack().m_AudioSource;
+        Assert.Same(Old, CSoundEngine.GetFadingOut().m_AudioSource);
+        Assert.Equal("Ambience", New.name);
+        RunFrames(90);          // 1.5 s: halfway
+        Assert.True(Old.isPlaying && New.isPlaying);
+        Assert.InRange(New.volume, 0.35f, 0.45f);
+        Assert.InRange(Old.volume, 0.35f, 0.45f);
+        RunFrames(100);
+        Assert.False(Old.isPlaying);
+        Assert.Equal(0.8f, New.volume);
+        Assert.Equal("Match", Name(New.clip));
+    }
+
+    [Fact]
+    public void SpeakerModeUpmixFillsCentreAndRearOfTheTrack()
+    {
+        NewUser(null, new string[0], new[] { "Menu/Theme" });
+        CSoundEngine.PlayTrack("Menu/Theme");
+        CSoundEngine.SetSpeakerMode(1);     // 5.1
+        Assert.Equal(AudioSpeakerMode.Mode5point1, AudioSettings.GetConfiguration().speakerMode);
+        Assert.Equal(1, CToo.m_Ini.GetInt("Audio", "SpeakerMode", 0));
+        var Track = CSoundEngine.GetTrack().m_AudioSource;
+        Assert.True(Track.isPlaying);
+        Assert.NotNull(CSoundEngine.GetFadingOut().m_AudioSource.GetComponent<CDspStereoUpmix>());
+
+        var Block = new float[] { 0.5f, 0.25f, 0, 0, 0, 0 };
+        Track.MixBlock(Block);
+        Assert.Equal(new[] { 0.45f, 0.225f, 0.3375f, 0, 0.405f, 0.2025f }, Block.Select(V => (float) Math.Round(V, 4)));
+
+        CSoundEngine.SetSpeakerMode(0);
+        RunFrames(1);
+        Assert.Null(Track.GetComponent<CDspStereoUpmix>());
+        Assert.Equal(AudioSpeakerMode.Stereo, AudioSettings.GetConfiguration().speakerMode);
+    }
+
+    [Fact]
+    public void SavedChannelsReloadTheirClipAndTrack()
+    {
+        var Dir = NewUser("[Menu]\nSound01 = Click1\n", new[] { "Click1" }, new[] { "Menu/Theme" });
+        CSoundEngine.PlayTrack("Menu/Theme");
+        CSoundEngine.Play2D("Menu", "Sound01", null, 0.5f);
+        var Fp = CTooFile.Create(Path.Combine(Dir, "Sound.sav"));
+        CSoundEngine.Save(Fp);
+        Fp.Close();
+        CSoundEngine.Init(4);       // a new session
+        Fp = CTooFile.Open(Path.Combine(Dir, "Sound.sav"));
+        CSoundEngine.Load(Fp);
+        Fp.Close();
+        var Fx = CSoundEngine.m_Channel[0].m_AudioSource;
+        Assert.Equal("Click1", Name(Fx.clip));
+        Assert.True(Fx.isPlaying);
+        var Track = CSoundEngine.GetTrack().m_AudioSource;
+        Assert.Equal("Theme", Name(Track.clip));
+        Assert.Equal(0.8f, Track.volume);
+        Assert.True(Track.isPlaying);
+    }
+}
