@@ -70,6 +70,8 @@ public static class Program
         return 0;
     }
 
+    static int m_SoundsShown;
+
     // Applies one command; returns the number of frames it takes.
     static int Apply(string Line)
     {
@@ -87,6 +89,19 @@ public static class Program
                 foreach (var Text in GUI.DrawnTexts.OrderBy(T => T.Rect.y).ThenBy(T => T.Rect.x))
                 {
                     Console.WriteLine("{0} {1} {2}", Math.Round(Text.Rect.y), Math.Round(Text.Rect.x), Text.Text.Replace('\n', ' '));
+                }
+                Console.Out.Flush();
+                return 0;
+            case "sounds":
+                // What the audio stand-in played since the last `sounds`, then the sources playing now: source clip volume.
+                foreach (var Played in AudioSource.Played.Skip(m_SoundsShown))
+                {
+                    Console.WriteLine("played {0} {1} {2}", Played.Source.name, Played.Clip.name, Played.Volume);
+                }
+                m_SoundsShown = AudioSource.Played.Count;
+                foreach (var Source in AudioSource.Played.Select(P => P.Source).Distinct().Where(S => S && S.isPlaying))
+                {
+                    Console.WriteLine("playing {0} {1} {2}", Source.name, Source.clip.name, Source.volume);
                 }
                 Console.Out.Flush();
                 return 0;

@@ -65,6 +65,85 @@ public class SoundTests
         }
     }
 
+    static void Press(KeyCode Key)
+    {
+        Input.PressKey(Key);
+        RunFrames(5);
+    }
+
+    // The game booted in a fresh user folder, then sound files put in it: the music is tried again
+    // each frame until it plays, an effect on its first play.
+    static void Boot(string Name)
+    {
+        var Dir = Path.Combine(Path.GetTempPath(), "SoundTests", Name);
+        CTestGame.Boot(Dir);
+        AudioSource.Played.Clear();
+        foreach (var Sound in new[] { "MenuMove", "MenuOut" })
+        {
+            WriteOgg(Path.Combine(Dir, "Sounds", Sound + ".ogg"), 1);
+        }
+        foreach (var Music in new[] { "Menu/Theme", "Game/Match", "Menu_Ingame/Pause" })
+        {
+            WriteOgg(Path.Combine(Dir, "Music", Music + ".ogg"), 60);
+        }
+        RunFrames(1);
+    }
+
+    [Fact]
+    public void MenuPlaysItsMusicAndSoundsAndTheSoundMenuSetsTheMusicVolume()
+    {
+        Boot("Menu");
+        var Track = CSoundEngine.GetTrack().m_AudioSource;
+        Assert.Equal("Theme", Name(Track.clip));
+        Assert.True(Track.isPlaying);
+        Assert.Equal(0.8f, Track.volume);               // [Sound] MusicVolume
+        Press(KeyCode.Return);                          // closes the trial notice
+        Press(KeyCode.DownArrow);
+        var Move = AudioSource.Played.Last();
+        Assert.Equal("MenuMove", Name(Move.Clip));
+        Assert.Equal(1f, Move.Volume);
+        Assert.True(Move.Source.isPlaying);
+        CGameSys.m_pCurrent.SetPause(true);             // the game pauses, so do its sounds
+        Assert.False(Move.Source.isPlaying);
+        CGameSys.m_pCurrent.SetPause(false);
+        Assert.True(Move.Source.isPlaying);
+
+        for (var I = 0; I < 3; ++I)
+        {
+            Press(KeyCode.DownArrow);
+        }
+        Press(KeyCode.Return);                          // Sound
+        Assert.Contains(" Music volume", CTestGame.Screen());
+        Assert.Contains(" 80%", CTestGame.Screen());
+        Press(KeyCode.X);                               // MenuLower
+        Assert.Equal(0.7f, Track.volume, 4);
+        Assert.True(Track.isPlaying);
+        Assert.Contains(" 70%", CTestGame.Screen());
+    }
+
+    [Fact]
+    public void LeavingTheInGameMenuCrossFadesToTheGameMusic()
+    {
+        Boot("InGame");
+        Press(KeyCode.Return);                          // closes the trial notice
+        CMenuManagerSys.ExitMenu();                     // a game starts (the startgame action)
+        CGameSys.OpenInGameMenu();                      // and opens its menu
+        RunFrames(200);
+        var Menu = CSoundEngine.GetTrack().m_AudioSource;
+        Assert.Equal("Pause", Name(Menu.clip));
+        Press(KeyCode.Return);                          // Resume
+        var Game = CSoundEngine.GetTrack().m_AudioSource;
+        Assert.Equal("Match", Name(Game.clip));
+        Assert.Same(Menu, CSoundEngine.GetFadingOut().m_AudioSource);
+        RunFrames(85);                                  // 1.5 s: halfway
+        Assert.True(Menu.isPlaying && Game.isPlaying);
+        Assert.InRange(Game.volume, 0.35f, 0.45f);
+        Assert.InRange(Menu.volume, 0.35f, 0.45f);
+        RunFrames(100);
+        Assert.False(Menu.isPlaying);
+        Assert.Equal(0.8f, Game.volume);
+    }
+
     [Fact]
     public void SoundIniResolvesRedirFamiliesWeightsAndNone()
     {
@@ -91,27 +170,6 @@ public class SoundTests
             CSoundEngine.m_Channel[0].Stop();
         }
         Assert.InRange(Counts[1] / 1000.0, 0.7, 0.8);
-    }
-
-    [Fact]
-    public void NextTrackCrossFadesOverThreeSeconds()
-    {
-        NewUser(null, new string[0], new[] { "Menu/Theme", "Game/Match" });
-        CSoundEngine.PlayTrack("Menu/Theme");
-        var Old = CSoundEngine.GetTrack().m_AudioSource;
-        Assert.Equal(0.8f, Old.volume);
-        CSoundEngine.PlayTrack("Game/Match");
-        var New = CSoundEngine.GetTrack().m_AudioSource;
-        Assert.Same(Old, CSoundEngine.GetFadingOut().m_AudioSource);
-        Assert.Equal("Ambience", New.name);
-        RunFrames(90);          // 1.5 s: halfway
-        Assert.True(Old.isPlaying && New.isPlaying);
-        Assert.InRange(New.volume, 0.35f, 0.45f);
-        Assert.InRange(Old.volume, 0.35f, 0.45f);
-        RunFrames(100);
-        Assert.False(Old.isPlaying);
-        Assert.Equal(0.8f, New.volume);
-        Assert.Equal("Match", Name(New.clip));
     }
 
     [Fact]
