@@ -712,7 +712,7 @@ public static class CSoundEngine {
                     AudioClip Clip = m_WwwLoader.GetAudioClip(true, Music);
                     if (Clip.loadState != AudioDataLoadState.Failed) {
                         // The full path becomes the clip name; Save stores it and Load reloads it
-                        // by its file name.
+                        // by its file name without the extension.
                         Clip.name = Path;
                         return Clip;
                     }

@@ -6,7 +6,8 @@ using Xunit;
 
 public class SoundTests
 {
-    // A fresh user folder; Sounds/ and Music/ get an Ogg file (headers only) of Seconds for each name.
+    // The sound engine started on a fresh user folder with its own Sound.ini (null: the shipped one),
+    // a 1 s Ogg file in Sounds/ for each sound and a 60 s one in Music/ for each track.
     static string NewUser(string SoundIni, string[] Sounds, string[] Music = null)
     {
         PlayerLoop.Reset();
