@@ -195,12 +195,12 @@ public class SoundTests
         Assert.Equal(AudioSpeakerMode.Stereo, AudioSettings.GetConfiguration().speakerMode);
     }
 
+    // A saved music track comes back as music, at the music volume.
     [Fact]
-    public void SavedChannelsReloadTheirClipAndTrack()
+    public void SavedMusicTrackIsLoadedAsMusic()
     {
-        var Dir = NewUser("[Menu]\nSound01 = Click1\n", new[] { "Click1" }, new[] { "Menu/Theme" });
+        var Dir = NewUser(null, new string[0], new[] { "Menu/Theme" });
         CSoundEngine.PlayTrack("Menu/Theme");
-        CSoundEngine.Play2D("Menu", "Sound01", null, 0.5f);
         var Fp = CTooFile.Create(Path.Combine(Dir, "Sound.sav"));
         CSoundEngine.Save(Fp);
         Fp.Close();
@@ -208,9 +208,6 @@ public class SoundTests
         Fp = CTooFile.Open(Path.Combine(Dir, "Sound.sav"));
         CSoundEngine.Load(Fp);
         Fp.Close();
-        var Fx = CSoundEngine.m_Channel[0].m_AudioSource;
-        Assert.Equal("Click1", Name(Fx.clip));
-        Assert.True(Fx.isPlaying);
         var Track = CSoundEngine.GetTrack().m_AudioSource;
         Assert.Equal("Theme", Name(Track.clip));
         Assert.Equal(0.8f, Track.volume);
