@@ -49,6 +49,11 @@ public static class Program
                 break;
             }
             PlayerLoop.RunFrame();
+            if (m_ClickNextFrame)
+            {
+                m_ClickNextFrame = false;
+                Input.SetMouse(Input.mousePosition.x, Input.mousePosition.y, true);
+            }
             if (PlayerLoop.FrameCount == 1)
             {
                 PlayerLoop.SetFocus(true);  // the player's window has the focus once started
@@ -71,6 +76,8 @@ public static class Program
     }
 
     static int m_SoundsShown;
+
+    static bool m_ClickNextFrame;
 
     // Applies one command; returns the number of frames it takes.
     static int Apply(string Line)
@@ -119,8 +126,10 @@ public static class Program
                 if (Words.Length >= 3 && float.TryParse(Words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var X)
                     && float.TryParse(Words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var Y))
                 {
-                    Input.SetMouse(X, Screen.height - Y, Words.Length > 3 && Words[3] == "click");
-                    return 1;
+                    // The pointer moves in one frame and clicks in the next, as a hand would.
+                    Input.SetMouse(X, Screen.height - Y, false);
+                    m_ClickNextFrame = Words.Length > 3 && Words[3] == "click";
+                    return m_ClickNextFrame ? 2 : 1;
                 }
                 break;
             default:
