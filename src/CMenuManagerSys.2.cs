@@ -275,6 +275,7 @@ public partial class CMenuManagerSys
 			break;
 		case CMenuItem.EAction.e_RestoreCfg:
 			RestoreCfg();
+			m_Apply.m_Flag &= ~CMenuItem.EFlag.es_Apply;
 			break;
 		case CMenuItem.EAction.e_SaveIni:
 			CToo.m_Ini.Save(null);

@@ -1195,7 +1195,7 @@ public partial class CMenuManagerSys
 		{
 			if (CMenuManagerSys.m_SavedCfg[i].pStr != null)
 			{
-				CMenuManagerSys.m_SavedCfg[i].pEntry.m_Value = CMenuManagerSys.m_SavedCfg[i].pStr;
+				CMenuManagerSys.m_SavedCfg[i].pEntry.SetValue(CMenuManagerSys.m_SavedCfg[i].pStr);
 				// The restored value must start with the saved text. If it does not, the saved
 				// text is written back instead.
 				if (!CToo.StartsWith(CMenuManagerSys.m_SavedCfg[i].pEntry.m_Value, CMenuManagerSys.m_SavedCfg[i].Text, 0))
