@@ -636,7 +636,7 @@ public class CGameSys : MonoBehaviour
         var Actual = EInButton.e_Up;
         var To = IsAnalog ? 16 : IsKeyboard2 ? 26 : IsLeftJoystick ? pJoyIniString.Length : 44;
 
-        for (var i = From; i < To; i += 2, Actual++)
+        for (var i = From; i < To && i < pJoyIniString.Length; i += 2, Actual++)
         {
             if (IsJoyDigital && (Actual >= EInButton.e_MovePlayer && Actual <= EInButton.e_CameraRight || !IsKeyboard2 && Actual >= EInButton.e_DropSetGame && Actual <= EInButton.e_SoftCourt))
             {
