@@ -134,7 +134,7 @@ public class MenuActionsTests
     }
 
     [Fact]
-    public void KeyBindingIsStoredAndDrivesTheMenus()
+    public void KeyAndJoystickBindingStoredAndUsedByTheMenus()
     {
         var Dir = Boot("MenuKeys");
         Open("Controls");
@@ -152,6 +152,10 @@ public class MenuActionsTests
         Key(KeyCode.S);         // a key another entry holds: the two swap
         Assert.Equal("s", Ini("KeysN1", "Up"));
         Assert.Equal("UpArrow", Ini("KeysN1", "Down"));
+        Open("JoyAction");
+        Assert.Contains("440 660 Press a button\n", CTestGame.Screen());
+        Key(KeyCode.Joystick1Button2);
+        Assert.Equal("Button 3", Ini("JoyN1", "MenuAction"));
         Open("Back");
         Assert.Matches(@"\nUp\s*=\s*s\r?\n", File.ReadAllText(Path.Combine(Dir, "MyGame.ini")));
     }
