@@ -49,6 +49,11 @@ public static class Program
                 break;
             }
             PlayerLoop.RunFrame();
+            if (m_ClickNextFrame)
+            {
+                m_ClickNextFrame = false;
+                Input.SetMouse(Input.mousePosition.x, Input.mousePosition.y, true);
+            }
             if (PlayerLoop.FrameCount == 1)
             {
                 PlayerLoop.SetFocus(true);  // the player's window has the focus once started
@@ -69,6 +74,10 @@ public static class Program
         PlayerLoop.Quit();
         return 0;
     }
+
+    static int m_SoundsShown;
+
+    static bool m_ClickNextFrame;
 
     // Applies one command; returns the number of frames it takes.
     static int Apply(string Line)
@@ -106,6 +115,19 @@ public static class Program
                     return 1;
                 }
                 break;
+            case "sounds":
+                // What the audio stand-in played since the last `sounds`, then the sources playing now: source clip volume.
+                foreach (var Played in AudioSource.Played.Skip(m_SoundsShown))
+                {
+                    Console.WriteLine("played {0} {1} {2}", Played.Source.name, Played.Clip.name, Played.Volume);
+                }
+                m_SoundsShown = AudioSource.Played.Count;
+                foreach (var Source in AudioSource.Played.Select(P => P.Source).Distinct().Where(S => S && S.isPlaying))
+                {
+                    Console.WriteLine("playing {0} {1} {2}", Source.name, Source.clip.name, Source.volume);
+                }
+                Console.Out.Flush();
+                return 0;
             case "wait":
                 if (Words.Length == 2 && int.TryParse(Words[1], out var N) && N >= 0)
                 {
@@ -120,8 +142,10 @@ public static class Program
                 if (Words.Length >= 3 && float.TryParse(Words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var X)
                     && float.TryParse(Words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var Y))
                 {
-                    Input.SetMouse(X, Screen.height - Y, Words.Length > 3 && Words[3] == "click");
-                    return 1;
+                    // The pointer moves in one frame and clicks in the next, as a hand would.
+                    Input.SetMouse(X, Screen.height - Y, false);
+                    m_ClickNextFrame = Words.Length > 3 && Words[3] == "click";
+                    return m_ClickNextFrame ? 2 : 1;
                 }
                 break;
             default:

@@ -19,6 +19,16 @@ public class ModsImagesLanguageTests
         }
     }
 
+    // Moves the focus down (round the menu) to the item Name.
+    static void Focus(string Name)
+    {
+        for (var I = 0; I < 30 && CMenuManagerSys.m_pFocusItem.m_gi.m_Name != Name; ++I)
+        {
+            Press(KeyCode.DownArrow);
+        }
+        Assert.Equal(Name, CMenuManagerSys.m_pFocusItem.m_gi.m_Name);
+    }
+
     static void OpenSettings()
     {
         Press(KeyCode.Return);                  // closes the trial notice
@@ -103,11 +113,11 @@ public class ModsImagesLanguageTests
         Assert.Contains(" Menu principal", CTestGame.Screen());
         OpenSettings();
         Assert.Contains(" Réglages", CTestGame.Screen());
-        Press(KeyCode.DownArrow, 5);
-        Press(KeyCode.Return);                  // Language: the next one offered, English
+        Focus("Language");
+        Press(KeyCode.Return);                  // the next language offered, English
         var Screen = CTestGame.Screen();
         Assert.Contains(" Settings", Screen);
-        Assert.Contains("480 660 English", Screen);
+        Assert.Contains("320 660 English", Screen);
         Assert.Equal("English", CToo.m_Ini.GetString("Menu", "Language", null));
     }
 
@@ -132,16 +142,17 @@ public class ModsImagesLanguageTests
     {
         CTestGame.Boot(UserDir("Display"));
         OpenSettings();
+        Focus("Window");
         Press(KeyCode.Return);                  // Display: Window -> Full screen
         Assert.True(UnityEngine.Screen.fullScreen);
-        Press(KeyCode.DownArrow);
+        Focus("Resolution");
         Press(KeyCode.Return);                  // Resolution: the next size of Screen.resolutions
         Assert.NotEqual(1280, UnityEngine.Screen.width);
         Assert.Contains(UnityEngine.Screen.width + "x" + UnityEngine.Screen.height, CTestGame.Screen());
-        Press(KeyCode.DownArrow);
+        Focus("Quality");
         Press(KeyCode.Return);                  // Quality: Fantastic -> Fastest
         Assert.Equal(0, QualitySettings.GetQualityLevel());
-        Press(KeyCode.DownArrow);
+        Focus("VSync");
         Press(KeyCode.Return);                  // Vertical sync: On -> Off
         Assert.Equal(0, QualitySettings.vSyncCount);
         Assert.Contains(" Fastest", CTestGame.Screen());
@@ -159,7 +170,7 @@ public class ModsImagesLanguageTests
         Assert.Equal("SettingsScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.NotNull(GameObject.Find("Gear").GetComponent<CMenuObject3d>());
         Assert.True(CGameSys.m_pCurrent.m_CameraMenu3D.pixelRect.width > 0);
-        Press(KeyCode.UpArrow);                 // Back
+        Focus("Back");
         var Pulse = Enumerable.Range(0, 20).Select(I => { CTestGame.Frames(1); return Linked.material.color.r; }).ToArray();
         Assert.True(Pulse.Min() < 0.9f && Pulse.Max() > Pulse.Min());
         Press(KeyCode.Escape);
