@@ -177,8 +177,7 @@ public class MenuActionsTests
     public void QuitEndsTheGame()
     {
         Boot("MenuQuit");
-        Key(KeyCode.UpArrow);
-        Assert.Equal("Quit", CMenuManagerSys.m_pFocusItem.m_gi.m_Name);
+        Focus("Quit");
         Key(KeyCode.Return);
         Assert.True(PlayerLoop.QuitRequested);
     }
