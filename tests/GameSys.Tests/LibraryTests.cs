@@ -276,27 +276,12 @@ public class LibraryTests
         Assert.Equal(Random.GetInt32(), Loaded.GetInt32());
     }
 
-    // An Ogg Vorbis page with the identification header: Seconds long at 1000 Hz.
-    static byte[] Ogg(int Seconds)
-    {
-        var Data = new byte[60];
-        System.Text.Encoding.ASCII.GetBytes("OggS").CopyTo(Data, 0);
-        BitConverter.GetBytes((long)Seconds * 1000).CopyTo(Data, 6);
-        Data[26] = 1;
-        Data[27] = 30;
-        Data[28] = 1;
-        System.Text.Encoding.ASCII.GetBytes("vorbis").CopyTo(Data, 29);
-        Data[39] = 1;
-        BitConverter.GetBytes(1000).CopyTo(Data, 40);
-        return Data;
-    }
-
     [Fact]
     public void SoundEngineStateIsSavedAndLoaded()
     {
         string Dir = NewUserFolder();
         Directory.CreateDirectory(Path.Combine(Dir, "Sounds"));
-        File.WriteAllBytes(Path.Combine(Dir, "Sounds", "Hit.ogg"), Ogg(10));
+        SoundTests.WriteOgg(Path.Combine(Dir, "Sounds", "Hit.ogg"), 10);
         CToo.m_Ini = new CTooIni();
         CSoundEngine.Init(2);
         AudioClip Clip = CSoundEngine.LoadClip("Hit");

@@ -38,7 +38,7 @@ public class SoundTests
     }
 
     // One Ogg page: the Vorbis identification header (44100 Hz) and, as granule position, the length in samples.
-    static void WriteOgg(string FileName, int Seconds)
+    public static void WriteOgg(string FileName, int Seconds)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(FileName));
         var Data = new byte[27 + 1 + 30];
