@@ -49,6 +49,11 @@ public static class Program
                 break;
             }
             PlayerLoop.RunFrame();
+            if (m_ClickNextFrame)
+            {
+                m_ClickNextFrame = false;
+                Input.SetMouse(Input.mousePosition.x, Input.mousePosition.y, true);
+            }
             if (PlayerLoop.FrameCount == 1)
             {
                 PlayerLoop.SetFocus(true);  // the player's window has the focus once started
@@ -70,6 +75,10 @@ public static class Program
         return 0;
     }
 
+    static int m_SoundsShown;
+
+    static bool m_ClickNextFrame;
+
     // Applies one command; returns the number of frames it takes.
     static int Apply(string Line)
     {
@@ -90,6 +99,35 @@ public static class Program
                 }
                 Console.Out.Flush();
                 return 0;
+            case "images":
+                foreach (var Image in GUI.DrawnImages)
+                {
+                    Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}x{3} {4} {5:0.###} {6:0.###} {7:0.###} {8:0.###}", Math.Round(Image.Rect.y), Math.Round(Image.Rect.x),
+                        Math.Round(Image.Rect.width), Math.Round(Image.Rect.height), Image.Texture, Image.Color.r, Image.Color.g, Image.Color.b, Image.Color.a));
+                }
+                Console.Out.Flush();
+                return 0;
+            case "focus":
+                if (Words.Length == 2 && (Words[1] == "on" || Words[1] == "off"))
+                {
+                    PlayerLoop.SetFocus(Words[1] == "on");
+                    Console.WriteLine("time {0} scale {1}", Time.time.ToString("0.##", CultureInfo.InvariantCulture), Time.timeScale.ToString(CultureInfo.InvariantCulture));
+                    return 1;
+                }
+                break;
+            case "sounds":
+                // What the audio stand-in played since the last `sounds`, then the sources playing now: source clip volume.
+                foreach (var Played in AudioSource.Played.Skip(m_SoundsShown))
+                {
+                    Console.WriteLine("played {0} {1} {2}", Played.Source.name, Played.Clip.name, Played.Volume);
+                }
+                m_SoundsShown = AudioSource.Played.Count;
+                foreach (var Source in AudioSource.Played.Select(P => P.Source).Distinct().Where(S => S && S.isPlaying))
+                {
+                    Console.WriteLine("playing {0} {1} {2}", Source.name, Source.clip.name, Source.volume);
+                }
+                Console.Out.Flush();
+                return 0;
             case "wait":
                 if (Words.Length == 2 && int.TryParse(Words[1], out var N) && N >= 0)
                 {
@@ -104,8 +142,10 @@ public static class Program
                 if (Words.Length >= 3 && float.TryParse(Words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var X)
                     && float.TryParse(Words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var Y))
                 {
-                    Input.SetMouse(X, Screen.height - Y, Words.Length > 3 && Words[3] == "click");
-                    return 1;
+                    // The pointer moves in one frame and clicks in the next, as a hand would.
+                    Input.SetMouse(X, Screen.height - Y, false);
+                    m_ClickNextFrame = Words.Length > 3 && Words[3] == "click";
+                    return m_ClickNextFrame ? 2 : 1;
                 }
                 break;
             default:
@@ -124,7 +164,7 @@ public static class Program
     public static void BuildBootScene()
     {
         var Background = new GameObject("Background3D");
-        var Quad = new Mesh();
+        var Quad = new Mesh { name = "Quad" };     // Unity's built-in quad (CMenu's 3D background tests the name)
         Quad.vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0) };
         Quad.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
         Quad.SetTriangles(new[] { 0, 3, 1, 3, 0, 2 }, 0, true);

@@ -64,15 +64,15 @@ public class CGameSys : MonoBehaviour
 
     public static CMenuObject3d m_VisibilityCameraMenu3D;
 
-    public static string[] DftJoyIniString = { "Up",          "AnalogAxeNeg 1"
-                                        , "Down",			  "AnalogAxePos 1"
-                                        , "Left",			  "AnalogAxeNeg 0"
-                                        , "Right",			  "AnalogAxePos 0"
-                                        , "MenuAction",	      "Button 0"
-                                        , "MenuBack",	      "Button 1"
-                                        , "MenuLower",	      "Button 2"
-                                        , "MenuRaise",	      "Button 3"
-                                        , "Menu",			  "Button 5"
+    public static string[] DftJoyIniString = { "Up",          "AnalogAxeNeg 2"
+                                        , "Down",			  "AnalogAxePos 2"
+                                        , "Left",			  "AnalogAxeNeg 1"
+                                        , "Right",			  "AnalogAxePos 1"
+                                        , "MenuAction",	      "Button 1"
+                                        , "MenuBack",	      "Button 2"
+                                        , "MenuLower",	      "Button 3"
+                                        , "MenuRaise",	      "Button 4"
+                                        , "Menu",			  "Button 6"
                                         };
     public static string[] DftKeyIniString = { "Up",          "UpArrow"
                                         , "Down",			  "DownArrow"
@@ -104,6 +104,7 @@ public class CGameSys : MonoBehaviour
     public static bool m_SoundFx = false;
     public static bool m_OnAnotherThread;
     public static bool m_PausedFromSteamOverlay;
+    public static int m_StatsVersion = 1;               // a new version resets the achievements (ResetAchievement)
 
     public static CTooIni.CSection m_pFxSection;
     public static CIniEntry m_pDevMode;
@@ -140,7 +141,7 @@ public class CGameSys : MonoBehaviour
 
     public static string[] m_pMusicMask;
     public static string[][] m_pMusicFile;
-    public static EMusic m_CurrentMusic;
+    public static EMusic m_CurrentMusic = EMusic.e_None;
     public static int m_NbSound;
     public static int m_NbMusic;
 
@@ -215,6 +216,7 @@ public class CGameSys : MonoBehaviour
 
         CMenuManagerSys.SetSysCursor(CMenuManagerSys.ESystemCursor.e_Everywhere, true);
         Application.SetStackTraceLogType(UnityEngine.LogType.Log, StackTraceLogType.None);
+        string ModMagic = CTooFile.InitModding("Steam->");    // before Images.ini is read: its mods' Images_Mod.ini apply
         CImage.StaticInit();
         CGui.StaticInit();
 
@@ -235,7 +237,6 @@ public class CGameSys : MonoBehaviour
         var EmailIsFromSteam = false;
         string AccountName = pIniDft;
         m_pIniDft = pIniDft;
-        string ModMagic = CTooFile.InitModding("Steam->");
         CToo.m_Ini = GetDefaultIni(AccountName);
         m_Profile = CTooFile.GetBasePath();
 
@@ -357,6 +358,9 @@ public class CGameSys : MonoBehaviour
         CToo.m_InBrowser = CToo.m_Ini.GetBool("3dEngine", "InBrowser", false);
         CDataPrivacy.SetAnalytics(CToo.m_Ini.GetBool("Game", "Analytics", false));
         CheckTrial();
+        // Stat and achievement ids are the enums' names without "e_" (the stat "StatsVersion" included)
+        var StatId = Enum.GetNames(typeof(EAchievementStat)).Take((int) EAchievementStat.e_Nb).Select(N => N.Substring(2)).ToArray();
+        CAchievements.Init(m_StatsVersion, Enum.GetNames(typeof(EAchievement)).Take((int) EAchievement.e_Nb).Select(N => N.Substring(2)).ToArray(), StatId, new CAchievements.EStatTypes[StatId.Length], ResetAchievementStatic);
 
         if (m_GameNameShort == null)
         {
@@ -385,7 +389,7 @@ public class CGameSys : MonoBehaviour
         m_MeshLod = CToo.m_Ini.GetInt("3dEngine", "MeshLOD", 0);
         m_Modded = CTooFile.m_ModPath != null && CTooFile.m_ModPath.m_Count > 0 || (CTooFile.m_AllMod != null && CTooFile.m_AllMod.Length > 0);
 
-        if (CTooFile.Exist(m_DataFolder + "Menu"))
+        if (Directory.Exists(m_DataFolder + "Menu"))
         {
 
             Debug.Log("'Menu' folder exists");
@@ -395,7 +399,7 @@ public class CGameSys : MonoBehaviour
         {
             Debug.Log("No Extra Menu\n");
         }
-        if (CTooFile.Exist(m_DataFolder + "Models"))
+        if (Directory.Exists(m_DataFolder + "Models"))
         {
 
             Debug.Log("'Models' folder exists\n");
@@ -584,7 +588,7 @@ public class CGameSys : MonoBehaviour
     void CheckSteamReview()
     {
         var SteamID = SteamUser.GetSteamID();
-        var Str = String.Format("https://steamcommunity.com/profiles/{0}/recommended/{1}/", SteamID, m_SteamAppID);
+        var Str = String.Format("https://{2}/profiles/{0}/recommended/{1}/", SteamID, m_SteamAppID, CToo.m_Ini.GetString("Menu", "SteamCommunityHost", "steamcommunity.com"));
         CInternet.LoadUrlAsync(Str, SteamReviewChecked);
     }
 
@@ -599,7 +603,7 @@ public class CGameSys : MonoBehaviour
                 var Asynch = String.Format("http://www.solrovia.example/SteamSupport.php?Game={0}&Id={1}", m_SteamAppID, SteamUser.GetSteamID());
                 CToo.ShellOpen(Asynch);
             }
-            CToo.m_Ini.GetBool("Menu", "SteamNegReview", Neg);
+            CToo.m_Ini.SetValue("Menu", "SteamNegReview", Neg);
         }
     }
 
@@ -649,7 +653,7 @@ public class CGameSys : MonoBehaviour
         var Actual = EInButton.e_Up;
         var To = IsAnalog ? 16 : IsKeyboard2 ? 26 : IsLeftJoystick ? pJoyIniString.Length : 44;
 
-        for (var i = From; i < To; i += 2, Actual++)
+        for (var i = From; i < To && i < pJoyIniString.Length; i += 2, Actual++)
         {
             if (IsJoyDigital && (Actual >= EInButton.e_MovePlayer && Actual <= EInButton.e_CameraRight || !IsKeyboard2 && Actual >= EInButton.e_DropSetGame && Actual <= EInButton.e_SoftCourt))
             {
@@ -1518,7 +1522,7 @@ public class CGameSys : MonoBehaviour
         CToo.m_Ini.SetValue("Intern", "GameBuild", GetBuildPlusSubBuild());
         CToo.m_Ini.SetValue("NW_Intern", "LocalGameBuild", m_GameBuild);
         CToo.m_Ini.SetValue("Intern", "Trial", m_Trial);
-        CToo.m_Ini.SetValue("Intern", "Mod", CTooFile.m_ModIni.GetString("Mod", "Name", "-1"));
+        CToo.m_Ini.SetValue("Intern", "Mod", CTooFile.m_ModIni != null ? CTooFile.m_ModIni.GetString("Mod", "Name", "-1") : "-1");
 
         Debug.Log("\n=====> Menu init <=====\n");
         m_pBigFont = new CTooFontEx("HugeChars") { m_BackgroundType = CTooFont.EBackgroundType.e_Rectangle };
@@ -1714,6 +1718,10 @@ public class CGameSys : MonoBehaviour
         }
         ProcessAllInput();
         CToo.Process(m_Active);
+        if (CInput.GetKeyDown(EKey.e_Screenshot))
+        {
+            SaveScreenshotJpg(CTooFile.GetNumeratedName("Screenshot.jpg"));
+        }
         if (m_Menu == EMenuState.e_Running)
         {
             if (!CMenuManagerSys.Process())
@@ -1823,7 +1831,7 @@ public class CGameSys : MonoBehaviour
 
         CAchievements.StoreStats();
 
-        CModPath pMod = CTooFile.m_ModPath.m_First as CModPath;
+        CModPath pMod = CTooFile.m_ModPath != null ? CTooFile.m_ModPath.m_First as CModPath : null;
         while (pMod != null)
         {
             pMod.SaveIni();
@@ -2095,6 +2103,10 @@ public class CGameSys : MonoBehaviour
     public static bool ConsistencyTest(string Str, int Index, int Xor, int NbCrc = 1)
     { // Not enough consistency... anyway: bad keys are banned for multi-activation
         // Returns True if <Str> passes consistency test
+        if (Str.Length < Index + NbCrc)
+        {
+            return false;
+        }
         var Check = 0;
         for (int I = 0; I < Index; ++I)
         {
@@ -2153,12 +2165,11 @@ public class CGameSys : MonoBehaviour
 
             if (m_UserCode.Length < 16)
             {
-                m_InvalidKey = true;
-                return true;
+                m_InvalidKey = true;    // no key part below; the store checks still run
             }
 
             ulong CodeId;
-            int NbKey = m_UserCode.Length < 35 ? 1 : 2;
+            int NbKey = m_UserCode.Length < 16 ? 0 : m_UserCode.Length < 35 ? 1 : 2;
             CNetworkSys.m_KeyCode = m_UserCode;
             for (var K = 0; K < NbKey; ++K)
             {
@@ -2208,7 +2219,7 @@ public class CGameSys : MonoBehaviour
                     }
                     if (m_TrialCheckFile == null)
                     {
-                        SetTrial(ConsistencyTest(m_UserCode, 19, 49, 4));
+                        SetTrial(!ConsistencyTest(m_UserCode, 19, 49, 4));
 
                     }
                 }
