@@ -222,7 +222,6 @@ namespace UnityEngine
 
         public static void Label(Rect Position, string Text, GUIStyle Style = null) { Record(Position, Text); }
         public static void Box(Rect Position, string Text, GUIStyle Style = null) { Record(Position, Text); }
-        public static bool Button(Rect Position, string Text, GUIStyle Style = null) { Record(Position, Text); return Clicked(Position); }
         public static string TextField(Rect Position, string Text) { return Edit(Position, Text, 0, false); }
         public static string TextField(Rect Position, string Text, int MaxLength) { return Edit(Position, Text, MaxLength, false); }
         public static string TextField(Rect Position, string Text, GUIStyle Style) { return Edit(Position, Text, 0, false); }

@@ -57,7 +57,6 @@ namespace UnityEngine
         public int childCount { get { return m_Children.Count; } }
         public Transform GetChild(int Index) { return m_Children[Index]; }
 
-        public void SetParent(Transform Parent) { SetParent(Parent, true); }
         public void SetParent(Transform Parent, bool WorldPositionStays)
         {
             if (Parent == m_Parent)
