@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> m_Held = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> m_Down = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> m_Up = new HashSet<KeyCode>();
         static readonly List<KeyCode> m_Pressed = new List<KeyCode>();
         static Vector3 m_PrevMouse;
         static bool m_Reset;
@@ -19,7 +18,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode Key) { return !m_Reset && m_Held.Contains(Key); }
         public static bool GetKeyDown(KeyCode Key) { return !m_Reset && m_Down.Contains(Key); }
-        public static bool GetKeyUp(KeyCode Key) { return !m_Reset && m_Up.Contains(Key); }
         public static bool GetMouseButtonDown(int Button) { return GetKeyDown(KeyCode.Mouse0 + Button); }
         internal static List<KeyCode> KeysDown() { return m_Reset ? new List<KeyCode>() : m_Down.Where(K => K < KeyCode.Mouse0).ToList(); }
 
@@ -52,8 +50,8 @@ namespace UnityEngine
         {
             if (Down && m_Held.Add(Key))
                 m_Down.Add(Key);
-            else if (!Down && m_Held.Remove(Key))
-                m_Up.Add(Key);
+            else if (!Down)
+                m_Held.Remove(Key);
         }
 
         public static void SetInputString(string Text) { inputString = Text ?? string.Empty; }
@@ -69,7 +67,6 @@ namespace UnityEngine
         public static void EndFrame()
         {
             m_Down.Clear();
-            m_Up.Clear();
             foreach (KeyCode Key in m_Pressed)
                 SetKey(Key, false);
             m_Pressed.Clear();
