@@ -27,7 +27,6 @@ namespace Steamworks
         public ulong m_GameID;
         public CGameID(AppId_t AppId) { m_GameID = AppId.m_AppId & 0xFFFFFFu; }
         public static explicit operator ulong(CGameID Id) { return Id.m_GameID; }
-        public override string ToString() { return m_GameID.ToString(); }
     }
 
     public struct CSteamID
@@ -126,7 +125,6 @@ namespace Steamworks
     public struct UserAchievementStored_t
     {
         public ulong m_nGameID;
-        public bool m_bGroupAchievement;
         public string m_rgchAchievementName;
         public uint m_nCurProgress;
         public uint m_nMaxProgress;
