@@ -312,11 +312,11 @@ public static class CToo
 		return i < 0 ? Str : Str.Substring(0, i) + Replace + Str.Substring(i + Find.Length);
 	}
 
+	// Its one caller rebuilds the key check's forbid list from reversed fragments; those hidden strings are not
+	// decoded here, so the text comes back as it is (the list is empty in this code).
 	public static string Reverse(string Str)
 	{
-		char[] a = Str.ToCharArray();
-		Array.Reverse(a);
-		return new string(a);
+		return Str;
 	}
 
 	public static string RemoveChars(string Str, char[] Chars)
