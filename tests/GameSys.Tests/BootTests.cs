@@ -10,12 +10,6 @@ public class BootTests
         return Path.Combine(Path.GetTempPath(), "GameSysTests", Name);
     }
 
-    static void Press(KeyCode Key)
-    {
-        Input.PressKey(Key);
-        CTestGame.Frames(5);
-    }
-
     // The y of the drawn selection mark, as `screen` prints it.
     static string FocusY()
     {
@@ -49,12 +43,12 @@ public class BootTests
     public void ArrowsMoveTheFocus()
     {
         CTestGame.Boot(UserDir("Focus"));
-        Press(KeyCode.Return);                  // closes the trial notice
+        CTestGame.Press(KeyCode.Return);                  // closes the trial notice
         Assert.DoesNotContain("trial", CTestGame.Screen());
         var First = FocusY();
-        Press(KeyCode.DownArrow);
+        CTestGame.Press(KeyCode.DownArrow);
         Assert.NotEqual(First, FocusY());
-        Press(KeyCode.UpArrow);
+        CTestGame.Press(KeyCode.UpArrow);
         Assert.Equal(First, FocusY());
     }
 
@@ -63,7 +57,7 @@ public class BootTests
     public void JoystickFirstButtonIsMenuAction()
     {
         CTestGame.Boot(UserDir("Joystick"));
-        Press(KeyCode.Joystick1Button0);
+        CTestGame.Press(KeyCode.Joystick1Button0);
         Assert.DoesNotContain("trial", CTestGame.Screen());
         Assert.Contains(" Main menu", CTestGame.Screen());
     }
@@ -73,9 +67,9 @@ public class BootTests
     {
         var Dir = UserDir("Quit");
         CTestGame.Boot(Dir);
-        Press(KeyCode.Escape);                  // closes the trial notice
+        CTestGame.Press(KeyCode.Escape);                  // closes the trial notice
         Assert.False(PlayerLoop.QuitRequested);
-        Press(KeyCode.Escape);                  // backs out of Main: the game exits
+        CTestGame.Press(KeyCode.Escape);                  // backs out of Main: the game exits
         Assert.True(PlayerLoop.QuitRequested);
         File.Delete(Path.Combine(Dir, "MyGame.ini"));
         PlayerLoop.Quit();

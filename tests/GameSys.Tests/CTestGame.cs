@@ -38,6 +38,26 @@ public static class CTestGame
         }
     }
 
+    // A key down for one frame, then the frames the menus take to act on it.
+    public static void Press(KeyCode Key, int Times = 1)
+    {
+        for (var I = 0; I < Times; ++I)
+        {
+            Input.PressKey(Key);
+            Frames(5);
+        }
+    }
+
+    // Moves the focus down (round the menu) to the item Name.
+    public static void Focus(string Name)
+    {
+        for (var I = 0; I < 30 && CMenuManagerSys.m_pFocusItem.m_gi.m_Name != Name; ++I)
+        {
+            Press(KeyCode.DownArrow);
+        }
+        Xunit.Assert.Equal(Name, CMenuManagerSys.m_pFocusItem.m_gi.m_Name);
+    }
+
     // The texts drawn in the last frame, one a line, top to bottom, as the player's `screen` prints them.
     public static string Screen()
     {

@@ -11,33 +11,14 @@ public class MenuActionsTests
     {
         var Dir = Path.Combine(Path.GetTempPath(), "GameSysTests", Name);
         CTestGame.Boot(Dir);
-        Key(KeyCode.Return);    // closes the trial notice
+        CTestGame.Press(KeyCode.Return);    // closes the trial notice
         return Dir;
-    }
-
-    static void Key(KeyCode Code, int N = 1)
-    {
-        for (var I = 0; I < N; ++I)
-        {
-            Input.PressKey(Code);
-            CTestGame.Frames(3);
-        }
-    }
-
-    // Moves the focus down (round the menu) to the item Name.
-    static void Focus(string Name)
-    {
-        for (var I = 0; I < 30 && CMenuManagerSys.m_pFocusItem.m_gi.m_Name != Name; ++I)
-        {
-            Key(KeyCode.DownArrow);
-        }
-        Assert.Equal(Name, CMenuManagerSys.m_pFocusItem.m_gi.m_Name);
     }
 
     static void Open(string Name)
     {
-        Focus(Name);
-        Key(KeyCode.Return);
+        CTestGame.Focus(Name);
+        CTestGame.Press(KeyCode.Return);
     }
 
     static string Ini(string Section, string Entry)
@@ -50,8 +31,8 @@ public class MenuActionsTests
     {
         var Dir = Boot("MenuSlider");
         Open("Settings");
-        Focus("MouseSpeed");
-        Key(KeyCode.C, 2);
+        CTestGame.Focus("MouseSpeed");
+        CTestGame.Press(KeyCode.C, 2);
         Assert.Equal("1.5", Ini("Controller", "MouseSensibility"));
         Assert.Contains("360 660 1.5\n", CTestGame.Screen());
         Assert.Contains(" Apply\n", CTestGame.Screen());
@@ -60,13 +41,13 @@ public class MenuActionsTests
         Assert.Contains("360 660 1\n", CTestGame.Screen());
         Assert.DoesNotContain(" Apply\n", CTestGame.Screen());
 
-        Focus("MouseSpeed");
-        Key(KeyCode.C);
+        CTestGame.Focus("MouseSpeed");
+        CTestGame.Press(KeyCode.C);
         Open("Apply");
         Assert.Equal(1.25f, CGameSys.m_MouseSens);
         Assert.Matches(@"MouseSensibility\s*=\s*1.25", File.ReadAllText(Path.Combine(Dir, "MyGame.ini")));
-        Focus("MouseSpeed");
-        Key(KeyCode.C);
+        CTestGame.Focus("MouseSpeed");
+        CTestGame.Press(KeyCode.C);
         Open("Back");           // leaving drops what wasn't applied
         Assert.Same(CMenuManagerSys.GetMenu("Main"), CMenuManagerSys.m_pTopMenu);
         Assert.Equal("1.25", Ini("Controller", "MouseSensibility"));
@@ -81,18 +62,18 @@ public class MenuActionsTests
         Assert.Equal("0", Ini("Display", "Window"));
         Assert.Contains(" Full screen\n", CTestGame.Screen());
         Open("MaxFps");         // 60 steps through the listed numbers
-        Key(KeyCode.Return);
+        CTestGame.Press(KeyCode.Return);
         Assert.Equal("144", Ini("3dEngine", "MaxFps"));
-        Key(KeyCode.Return);    // past the last number: back to the first
+        CTestGame.Press(KeyCode.Return);    // past the last number: back to the first
         Assert.Equal("30", Ini("3dEngine", "MaxFps"));
         Open("Language");       // English, then Français (no lang_Français.Txt: the texts stay English)
-        Key(KeyCode.Return);    // past the last language: back to the first
+        CTestGame.Press(KeyCode.Return);    // past the last language: back to the first
         Assert.Equal("English", Ini("Menu", "Language"));
-        Key(KeyCode.Escape);
+        CTestGame.Press(KeyCode.Escape);
 
         Open("Controls");
-        Focus("DeadZone");
-        Key(KeyCode.C, 12);     // 0.5 up to 1 in steps of 0.05, then held at 0.95
+        CTestGame.Focus("DeadZone");
+        CTestGame.Press(KeyCode.C, 12);     // 0.5 up to 1 in steps of 0.05, then held at 0.95
         Assert.Equal("0.95", Ini("Menu", "JoyDeadZone"));
     }
 
@@ -105,7 +86,7 @@ public class MenuActionsTests
         Open("Name");
         Input.SetInputString("Al");
         CTestGame.Frames(1);
-        Key(KeyCode.Escape);    // cancels: nothing changes
+        CTestGame.Press(KeyCode.Escape);    // cancels: nothing changes
         Assert.Equal("-1", Ini("Intern", "EditResult"));
         Assert.Equal("Default", Ini("Game", "Profile"));
 
@@ -113,23 +94,23 @@ public class MenuActionsTests
         Thread.Sleep(600);      // Return ends the entry only 0.5 s after it opened
         Input.SetInputString("Bob");
         CTestGame.Frames(1);
-        Key(KeyCode.Return);
+        CTestGame.Press(KeyCode.Return);
         Assert.Equal("Bob", Ini("Game", "Profile"));
         Assert.True(File.Exists(Bob));
         Assert.Contains("260 660 Bob\n", CTestGame.Screen());
 
         Open("Switch");
         Assert.Equal("Default", Ini("Game", "Profile"));
-        Key(KeyCode.Return);
+        CTestGame.Press(KeyCode.Return);
         Assert.Equal("Bob", Ini("Game", "Profile"));
 
         Open("Delete");
         Assert.Contains(" Delete this profile?\n", CTestGame.Screen());
-        Key(KeyCode.Return);    // No has the focus
+        CTestGame.Press(KeyCode.Return);    // No has the focus
         Assert.True(File.Exists(Bob));
         Open("Delete");
-        Key(KeyCode.LeftArrow);
-        Key(KeyCode.Return);    // Yes
+        CTestGame.Press(KeyCode.LeftArrow);
+        CTestGame.Press(KeyCode.Return);    // Yes
         Assert.False(File.Exists(Bob));
         Assert.Equal("Default", Ini("Game", "Profile"));
     }
@@ -141,21 +122,21 @@ public class MenuActionsTests
         Open("Controls");
         Open("Down");
         Assert.Contains(" Press a key\n", CTestGame.Screen());
-        Key(KeyCode.S);
+        CTestGame.Press(KeyCode.S);
         Assert.Equal("s", Ini("KeysN1", "Down"));
         Assert.Contains("145 660 s\n", CTestGame.Screen());
-        Key(KeyCode.UpArrow);
-        Key(KeyCode.S);
+        CTestGame.Press(KeyCode.UpArrow);
+        CTestGame.Press(KeyCode.S);
         Assert.Equal("Down", CMenuManagerSys.m_pFocusItem.m_gi.m_Name);
 
-        Key(KeyCode.UpArrow);
-        Key(KeyCode.Return);
-        Key(KeyCode.S);         // a key another entry holds: the two swap
+        CTestGame.Press(KeyCode.UpArrow);
+        CTestGame.Press(KeyCode.Return);
+        CTestGame.Press(KeyCode.S);         // a key another entry holds: the two swap
         Assert.Equal("s", Ini("KeysN1", "Up"));
         Assert.Equal("UpArrow", Ini("KeysN1", "Down"));
         Open("JoyAction");
         Assert.Contains("440 660 Press a button\n", CTestGame.Screen());
-        Key(KeyCode.Joystick1Button2);
+        CTestGame.Press(KeyCode.Joystick1Button2);
         Assert.Equal("Button 3", Ini("JoyN1", "MenuAction"));
         Open("Back");
         Assert.Matches(@"\nUp\s*=\s*s\r?\n", File.ReadAllText(Path.Combine(Dir, "MyGame.ini")));
@@ -167,9 +148,9 @@ public class MenuActionsTests
         Boot("MenuNavigation");
         Open("Controls");
         Assert.Same(CMenuManagerSys.GetMenu("Controls"), CMenuManagerSys.m_pTopMenu);
-        Focus("JoyAction");     // an item of the submenu ControlsJoy, reached from Controls
+        CTestGame.Focus("JoyAction");     // an item of the submenu ControlsJoy, reached from Controls
         Assert.Same(CMenuManagerSys.GetMenu("ControlsJoy"), CMenuManagerSys.m_pFocusItem.m_Owner);
-        Key(KeyCode.Escape);
+        CTestGame.Press(KeyCode.Escape);
         Assert.Same(CMenuManagerSys.GetMenu("Main"), CMenuManagerSys.m_pTopMenu);
         Assert.Null(CMenuManagerSys.m_pTopMenu.m_Next);
     }
@@ -178,8 +159,8 @@ public class MenuActionsTests
     public void QuitEndsTheGame()
     {
         Boot("MenuQuit");
-        Focus("Quit");
-        Key(KeyCode.Return);
+        CTestGame.Focus("Quit");
+        CTestGame.Press(KeyCode.Return);
         Assert.True(PlayerLoop.QuitRequested);
     }
 
@@ -188,14 +169,14 @@ public class MenuActionsTests
     {
         Boot("MenuCrash");
         CMenuManagerSys.GetMenu("Main").GetItem("Settings", false, false).m_pAction[0].Action = CMenuItem.EAction.e_Crash;
-        Key(KeyCode.Return);
+        CTestGame.Press(KeyCode.Return);
         Assert.Equal("1", Ini("Intern", "LoopGuiProcess"));
         Assert.Equal(CLoop.EReport.e_Crash, CLoop.m_NeedToSendReport);
         Assert.Contains(" Settings\n", CTestGame.Screen());
         Assert.DoesNotContain(" The game crashed", CTestGame.Screen());    // not while the report waits
 
         CLoop.NeedToSendReport(CLoop.EReport.e_Off);
-        Key(KeyCode.Return);
+        CTestGame.Press(KeyCode.Return);
         Assert.Equal("2", Ini("Intern", "LoopGuiProcess"));
         Assert.Equal(CLoop.EReport.e_Off, CLoop.m_NeedToSendReport);     // only the first crash asks for one
         Assert.Contains(" The game crashed; a report was written to the log.\n", CTestGame.Screen());

@@ -10,29 +10,10 @@ public class ModsImagesLanguageTests
         return Path.Combine(Path.GetTempPath(), "GameSysTests", "ModsImagesLanguage" + Name);
     }
 
-    static void Press(KeyCode Key, int Times = 1)
-    {
-        for (var I = 0; I < Times; ++I)
-        {
-            Input.PressKey(Key);
-            CTestGame.Frames(5);
-        }
-    }
-
-    // Moves the focus down (round the menu) to the item Name.
-    static void Focus(string Name)
-    {
-        for (var I = 0; I < 30 && CMenuManagerSys.m_pFocusItem.m_gi.m_Name != Name; ++I)
-        {
-            Press(KeyCode.DownArrow);
-        }
-        Assert.Equal(Name, CMenuManagerSys.m_pFocusItem.m_gi.m_Name);
-    }
-
     static void OpenSettings()
     {
-        Press(KeyCode.Return);                  // closes the trial notice
-        Press(KeyCode.Return);                  // Settings
+        CTestGame.Press(KeyCode.Return);                  // closes the trial notice
+        CTestGame.Press(KeyCode.Return);                  // Settings
     }
 
     [Fact]
@@ -45,11 +26,11 @@ public class ModsImagesLanguageTests
             "Mods/A/Ini/Images_Mod.ini", "[Menu/SettingsBg]\r\nRgbGen = Fixed 0xFFFF0000\r\nAlphaGen = Fixed 0.5\r\n",
             "Mods/B/Ini/Images_Mod.ini", "[Menu/SettingsBg]\r\nRgbGen = Fixed 0xFF00FF00\r\n");
         Assert.True(CGameSys.m_Modded);         // with the trial: no network
-        Press(KeyCode.Return);
+        CTestGame.Press(KeyCode.Return);
         var Screen = CTestGame.Screen();
         Assert.Contains(" Options B", Screen);  // the last listed mod wins
         Assert.Contains(" Leave", Screen);
-        Press(KeyCode.Return);
+        CTestGame.Press(KeyCode.Return);
         Assert.Equal(new Color(0f, 1f, 0f, 0.5f), GUI.DrawnImages[0].Color);     // the background's colour: B's over A's
     }
 
@@ -113,8 +94,8 @@ public class ModsImagesLanguageTests
         Assert.Contains(" Menu principal", CTestGame.Screen());
         OpenSettings();
         Assert.Contains(" Réglages", CTestGame.Screen());
-        Focus("Language");
-        Press(KeyCode.Return);                  // the next language offered, English
+        CTestGame.Focus("Language");
+        CTestGame.Press(KeyCode.Return);                  // the next language offered, English
         var Screen = CTestGame.Screen();
         Assert.Contains(" Settings", Screen);
         Assert.Contains("320 660 English", Screen);
@@ -142,18 +123,18 @@ public class ModsImagesLanguageTests
     {
         CTestGame.Boot(UserDir("Display"));
         OpenSettings();
-        Focus("Window");
-        Press(KeyCode.Return);                  // Display: Window -> Full screen
+        CTestGame.Focus("Window");
+        CTestGame.Press(KeyCode.Return);                  // Display: Window -> Full screen
         Assert.True(UnityEngine.Screen.fullScreen);
-        Focus("Resolution");
-        Press(KeyCode.Return);                  // Resolution: the next size of Screen.resolutions
+        CTestGame.Focus("Resolution");
+        CTestGame.Press(KeyCode.Return);                  // Resolution: the next size of Screen.resolutions
         Assert.NotEqual(1280, UnityEngine.Screen.width);
         Assert.Contains(UnityEngine.Screen.width + "x" + UnityEngine.Screen.height, CTestGame.Screen());
-        Focus("Quality");
-        Press(KeyCode.Return);                  // Quality: Fantastic -> Fastest
+        CTestGame.Focus("Quality");
+        CTestGame.Press(KeyCode.Return);                  // Quality: Fantastic -> Fastest
         Assert.Equal(0, QualitySettings.GetQualityLevel());
-        Focus("VSync");
-        Press(KeyCode.Return);                  // Vertical sync: On -> Off
+        CTestGame.Focus("VSync");
+        CTestGame.Press(KeyCode.Return);                  // Vertical sync: On -> Off
         Assert.Equal(0, QualitySettings.vSyncCount);
         Assert.Contains(" Fastest", CTestGame.Screen());
     }
@@ -170,10 +151,10 @@ public class ModsImagesLanguageTests
         Assert.Equal("SettingsScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.NotNull(GameObject.Find("Gear").GetComponent<CMenuObject3d>());
         Assert.True(CGameSys.m_pCurrent.m_CameraMenu3D.pixelRect.width > 0);
-        Focus("Back");
+        CTestGame.Focus("Back");
         var Pulse = Enumerable.Range(0, 20).Select(I => { CTestGame.Frames(1); return Linked.material.color.r; }).ToArray();
         Assert.True(Pulse.Min() < 0.9f && Pulse.Max() > Pulse.Min());
-        Press(KeyCode.Escape);
+        CTestGame.Press(KeyCode.Escape);
         Assert.Null(GameObject.Find("Gear"));   // hidden with its menu
         Assert.Equal(1f, Linked.material.color.r);
     }
@@ -200,7 +181,7 @@ public class ModsImagesLanguageTests
     public void ScreenshotKeyWritesAJpgFileAndACrashKeepsOne()
     {
         CTestGame.Boot(UserDir("Screenshot"));
-        Press(KeyCode.F12);
+        CTestGame.Press(KeyCode.F12);
         var Bytes = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "Screenshot001.jpg"));
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, Bytes.Take(2));
         CLoop.NeedToSendReport();               // a crash: the screenshot is kept for the report

@@ -66,12 +66,6 @@ public class SoundTests
         }
     }
 
-    static void Press(KeyCode Key)
-    {
-        Input.PressKey(Key);
-        RunFrames(5);
-    }
-
     // The game booted in a fresh user folder, then sound files put in it: the music is tried again
     // each frame until it plays, an effect on its first play.
     static void Boot(string Name)
@@ -98,8 +92,8 @@ public class SoundTests
         Assert.Equal("Theme", Name(Track.clip));
         Assert.True(Track.isPlaying);
         Assert.Equal(0.8f, Track.volume);               // [Sound] MusicVolume
-        Press(KeyCode.Return);                          // closes the trial notice
-        Press(KeyCode.DownArrow);
+        CTestGame.Press(KeyCode.Return);                          // closes the trial notice
+        CTestGame.Press(KeyCode.DownArrow);
         var Move = AudioSource.Played.Last();
         Assert.Equal("MenuMove", Name(Move.Clip));
         Assert.Equal(1f, Move.Volume);
@@ -111,12 +105,12 @@ public class SoundTests
 
         for (var I = 0; I < 3; ++I)
         {
-            Press(KeyCode.DownArrow);
+            CTestGame.Press(KeyCode.DownArrow);
         }
-        Press(KeyCode.Return);                          // Sound
+        CTestGame.Press(KeyCode.Return);                          // Sound
         Assert.Contains(" Music volume", CTestGame.Screen());
         Assert.Contains(" 80%", CTestGame.Screen());
-        Press(KeyCode.X);                               // MenuLower
+        CTestGame.Press(KeyCode.X);                               // MenuLower
         Assert.Equal(0.7f, Track.volume, 4);
         Assert.True(Track.isPlaying);
         Assert.Contains(" 70%", CTestGame.Screen());
@@ -126,13 +120,13 @@ public class SoundTests
     public void LeavingTheInGameMenuCrossFadesToTheGameMusic()
     {
         Boot("InGame");
-        Press(KeyCode.Return);                          // closes the trial notice
+        CTestGame.Press(KeyCode.Return);                          // closes the trial notice
         CMenuManagerSys.ExitMenu();                     // a game starts (the startgame action)
         CGameSys.OpenInGameMenu();                      // and opens its menu
         RunFrames(200);
         var Menu = CSoundEngine.GetTrack().m_AudioSource;
         Assert.Equal("Pause", Name(Menu.clip));
-        Press(KeyCode.Return);                          // Resume
+        CTestGame.Press(KeyCode.Return);                          // Resume
         var Game = CSoundEngine.GetTrack().m_AudioSource;
         Assert.Equal("Match", Name(Game.clip));
         Assert.Same(Menu, CSoundEngine.GetFadingOut().m_AudioSource);
