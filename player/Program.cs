@@ -1,4 +1,4 @@
-// The start: does the Unity player's part for the boot scene (shared PLAN.md, "The start").
+// The start: does the Unity player's part for the boot scene, then runs frames and the commands of standard input.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
