@@ -30,6 +30,16 @@ public static class CTestGame
         Frames(4);
     }
 
+    // A fresh, empty user folder for a test that runs without the boot scene.
+    public static string NewUserFolder()
+    {
+        PlayerLoop.Reset();
+        string Dir = Path.Combine(Path.GetTempPath(), "GameSysTests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Dir);
+        Application.persistentDataPath = Dir;
+        return Dir;
+    }
+
     public static void Frames(int N)
     {
         for (var I = 0; I < N; ++I)

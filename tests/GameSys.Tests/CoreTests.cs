@@ -39,15 +39,6 @@ public class CoreTests
         Assert.Equal(1, List.GetIndex(List.GetLast()));
     }
 
-    static string NewUserFolder()
-    {
-        PlayerLoop.Reset();
-        string Dir = Path.Combine(Path.GetTempPath(), "GameSysCore" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Dir);
-        Application.persistentDataPath = Dir;
-        return Dir;
-    }
-
     [Fact]
     public void RandomRepeatsItsSequenceAfterSetSeed()
     {
@@ -91,7 +82,7 @@ public class CoreTests
     [Fact]
     public void InputKeyNamesCombinationsAndAxes()
     {
-        string Dir = NewUserFolder();
+        string Dir = CTestGame.NewUserFolder();
         File.WriteAllText(Path.Combine(Dir, "Keys.ini"), "[Keys0]\r\nModifier1 = LeftControl\r\nHideGui = x 1\r\n");
         var Ini = new CTooIni("Keys.ini");
         CInput.Init(Ini);
@@ -158,7 +149,7 @@ public class CoreTests
     [Fact]
     public void IniIsReadChangedAndSavedKeepingItsText()
     {
-        string Dir = NewUserFolder();
+        string Dir = CTestGame.NewUserFolder();
         string Name = Path.Combine(Dir, "T.ini");
         File.WriteAllText(Name, "junk\r\n[Game]\r\nProfile = Default // c\r\n  Indented=1\r\nKey2\t=\tval x   \r\n\r\n[Other]\r\nA=1\r\n");
         var Ini = new CTooIni("T.ini");
@@ -182,7 +173,7 @@ public class CoreTests
     [Fact]
     public void IniOverloadsReadAndWrite()
     {
-        string Dir = NewUserFolder();
+        string Dir = CTestGame.NewUserFolder();
         File.WriteAllText(Path.Combine(Dir, "G.ini"), "[Net]\r\nSvName=Host\r\n");
         CToo.m_Ini = new CTooIni("G.ini");
         Assert.Equal("Host", CToo.m_Ini.GetString("Net", "SvName"));
@@ -201,7 +192,7 @@ public class CoreTests
     [Fact]
     public void InterpreterEvaluatesOperatorsVariablesIniAndFunctions()
     {
-        string Dir = NewUserFolder();
+        string Dir = CTestGame.NewUserFolder();
         File.WriteAllText(Path.Combine(Dir, "E.ini"), "[Game]\r\nNum=2.5\r\n");
         CToo.m_Ini = new CTooIni("E.ini");
         var Var = new Dictionary<string, double> { { "a", 2 }, { "b", 3 } };
@@ -227,7 +218,7 @@ public class CoreTests
     [Fact]
     public void FileIsFoundInTheUserFolderElseInResources()
     {
-        string Dir = NewUserFolder();
+        string Dir = CTestGame.NewUserFolder();
         string Shipped = CTooFile.ReadAllFile("Ini/Images.ini");
         Assert.StartsWith("// Images", Shipped);
         Directory.CreateDirectory(Path.Combine(Dir, "Ini"));

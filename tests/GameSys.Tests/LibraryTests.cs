@@ -23,15 +23,6 @@ public struct SCopyPair { public int m_A; }
 
 public class LibraryTests
 {
-    static string NewUserFolder()
-    {
-        PlayerLoop.Reset();
-        string Dir = Path.Combine(Path.GetTempPath(), "GameSysLib" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Dir);
-        Application.persistentDataPath = Dir;
-        return Dir;
-    }
-
     static string CaptureLog(Action Run)
     {
         TextWriter Old = Console.Error;
@@ -132,7 +123,7 @@ public class LibraryTests
     [Fact]
     public void SinTablesLoadFromTheShippedData()
     {
-        NewUserFolder();
+        CTestGame.NewUserFolder();
         CTF.LoadSin();
         Assert.Equal(CTF.m_1, CTF.Sin(1024));
         Assert.Equal(CTF.m_1, CTF.Cos(0));
@@ -154,7 +145,7 @@ public class LibraryTests
     [Fact]
     public void FixedPointMatricesMatchTheFloatOnesAndRotateAroundAnAxis()
     {
-        NewUserFolder();
+        CTestGame.NewUserFolder();
         CTF.LoadSin();
         CMatTF M = new CMatTF(300, 700, 1500, true).Multiply(new CMatTF(100, 2000, 50, false));
         CMat3D F = new CMat3D(300, 700, 1500, true).Multiply(new CMat3D(100, 2000, 50, false));
@@ -231,7 +222,7 @@ public class LibraryTests
     [Fact]
     public void BinaryFileValuesChunksAndRandomStateComeBack()
     {
-        string Dir = NewUserFolder();
+        string Dir = CTestGame.NewUserFolder();
         string Name = Path.Combine(Dir, "State.bin");
         var Random = new CRandom();
         Random.SetSeed(5, 6, 7);
@@ -279,7 +270,7 @@ public class LibraryTests
     [Fact]
     public void SoundEngineStateIsSavedAndLoaded()
     {
-        string Dir = NewUserFolder();
+        string Dir = CTestGame.NewUserFolder();
         Directory.CreateDirectory(Path.Combine(Dir, "Sounds"));
         SoundTests.WriteOgg(Path.Combine(Dir, "Sounds", "Hit.ogg"), 10);
         CToo.m_Ini = new CTooIni();
@@ -323,7 +314,7 @@ public class LibraryTests
     [Fact]
     public void TextureCacheKeepsTheLastUsedAndFreesTheOldest()
     {
-        string Dir = NewUserFolder();
+        string Dir = CTestGame.NewUserFolder();
         foreach (string Name in new[] { "A", "B", "C" })
             WritePng(Dir, Name, 4);
         var Cache = new CTextureCache(2);
@@ -342,7 +333,7 @@ public class LibraryTests
     [Fact]
     public void ImageCacheReleasesTheOldestImage()
     {
-        string Dir = NewUserFolder();
+        string Dir = CTestGame.NewUserFolder();
         Directory.CreateDirectory(Path.Combine(Dir, CImage.m_BasePath));
         foreach (string Name in new[] { "A", "B", "C" })
             WritePng(Path.Combine(Dir, CImage.m_BasePath), Name, 8);
