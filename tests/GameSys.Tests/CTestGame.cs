@@ -24,10 +24,16 @@ public static class CTestGame
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(UserDir, Files[I])));
             File.WriteAllText(Path.Combine(UserDir, Files[I]), Files[I + 1]);
         }
+        StartScene(4);
+    }
+
+    // The boot scene built and run for NbFrames frames, as the player starts (the focus once started).
+    internal static void StartScene(int NbFrames)
+    {
         Program.BuildBootScene();
         PlayerLoop.RunFrame();
         PlayerLoop.SetFocus(true);
-        Frames(4);
+        Frames(NbFrames);
     }
 
     // A fresh, empty user folder for a test that runs without the boot scene.
@@ -96,7 +102,7 @@ public static class CTestGame
         }
     }
 
-    static void ResetStatics()
+    internal static void ResetStatics()
     {
         foreach (var Pair in m_Initial)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -30,13 +29,10 @@ public class LicenceTests
         var User = Application.persistentDataPath;
         PlayerLoop.Quit();
         PlayerLoop.Reset();
-        typeof(CTestGame).GetMethod("ResetStatics", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        CTestGame.ResetStatics();
         Application.persistentDataPath = User;
         Set?.Invoke();
-        Program.BuildBootScene();
-        PlayerLoop.RunFrame();
-        PlayerLoop.SetFocus(true);      // as the player does once started
-        CTestGame.Frames(9);
+        CTestGame.StartScene(9);
     }
 
     // The item's action, as a click on it does, then frames until the ini entry leaves Waiting.
