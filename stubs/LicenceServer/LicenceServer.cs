@@ -52,15 +52,22 @@ public sealed class LicenceServer
             }
             string Reply = Answer(Context.Request);
             Console.WriteLine("{0} -> {1}", Context.Request.Url.PathAndQuery, Reply == null ? "404" : Reply.Replace('\n', '|'));
-            if (Reply == null)
+            try
             {
-                Context.Response.StatusCode = 404;
-                Reply = string.Empty;
+                if (Reply == null)
+                {
+                    Context.Response.StatusCode = 404;
+                    Reply = string.Empty;
+                }
+                byte[] Data = Encoding.UTF8.GetBytes(Reply);
+                Context.Response.ContentType = "text/plain";
+                Context.Response.OutputStream.Write(Data, 0, Data.Length);
+                Context.Response.Close();
             }
-            byte[] Data = Encoding.UTF8.GetBytes(Reply);
-            Context.Response.ContentType = "text/plain";
-            Context.Response.OutputStream.Write(Data, 0, Data.Length);
-            Context.Response.Close();
+            catch (ObjectDisposedException)
+            {
+                return;     // stopped while answering: the reply is dropped
+            }
         }
     }
 
