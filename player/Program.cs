@@ -169,7 +169,7 @@ public static class Program
         Quad.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
         Quad.SetTriangles(new[] { 0, 3, 1, 3, 0, 2 }, 0, true);
         Background.AddComponent<MeshFilter>().mesh = Quad;
-        Background.AddComponent<MeshRenderer>();
+        Background.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Standard")) { name = "Background" } };    // art: a blank placeholder
 
         var CameraBackground = new GameObject("CameraBackground").AddComponent<Camera>();
         CameraBackground.gameObject.AddComponent<CUnityEventRedirect>();

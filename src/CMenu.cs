@@ -610,9 +610,9 @@ public class CMenu : CChainElement {
 				case "#else":
 					return CToo.GoToNextLine(Buf, endIf + 1);
 				case "#elif":
-					return PreProcessIf(Buf, ref Offset, NextLine, false);
+					return PreProcessIf(Buf, ref Offset, CToo.GoToNextLine(Buf, endIf + 1), false);
 				case "#elifnot":
-					return PreProcessIf(Buf, ref Offset, NextLine, true);
+					return PreProcessIf(Buf, ref Offset, CToo.GoToNextLine(Buf, endIf + 1), true);
 				default:
 					Debug.LogWarningFormat("Warning: Unknown preprocessor command{0}", CMenuItem.GetCurrentParsedItemInfo());
 					return -1;
@@ -636,9 +636,9 @@ public class CMenu : CChainElement {
 		else if (command == "#ifnot") {
 			NextLine = PreProcessIf(Buf, ref Offset, NextLine, true);
 		}
-		else if (command == "#else") {
-			// Reaching #else means the #if branch was taken, so everything up to #endif is
-			// skipped. If #endif is missing, NextLine becomes -1 and parsing stops.
+		else if (command == "#else" || command == "#elif" || command == "#elifnot") {
+			// Reaching #else or #elif means an earlier branch was taken, so everything up to #endif
+			// is skipped. If #endif is missing, NextLine becomes -1 and parsing stops.
 			NextLine = Buf.IndexOf("\n#endif", Offset);
 			if (NextLine >= 0)
 				NextLine++;

@@ -574,9 +574,9 @@ public partial class CMenuManagerSys
 			break;
 		case CMenuItem.EAction.e_SetCdKey:
 		{
-			// The typed code (param 0) goes in the key file with the stored name and email; the key check decides.
+			// The typed code (param 0) goes in the key file with the name and email the key check read; the key check decides.
 			CTooTextFile pKey = CTooFile.CreateText("Key.txt", true);
-			pKey.WriteString(CToo.m_Ini.GetString("Intern", "UserName", string.Empty) + "\r\n" + CToo.m_Ini.GetString("Intern", "UserEmail", string.Empty) + "\r\n" + c.GetString(0) + "\r\n");
+			pKey.WriteString(CGameSys.m_UserName + "\r\n" + CGameSys.m_UserEmail + "\r\n" + c.GetString(0) + "\r\n");
 			pKey.Close();
 			c.SetValue((int)CheckTrial(true));
 			break;

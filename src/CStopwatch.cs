@@ -22,10 +22,10 @@ public class CStopwatch
 	// ===========================================================================
 	public bool StartIfNeeded ()
 	{
-		bool Ret = CToo.m_StopWatch.IsRunning ();
+		bool Ret = IsRunning ();
 		if (!Ret)
 		{
-			CToo.m_StopWatch.Start (true);
+			Start (true);
 			return true;
 		}
 		return false;

@@ -14,14 +14,19 @@ namespace UnityEngine
         public int refreshRate { get; set; }
     }
 
-    // A window of 1280x720 unless SetResolution changes it; the display offers a plain list of modes.
+    // A window of 1280x720 unless SetResolution changes it; the display offers a plain list of modes. As Unity's player,
+    // it keeps the size and the screen mode it was last set to in PlayerPrefs, so the next start finds them again.
     public static class Screen
     {
         static int m_RefreshRate = 60;
 
-        public static int width { get; private set; } = 1280;
-        public static int height { get; private set; } = 720;
-        public static bool fullScreen { get; set; }
+        public static int width { get { return int.Parse(PlayerPrefs.GetString("Screenmanager Resolution Width", "1280")); } }
+        public static int height { get { return int.Parse(PlayerPrefs.GetString("Screenmanager Resolution Height", "720")); } }
+        public static bool fullScreen
+        {
+            get { return PlayerPrefs.GetString("Screenmanager Fullscreen mode", "3") != "3"; }
+            set { PlayerPrefs.SetString("Screenmanager Fullscreen mode", value ? "1" : "3"); }
+        }
 
         public static Resolution[] resolutions
         {
@@ -44,8 +49,8 @@ namespace UnityEngine
 
         public static void SetResolution(int Width, int Height, bool FullScreen, int PreferredRefreshRate = 0)
         {
-            width = Width;
-            height = Height;
+            PlayerPrefs.SetString("Screenmanager Resolution Width", Width.ToString());
+            PlayerPrefs.SetString("Screenmanager Resolution Height", Height.ToString());
             fullScreen = FullScreen;
             if (PreferredRefreshRate > 0)
                 m_RefreshRate = PreferredRefreshRate;
@@ -81,19 +86,20 @@ namespace UnityEngine
     {
         static readonly float[] m_ShadowDistance = { 15f, 20f, 20f, 40f, 70f, 150f };
         static readonly int[] m_VSync = { 0, 0, 0, 1, 1, 1 };
-        static int m_Level = 5;
 
         public static float shadowDistance { get; set; } = 150f;
         public static int vSyncCount { get; set; } = 1;
         public static int maxQueuedFrames { get; set; } = 2;
 
-        public static int GetQualityLevel() { return m_Level; }
+        // The level last set, kept in PlayerPrefs as Unity's player keeps it between runs.
+        public static int GetQualityLevel() { return int.Parse(PlayerPrefs.GetString("UnityGraphicsQuality", "5")); }
 
         public static void SetQualityLevel(int Index, bool ApplyExpensiveChanges = true)
         {
-            m_Level = Mathf.Clamp(Index, 0, m_ShadowDistance.Length - 1);
-            shadowDistance = m_ShadowDistance[m_Level];
-            vSyncCount = m_VSync[m_Level];
+            int Level = Mathf.Clamp(Index, 0, m_ShadowDistance.Length - 1);
+            PlayerPrefs.SetString("UnityGraphicsQuality", Level.ToString());
+            shadowDistance = m_ShadowDistance[Level];
+            vSyncCount = m_VSync[Level];
         }
     }
 

@@ -270,5 +270,10 @@ public class CoreTests
         Application.targetFrameRate = -1;
         Assert.Equal(20, Frames);
         Assert.Equal(40f, Fps.Get(), 2);
+
+        var Watch = new CStopwatch();       // the game's timer: StartIfNeeded starts its own watch once
+        Assert.True(Watch.StartIfNeeded());
+        Assert.True(Watch.IsRunning());
+        Assert.False(Watch.StartIfNeeded());
     }
 }

@@ -62,19 +62,25 @@ public class LicenceTests
     [InlineData("Name\r\nname@mail.example\r\nABCDEFGHIJKLMNOPQRSTUVWXYZ0123", CMenuManagerSys.ERegisterResult.e_FailedKey)]
     public void EveryKeyFileHereLeavesTheTrial(string Key, CMenuManagerSys.ERegisterResult Expected)
     {
+        string User;
         if (Key != null)
         {
             Assert.False(CGameSys.ConsistencyTest(Key.Split('\n')[2], 19, 49, 4));
-            Start(("Key.txt", Key));
+            User = Start(("Key.txt", Key));
         }
         else
         {
-            Start();
+            User = Start();
         }
         Assert.True(CGameSys.m_Trial);
         Assert.Equal(Key != null, CGameSys.m_InvalidKey);
         Assert.Equal(Key != null, CToo.m_Ini.GetBool("Intern", "InvalidKey", false));
         Assert.Equal(Expected, CMenuManagerSys.CheckTrial());   // the menus' checktrial action
+        Assert.True(CGameSys.m_Trial);
+
+        CToo.m_Ini.SetValue("Intern", "CdKey", "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123");     // Register's Key field, then Check the key
+        Assert.Equal((int) CMenuManagerSys.ERegisterResult.e_FailedKey, Ask("CheckKey", "KeyResult", -1));
+        Assert.StartsWith(Key != null ? "Name\r\nname@mail.example\r\n" : "\r\n\r\n", File.ReadAllText(Path.Combine(User, "Key.txt")));
         Assert.True(CGameSys.m_Trial);
     }
 

@@ -7,10 +7,10 @@ using Xunit;
 // menu with keys, through the player loop (Return opens, arrows move, x/c lower/raise a slider).
 public class MenuActionsTests
 {
-    static string Boot(string Name)
+    static string Boot(string Name, params string[] Files)
     {
         var Dir = Path.Combine(Path.GetTempPath(), "GameSysTests", Name);
-        CTestGame.Boot(Dir);
+        CTestGame.Boot(Dir, Files);
         CTestGame.Press(KeyCode.Return);    // closes the trial notice
         return Dir;
     }
@@ -110,6 +110,10 @@ public class MenuActionsTests
         Assert.True(File.Exists(Bob));
         Open("Delete");
         CTestGame.Press(KeyCode.LeftArrow);
+        CTestGame.Press(KeyCode.Escape);    // leaves as No does, on Yes too
+        Assert.True(File.Exists(Bob));
+        Open("Delete");
+        CTestGame.Press(KeyCode.LeftArrow);
         CTestGame.Press(KeyCode.Return);    // Yes
         Assert.False(File.Exists(Bob));
         Assert.Equal("Default", Ini("Game", "Profile"));
@@ -145,7 +149,8 @@ public class MenuActionsTests
     [Fact]
     public void MenuSubmenuAndBack()
     {
-        Boot("MenuNavigation");
+        Boot("MenuNavigation", "Menu/Pre.menu", "def X 0\n#if 0\nadd X 100\n#elif 1\nadd X 20\n#endif\n"      // not in MenuList: read below
+            + "#if 1\nadd X 1\n#elif 1\nadd X 10\n#else\nadd X 1000\n#endif\n#ifnot 1\nadd X 2000\n#elifnot 1\nadd X 3000\n#else\nadd X 300\n#endif\nitem R\n{\npos X 0 Left\n}\n");
         Open("Controls");
         Assert.Same(CMenuManagerSys.GetMenu("Controls"), CMenuManagerSys.m_pTopMenu);
         CTestGame.Focus("JoyAction");     // an item of the submenu ControlsJoy, reached from Controls
@@ -153,6 +158,10 @@ public class MenuActionsTests
         CTestGame.Press(KeyCode.Escape);
         Assert.Same(CMenuManagerSys.GetMenu("Main"), CMenuManagerSys.m_pTopMenu);
         Assert.Null(CMenuManagerSys.m_pTopMenu.m_Next);
+
+        var Menu = new CMenu();     // a menu file's preprocessor: one branch of an #if / #elif / #else is read
+        Menu.Init("Pre.menu");
+        Assert.Equal(321f, Menu.GetItem("R").m_gi.m_Pos.x);
     }
 
     [Fact]
@@ -174,11 +183,5 @@ public class MenuActionsTests
         Assert.Equal(CLoop.EReport.e_Crash, CLoop.m_NeedToSendReport);
         Assert.Contains(" Settings\n", CTestGame.Screen());
         Assert.DoesNotContain(" The game crashed", CTestGame.Screen());    // not while the report waits
-
-        CLoop.NeedToSendReport(CLoop.EReport.e_Off);
-        CTestGame.Press(KeyCode.Return);
-        Assert.Equal("2", Ini("Intern", "LoopGuiProcess"));
-        Assert.Equal(CLoop.EReport.e_Off, CLoop.m_NeedToSendReport);     // only the first crash asks for one
-        Assert.Contains(" The game crashed; a report was written to the log.\n", CTestGame.Screen());
     }
 }

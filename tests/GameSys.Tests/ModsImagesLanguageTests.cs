@@ -127,9 +127,9 @@ public class ModsImagesLanguageTests
         CTestGame.Press(KeyCode.Return);                  // Display: Window -> Full screen
         Assert.True(UnityEngine.Screen.fullScreen);
         CTestGame.Focus("Resolution");
-        CTestGame.Press(KeyCode.Return);                  // Resolution: the next size of Screen.resolutions
-        Assert.NotEqual(1280, UnityEngine.Screen.width);
-        Assert.Contains(UnityEngine.Screen.width + "x" + UnityEngine.Screen.height, CTestGame.Screen());
+        CTestGame.Press(KeyCode.Return);                  // Resolution: from 1280x720, the next size of Screen.resolutions
+        Assert.Equal(1920, UnityEngine.Screen.width);
+        Assert.Contains(" 1920x1080", CTestGame.Screen());
         CTestGame.Focus("Quality");
         CTestGame.Press(KeyCode.Return);                  // Quality: Fantastic -> Fastest
         Assert.Equal(0, QualitySettings.GetQualityLevel());
@@ -137,6 +137,10 @@ public class ModsImagesLanguageTests
         CTestGame.Press(KeyCode.Return);                  // Vertical sync: On -> Off
         Assert.Equal(0, QualitySettings.vSyncCount);
         Assert.Contains(" Fastest", CTestGame.Screen());
+
+        LicenceTests.Restart();                           // the next start finds the screen and the quality again
+        Assert.Equal((1920, 1080, true, 0), (UnityEngine.Screen.width, UnityEngine.Screen.height, UnityEngine.Screen.fullScreen, QualitySettings.GetQualityLevel()));
+        Assert.Equal("1920 0 0", CToo.m_Ini.GetString("Display", "Width", "") + " " + CToo.m_Ini.GetString("Display", "Window", "") + " " + CToo.m_Ini.GetString("3dEngine", "Quality", ""));
     }
 
     // Settings loads its scene, shows its Title's 3D object while open, and Back, focused, pulses the scene object it names.
@@ -145,7 +149,6 @@ public class ModsImagesLanguageTests
     {
         CTestGame.Boot(UserDir("Menu3d"));
         var Linked = GameObject.Find("Background3D").GetComponent<MeshRenderer>();
-        Linked.material = new Material(Shader.Find("Standard"));
         OpenSettings();
         CTestGame.Frames(2);
         Assert.Equal("SettingsScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);

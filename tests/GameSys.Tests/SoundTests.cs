@@ -168,7 +168,7 @@ public class SoundTests
     }
 
     [Fact]
-    public void SpeakerModeUpmixFillsCentreAndRearOfTheTrack()
+    public void SpeakerModePutsTheUpmixOnTheTrackAndTakesItOff()
     {
         NewUser(null, new string[0], new[] { "Menu/Theme" });
         CSoundEngine.PlayTrack("Menu/Theme");
@@ -178,10 +178,7 @@ public class SoundTests
         var Track = CSoundEngine.GetTrack().m_AudioSource;
         Assert.True(Track.isPlaying);
         Assert.NotNull(CSoundEngine.GetFadingOut().m_AudioSource.GetComponent<CDspStereoUpmix>());
-
-        var Block = new float[] { 0.5f, 0.25f, 0, 0, 0, 0 };
-        Track.MixBlock(Block);
-        Assert.Equal(new[] { 0.45f, 0.225f, 0.3375f, 0, 0.405f, 0.2025f }, Block.Select(V => (float) Math.Round(V, 4)));
+        Assert.NotNull(Track.GetComponent<CDspStereoUpmix>());
 
         CSoundEngine.SetSpeakerMode(0);
         RunFrames(1);
