@@ -179,6 +179,8 @@ public class NetworkTests
             Host.Click("Chat");
             Host.Send("text hi from the host", "wait 3", "Return", "wait 10", "Escape", "wait 5");
             Assert.True(RunUntil(() => CToo.m_Ini.GetString("NW_Intern", "Chat01").EndsWith("> hi from the host")));
+            Assert.Contains(GUI.DrawnTexts, T => T.Text.EndsWith("> hello host"));     // the earlier line stays, here
+            Assert.True(Host.Shows("> hello host"));                                    // and on the host
 
             Do("NetLobby", "Leave");
             Assert.True(Host.Shows("Waiting for a player"));     // the host saw the player leave
