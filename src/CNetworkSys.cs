@@ -2012,6 +2012,7 @@ public class CNetworkSys : CNetworkBase
         m_Status = EStatus.e_Connecting;
         yield return null;
         ResetStat();
+        StartSocket();
 
         object PeerObj = ConnectTo(pHostAddress);
 

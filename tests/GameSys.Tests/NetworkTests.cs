@@ -187,6 +187,10 @@ public class NetworkTests
             string Log = File.ReadAllText(Directory.GetFiles(UserDir("NetChat"), "*.txt", SearchOption.AllDirectories).Single(F => F.Contains("ChatLog")));
             Assert.Matches(@"\] >>>> hello host\r\n", Log);
             Assert.Matches(@"\] << hi from the host\r\n", Log);
+
+            Do("NetFind", "Host0");                         // the game's line joins again
+            Assert.True(RunUntil(() => Status() == (int) CNetworkSys.EStatus.e_Connected));
+            Assert.True(Host.Shows("Connected"));
         }
         PlayerLoop.Quit();
     }
@@ -200,13 +204,14 @@ public class NetworkTests
             Do("NetLobby", "Leave");
             Assert.True(Host.Shows("Waiting for a player"));
 
-            Do("NetFind", "Search");                        // the host no longer answers this player
+            Do("NetFind", "Host0");                         // the host no longer takes this player's connection
+            Assert.True(RunUntil(() => Status() != (int) CNetworkSys.EStatus.e_Connecting, 600));
+            Assert.Equal(-1, CToo.m_Ini.GetInt("NW_Intern", "JoinResult"));
+            Assert.True(Host.Shows("Waiting for a player"));
+
+            Do("NetFind", "Search");                        // nor answers its search
             Run(60);
             Assert.Equal(0, CToo.m_Ini.GetInt("NW_Intern", "NbHost"));
-            CNetworkSys.StartSocket();                      // nor takes its connection
-            object Peer = CNetworkSys.ConnectTo("127.0.0.1:" + es_HostPort);
-            Assert.True(RunUntil(() => CNetworkSys.CheckConnection(Peer) != CNetworkRoot.EConnection.e_Connecting, 600));
-            Assert.Equal(CNetworkRoot.EConnection.e_Disconnected, CNetworkSys.CheckConnection(Peer));
         }
         PlayerLoop.Quit();
     }
