@@ -68,6 +68,10 @@ public sealed class LicenceServer
             {
                 return;     // stopped while answering: the reply is dropped
             }
+            catch (HttpListenerException)
+            {
+                // the client hung up before the reply: it is dropped
+            }
         }
     }
 
