@@ -459,7 +459,8 @@ public static class CAchievements
 					if(m_ResetAchievements != null)
 						m_ResetAchievements(PrevVersion);
 					SetStat((EAchievementStat) ResetStatIndex, m_StatsVersion);
-					// m_StatsValid is already true here, so this request returns at once.
+					// Clear m_StatsValid so this request reloads stats and achievements.
+					m_StatsValid = false;
 					RequestStats();
 				}
 			}
