@@ -23,11 +23,13 @@ public class CAngle3D
 	/// </summary>
 	public static bool operator ==(CAngle3D ImpliedObject, CAngle3D a)
 	{
+		if ((object)ImpliedObject == null || (object)a == null) return (object)ImpliedObject == (object)a;
 		return ImpliedObject.rx == a.rx && ImpliedObject.ry == a.ry && ImpliedObject.rz == a.rz;
 	}
 	
 	public static bool operator !=(CAngle3D ImpliedObject, CAngle3D a)
 	{
+		if ((object)ImpliedObject == null || (object)a == null) return (object)ImpliedObject != (object)a;
 		return ImpliedObject.rx != a.rx || ImpliedObject.ry != a.ry || ImpliedObject.rz != a.rz;
 	}
 	
