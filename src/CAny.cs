@@ -576,9 +576,9 @@ public class CTooInterface
                             // Positive and negative uses of the same axis from different inputs
                             // merge into e_UsedBoth.
                             if (Combination.m_Axis[j] > 0)
-                                Ctx.m_AxisUse[AxisIndex] = Ctx.m_AxisUse[AxisIndex] == EInputUse.e_UsedNegative ? EInputUse.e_UsedBoth : EInputUse.e_UsedPositive;
+                                Ctx.m_AxisUse[AxisIndex] = Ctx.m_AxisUse[AxisIndex] == EInputUse.e_UsedNegative || Ctx.m_AxisUse[AxisIndex] == EInputUse.e_UsedBoth ? EInputUse.e_UsedBoth : EInputUse.e_UsedPositive;
                             else
-                                Ctx.m_AxisUse[AxisIndex] = Ctx.m_AxisUse[AxisIndex] == EInputUse.e_UsedPositive ? EInputUse.e_UsedBoth : EInputUse.e_UsedNegative;
+                                Ctx.m_AxisUse[AxisIndex] = Ctx.m_AxisUse[AxisIndex] == EInputUse.e_UsedPositive || Ctx.m_AxisUse[AxisIndex] == EInputUse.e_UsedBoth ? EInputUse.e_UsedBoth : EInputUse.e_UsedNegative;
                         }
                     }
                 }
