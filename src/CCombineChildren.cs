@@ -127,9 +127,9 @@ public class CCombineChildren : MonoBehaviour {
         if (NumValidChilds == 0)
         {
             Renderer r = Obj.GetComponent<Renderer>();
-            if (r != null) Destroy(r);
+            if (r != null) { if (Application.isPlaying) Destroy(r); else DestroyImmediate(r); }
             MeshFilter mf = Obj.GetComponent<MeshFilter>();
-            if (mf != null) Destroy(mf);
+            if (mf != null) { if (Application.isPlaying) Destroy(mf); else DestroyImmediate(mf); }
             return;
         }
 
@@ -138,6 +138,7 @@ public class CCombineChildren : MonoBehaviour {
 
 
         int NumTris = 0;
+        List<GameObject> ToDestroy = new List<GameObject>();
 
         for (int i = 0; i < AllMeshFilters.Length; i++)
         {
@@ -196,13 +197,8 @@ public class CCombineChildren : MonoBehaviour {
 
                 if (destroyAfterOptimized)
                 {
-                    // Deferred Destroy only when running from Start in play mode; editor-triggered
-                    // combines need DestroyImmediate since Destroy is not allowed outside play
-                    // mode.
-                    if( Application.isPlaying && combineOnStart )
-                        Destroy(MyRenderer.gameObject);
-                    else
-                        DestroyImmediate(MyRenderer.gameObject);
+                    // Collected here and destroyed after the loop, so nested filters stay valid.
+                    ToDestroy.Add(MyRenderer.gameObject);
                 }
                 else
                 {
@@ -210,6 +206,18 @@ public class CCombineChildren : MonoBehaviour {
                         MyRenderer.gameObject.SetActive(false);
                 }
             }
+        }
+
+        foreach (GameObject DoomedObj in ToDestroy)
+        {
+            if (DoomedObj == null) continue;
+            // Deferred Destroy only when running from Start in play mode; editor-triggered
+            // combines need DestroyImmediate since Destroy is not allowed outside play
+            // mode.
+            if( Application.isPlaying && combineOnStart )
+                Destroy(DoomedObj);
+            else
+                DestroyImmediate(DoomedObj);
         }
 
 
