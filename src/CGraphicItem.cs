@@ -750,7 +750,7 @@ public class CGraphicItem
 
                     Arrow2.Justify(null);
                     Tmp = Arrow2.m_Zone;
-                    Tmp.position = Pos2 + Arrow2.m_Pos;
+                    Tmp.position += Pos2 + Arrow2.m_Pos;
 
                     if (Tmp.Contains(CMenuManagerSys.m_Cursor) || (MouseIn && ((m_Flag & ERenderFlag.e_Rf_ArrowLeft) == 0 || CMenuManagerSys.m_Cursor.y > Screen.y + Screen.height * 0.5f)))
                     {
@@ -1099,7 +1099,7 @@ public class CGraphicItem
             // an out-of-range value at 0, so 0 always means "use the base item".
             if (CurrentValue < 0 || (!AbsMode && CurrentValue > Max))
             {
-                CurrentValue = 0;
+                CurrentValue = 1;
             }
             else
             {
