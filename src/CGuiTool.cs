@@ -266,7 +266,7 @@ public class CCodeText : CChainElement
 
             int Start = Text.IndexOf("[>");
             if (Start < 0)
-                break;
+                continue;
 
             string Result = string.Empty;
             int End = 0;
@@ -305,10 +305,10 @@ public class CCodeText : CChainElement
             }
             int Num = i;
 
-            // When the referenced code's alternates are the same string object, the following
-            // alternates get the same result. Advancing i also skips reparsing them.
+            // When the referenced code's alternates are the same string object and the own texts
+            // match, the following alternates get the same result. Advancing i also skips reparsing them.
             if (Code != null)
-                while (i < es_NbAlt-1 && object.ReferenceEquals(Code.m_Text[i], Code.m_Text[i + 1]))
+                while (i < es_NbAlt-1 && object.ReferenceEquals(Code.m_Text[i], Code.m_Text[i + 1]) && Text == m_Text[i + 1])
                 {
                     i++;
                     m_Text[i] = Result;
