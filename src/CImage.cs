@@ -350,6 +350,7 @@ public class CImage : CReference {
 				string word = CToo.GetString(Buf, ref offset, true, false);
 
 				if (word.Length == 0) {
+					m_TcMod[i] = new CImage.CStage.CTcMod { m_Function = CImage.CStage.ETcFunc.e_Tf_None };
 					Debug.LogWarningFormat("Warning: no function specified after TcMod (in '{0}' of Image '{1}')\n", new object[] {
 						Buf,
 						Name
@@ -833,7 +834,7 @@ public class CImage : CReference {
 							break;
 						}
 					}
-				} else {
+				} else if (textureWrapMode == (TextureWrapMode)(-1)) {
 					textureWrapMode = TextureWrapMode.Clamp;
 				}
 				texture2D.wrapMode = textureWrapMode;
@@ -951,7 +952,7 @@ public class CImage : CReference {
 		if (m_Stage != null) {
 			for (int i = 0; i < m_Stage.Length; i++) {
 				if (m_Stage[i].m_Texture != null) {
-					if (Is(CImage.EFlag.e_BuiltInTexture)) {
+					if (Is(CImage.EFlag.e_BuiltInTexture) && (m_Stage[i].m_Texture == Texture2D.whiteTexture || m_Stage[i].m_Texture == Texture2D.blackTexture)) {
 						m_Stage[i].m_Texture = null;
 					} else {
 						CToo.Free(ref m_Stage[i].m_Texture, Is(CImage.EFlag.e_Asset));

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -60,7 +61,8 @@ public class ModsImagesLanguageTests
     [Fact]
     public void MenuBackgroundWaveAndTextureMatrixFollowTheClock()
     {
-        CTestGame.Boot(UserDir("Images"));
+        string Images = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Ini", "Images.ini"));
+        CTestGame.Boot(UserDir("Images"), "Ini/Images.ini", Images.Replace("Rotate 90", "Rotate 90;"));  // an empty last TcMod does nothing
         OpenSettings();
         var First = GUI.DrawnImages[0].Color;
         CTestGame.Frames(30);
