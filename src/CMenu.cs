@@ -1167,7 +1167,7 @@ public class CMenu : CChainElement {
 				// 'loopend' with the line after it. With a count of 0, the body is still parsed
 				// once by the outer loop.
 				for (i = 0; i < Loop; i++)
-					NextLine = ParseFile(Buf, Depth + 1, true, 0, StartNextLine);
+					NextLine = ParseFile(Buf, Depth + 1, true, Reload, StartNextLine);
 				if (NextLine == es_ParseEnd) {			// Couldn't find LoopEnd ?
 					Debug.LogWarningFormat("Warning: 'LoopEnd' not found in menu '{0}' after 'LoopMacro'\n", m_Name);
 					NextLine = -1;
@@ -1783,9 +1783,8 @@ public class CMenu : CChainElement {
 				else if (CMenuManagerSys.m_pHelpBox == null)
 					CMenuManagerSys.m_pHelpBox = CMenuManagerSys.m_pTooltip;
 			}
-			// Also resets this menu's own shrink fields, so a later Render call on it no longer
-			// takes the default-shrink branch.
-			CGui.m_ShrinkLx = CGui.m_ShrinkRx = m_ShrinkLx = m_ShrinkRx = 0;
+			// Resets the global shrink range; this menu's own shrink fields are kept.
+			CGui.m_ShrinkLx = CGui.m_ShrinkRx = 0;
 			// Display FPS
 			if (CMenuManagerSys.m_pDrawFps != null) {
 				CMenuManagerSys.m_pDrawFps.Render(this, Vector2.zero, false, true);
