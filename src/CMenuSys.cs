@@ -98,10 +98,10 @@ public class CMenuSys {
 				string	L = Lines[i];
 				if (CToo.StartsWithCase(L, "#alternate")) {
 					Capacity = i + 1;
-					// On a later load with an alternate, the main English block is already stored,
-					// so parsing starts at the "#alternate" line and only the alternate section is
-					// applied.
-					if (First && Alternate > 0) {
+					// On a later load with an alternate, when no alternate was applied before, the
+					// main English block is already stored, so parsing starts at the "#alternate"
+					// line and only the alternate section is applied.
+					if (First && Alternate > 0 && m_CurrentAlternate <= 0) {
 						k = i;
 					}
 					break;
