@@ -98,7 +98,12 @@ public class CNetworkBase : CNetworkRoot, INetEventListener, INetLogger
 
 	public static object ConnectTo(string Address)
 	{
-		return m_NetServer.Connect (CreateIPEndPoint(Address), m_GameName);
+		IPEndPoint EndPoint = CreateIPEndPoint(Address);
+		if (EndPoint == null)
+		{
+			return null;
+		}
+		return m_NetServer.Connect (EndPoint, m_GameName);
 	}
 
 	public static EConnection CheckConnection(object PeerObj)
