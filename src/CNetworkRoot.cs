@@ -125,7 +125,10 @@ public class CNetworkRoot
 			if (!IPAddress.TryParse (AddressStr, out Address))
 			{
 				// Try domain name resolution (host name with port)
-				IPAddress[] DnsAdress = Dns.GetHostAddresses (AddressStr);
+				IPAddress[] DnsAdress;
+				try { DnsAdress = Dns.GetHostAddresses (AddressStr); }
+				catch (System.Net.Sockets.SocketException) { DnsAdress = new IPAddress[0]; }
+				catch (System.ArgumentException) { DnsAdress = new IPAddress[0]; }
 				for (int i = 0; i < DnsAdress.Length; i++)
 				{
 					// Prefers an address whose family matches m_LocalIPv6, then falls back to the

@@ -212,6 +212,10 @@ public class NetworkTests
             Do("NetFind", "Search");                        // nor answers its search
             Run(60);
             Assert.Equal(0, CToo.m_Ini.GetInt("NW_Intern", "NbHost"));
+
+            CToo.m_Ini.SetValue("Network", "FindAddress", "nosuchhost.invalid:" + es_HostPort);
+            Do("NetFind", "Search");                        // a host name that doesn't resolve finds nothing
+            Assert.Equal(0, CToo.m_Ini.GetInt("NW_Intern", "NbHost"));
         }
         PlayerLoop.Quit();
     }
