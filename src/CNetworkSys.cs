@@ -799,7 +799,8 @@ public class CNetworkSys : CNetworkBase
                         {
                             if (m_pHostEntry != null)
                                 CMenuManagerSys.SetEntryNum(HostedGame.m_SessionName, m_pHostEntry, m_NbHostedGame - 1);
-                            m_pHostCountCfg.SetValue(m_NbHostedGame);
+                            if (m_pHostCountCfg != null)
+                                m_pHostCountCfg.SetValue(m_NbHostedGame);
                         }
                     }
                     else
