@@ -33,16 +33,25 @@ public class CSkinToMesh : MonoBehaviour
 			{
 				var vertices = Mesh.vertices;
 				var normals = Mesh.normals;
+				var tangents = Mesh.tangents;
 				// TRS scales first, then rotates, then translates.
 				var matrix = Matrix4x4.TRS(m_Translation, Quaternion.Euler(m_Rotation), m_Scaling);
+				var normalMatrix = matrix.inverse.transpose;
+				float handedness = matrix.determinant < 0 ? -1f : 1f;
 				for (int i = 0; i < vertices.Length; i++)
 				{
 					vertices[i] = matrix.MultiplyPoint3x4(vertices[i]);
-					// MultiplyVector ignores translation, so normals only rotate and scale.
-					normals[i] = matrix.MultiplyVector(normals[i]);
+					// Normals use the inverse transpose so they stay perpendicular under non-uniform scale.
+					normals[i] = normalMatrix.MultiplyVector(normals[i]).normalized;
+					if (i < tangents.Length)
+					{
+						Vector3 t = matrix.MultiplyVector(tangents[i]).normalized;
+						tangents[i] = new Vector4(t.x, t.y, t.z, tangents[i].w * handedness);
+					}
 				}
 				Mesh.vertices = vertices;
 				Mesh.normals = normals;
+				Mesh.tangents = tangents;
 			}
 			CCombineChildren.SaveAsset(Mesh, null, "asset");
 		}
