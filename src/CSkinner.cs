@@ -13,6 +13,7 @@ public class CSkinner : MonoBehaviour
 	{
 		var m = new Mesh()
 		{
+			indexFormat = Source.indexFormat,
 			vertices = Source.vertices,
 			boneWeights = Source.boneWeights,
 			uv = Source.uv,

@@ -243,4 +243,5 @@ namespace UnityEngine.Rendering
     public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume, CustomProvided }
     public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
     public enum GraphicsTier { Tier1, Tier2, Tier3 }
+    public enum IndexFormat { UInt16, UInt32 }
 }

@@ -45,6 +45,7 @@ namespace UnityEngine
         public Color[] colors { get { return Dup(m_Colors); } set { m_Colors = Dup(value); } }
         public BoneWeight[] boneWeights { get { return Dup(m_BoneWeights); } set { m_BoneWeights = Dup(value); } }
         public Matrix4x4[] bindposes { get { return Dup(m_Bindposes); } set { m_Bindposes = Dup(value); } }
+        public IndexFormat indexFormat { get; set; }
         public int vertexCount { get { return m_Vertices.Length; } }
         public Bounds bounds { get; set; }
 
