@@ -80,14 +80,14 @@ public static class CTooFileHelper {
 		int Length;
 		// The shared static buffer makes concurrent calls on different threads corrupt each
 		// other's data.
-		while( (Length=Input.Read(m_CopyBuffer,0,m_CopyBuffer.Length))>0 ) {
-			// A negative Size copies to the end of Input; Size 0 still reads one chunk and writes
+		while( (Length=Input.Read(m_CopyBuffer,0,(Size>=0 && Size<m_CopyBuffer.Length)?Size:m_CopyBuffer.Length))>0 ) {
+			// A negative Size copies to the end of Input; Size 0 reads nothing and writes
 			// nothing.
 			if( Size>=0 ) {
 				Size-=Length;
 				if( Size<=0 ) {
-					// On the last chunk Size has gone zero or negative, so Length+Size writes only
-					// the bytes still owed. Example: Size 100 with a 65536-byte read writes 100.
+					// On the last chunk Size has gone zero, so Length+Size writes only
+					// the bytes still owed. Example: Size 100 reads and writes 100.
 					Output.Write(m_CopyBuffer,0,Length+Size);
 					break;
 				}
