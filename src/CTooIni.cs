@@ -91,7 +91,7 @@ public class CTooIni
 			int pEnd = m_Buffer.IndexOf("*/", Ptr + 1);
 			if (pEnd >= 0)
 			{
-				Ptr = pEnd;
+				Ptr = pEnd + 2;
 				return Fetch(ref Ptr);
 			}
 		}
@@ -246,7 +246,7 @@ public class CTooIni
 				}
 				else
 				{
-					Ptr = GoToNextLine(Ptr);
+					Ptr = GoToNextLine(Ptr - 1);
 					pEntry.m_Value = string.Empty;
 
 					if (Modding)
@@ -1111,7 +1111,8 @@ public class CTooIni
 				char c = m_Value[0];
 				if (c >= '0' && c <= '9')
 				{
-					return CToo.ParseInt(m_Value);
+					m_Double = CToo.ParseInt(m_Value);
+					return m_Double;
 				}
 
 				if (WarningIfNotNumber)

@@ -168,6 +168,9 @@ public class CoreTests
         var Back = new CTooIni("T.ini");
         Assert.Equal(2.5, Back.GetDouble("Other", "A", 0));
         Assert.Equal("abc", Back.GetString("Game", "New"));
+
+        File.WriteAllText(Path.Combine(Dir, "L.ini"), "[S]\nFlag\nNext = /* old */ 1\n");   // line feeds only, an entry without '='
+        Assert.Equal("1", new CTooIni("L.ini").GetString("S", "Next"));
     }
 
     [Fact]
