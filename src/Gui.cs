@@ -829,7 +829,8 @@ public static Rect				Text(string String, float x, float y, EAlign AlignX = EAli
 	MaxWidth = GetAutoW(MaxWidth);
 	// Text wider than MaxWidth is squeezed horizontally around the anchor point. The matrix is
 	// restored after drawing.
-	if (m_TextZone.width > MaxWidth) {
+	bool			Squeezed = m_TextZone.width > MaxWidth;
+	if (Squeezed) {
 		m_TextMatBak = GUI.matrix;
 		GUIUtility.ScaleAroundPivot(new Vector2(MaxWidth / m_TextZone.width, 1), new Vector2(GetAutoX(x), GetAutoY(y)));
 	}
@@ -843,7 +844,7 @@ public static Rect				Text(string String, float x, float y, EAlign AlignX = EAli
 	if (Shadow) ShadowText(String, Style);
 	
 	GUI.Label(m_TextZone, String, Style);
-	if (m_TextZone.width > MaxWidth) GUI.matrix = m_TextMatBak;
+	if (Squeezed) GUI.matrix = m_TextMatBak;
 	
 	return m_TextZone;
 }
