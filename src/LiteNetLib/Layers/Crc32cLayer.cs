@@ -16,11 +16,15 @@ namespace LiteNetLib.Layers
             if (length < NetConstants.HeaderSize + CRC32C.ChecksumSize)
             {
                 NetDebug.WriteError("[NM] DataReceived size: bad!");
+                length = 0;
                 return;
             }
             int checksumPoint = length - CRC32C.ChecksumSize;
             if (CRC32C.Compute(data, offset, checksumPoint) != BitConverter.ToUInt32(data, checksumPoint))
+            {
+                length = 0;
                 return;
+            }
 
             length -= CRC32C.ChecksumSize;
         }
