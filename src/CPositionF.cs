@@ -38,6 +38,7 @@ public class CPositionF
 	/// </summary>
 	public static bool operator ==(CPositionF ImpliedObject, CPositionF p)
 	{
+		if ((object)ImpliedObject == null || (object)p == null) return (object)ImpliedObject == (object)p;
 		return ImpliedObject.x == p.x && ImpliedObject.y == p.y && ImpliedObject.z == p.z;
 	}
 	
@@ -56,6 +57,7 @@ public class CPositionF
 
 	public static bool operator !=(CPositionF ImpliedObject, CPositionF p)
 	{
+		if ((object)ImpliedObject == null || (object)p == null) return (object)ImpliedObject != (object)p;
 		return ImpliedObject.x != p.x || ImpliedObject.y != p.y || ImpliedObject.z != p.z;
 	}
 	

@@ -205,11 +205,12 @@ public class CRectangle
 	}
 
 	/// <summary>
-	/// Compares fields, so a null operand throws; Equals casts to object before testing null to
-	/// avoid recursing into this operator.
+	/// Compares fields; a null operand equals only null. Equals casts to object before testing null
+	/// to avoid recursing into this operator.
 	/// </summary>
 	public static bool operator == (CRectangle r1, CRectangle r2)
 	{
+		if ((object)r1 == null || (object)r2 == null) return (object)r1 == (object)r2;
 		return r1.xl == r2.xl && r1.xr == r2.xr && r1.yu == r2.yu && r1.yd == r2.yd;
 	}
 

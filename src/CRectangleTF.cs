@@ -198,10 +198,11 @@ public class CRectangleTF
 	}
 
 	/// <summary>
-	/// Field comparison dereferences both sides, so null operands throw.
+	/// Compares fields; a null operand equals only null.
 	/// </summary>
 	public static bool operator == (CRectangleTF r1, CRectangleTF r2)
 	{
+		if ((object)r1 == null || (object)r2 == null) return (object)r1 == (object)r2;
 		return r1.xl == r2.xl && r1.xr == r2.xr && r1.yu == r2.yu && r1.yd == r2.yd;
 	}
 
