@@ -286,8 +286,8 @@ public class CGameSys : MonoBehaviour
         var Lang = GetLangage();
         Debug.LogFormat("\tLanguage = {0}\n", Lang);
         {
-            int ArialVersion = CToo.m_Ini.GetInt(m_AlternateTextEntry, m_AlternateTextSection, 0);
-            CMenuManagerSys.ParseLanguageFile(Lang, ArialVersion, "Text");
+            int AlternateText = CToo.m_Ini.GetInt(m_AlternateTextEntry, m_AlternateTextSection, 0);
+            CMenuManagerSys.ParseLanguageFile(Lang, AlternateText, "Text");
         }
         // Init camera and lights
         if (m_CameraMenu3D != null)
@@ -600,8 +600,8 @@ public class CGameSys : MonoBehaviour
             var Neg = Str.Contains(String.Format("/apps/{0}/", m_SteamAppID)) && Str.Contains("/icon_thumbsDown.png") && !Str.Contains("#--##");
             if (Neg)
             {
-                var Asynch = String.Format("http://www.solrovia.example/SteamSupport.php?Game={0}&Id={1}", m_SteamAppID, SteamUser.GetSteamID());
-                CToo.ShellOpen(Asynch);
+                var SupportUrl = String.Format("http://www.solrovia.example/SteamSupport.php?Game={0}&Id={1}", m_SteamAppID, SteamUser.GetSteamID());
+                CToo.ShellOpen(SupportUrl);
             }
             CToo.m_Ini.SetValue("Menu", "SteamNegReview", Neg);
         }
@@ -898,19 +898,19 @@ public class CGameSys : MonoBehaviour
         {
             Txt += "None";
         }
-        var NotHere = CToo.m_Ini.GetString("Controller", "Ignore", "wheel pedal handbrake").ToLowerInvariant();
-        var Ignore = CToo.GetToken(NotHere, ' ');
+        var IgnoreList = CToo.m_Ini.GetString("Controller", "Ignore", "wheel pedal handbrake").ToLowerInvariant();
+        var Ignore = CToo.GetToken(IgnoreList, ' ');
         var NoController = CMenuManagerSys.GetTextDirect(m_Steam ? "NoControlSteam" : "NoController");
         for (var i = 1; i <= es_NbJoystick; ++i)
         {
-            string Fuckname;
+            string JoystickName;
             if (JoystickNames != null && JoystickNames.Length > 0)
             {
-                Fuckname = JoystickNames[(i - 1) < JoystickNames.Length ? i - 1 : 0];
+                JoystickName = JoystickNames[(i - 1) < JoystickNames.Length ? i - 1 : 0];
             }
             else
             {
-                Fuckname = NoController;
+                JoystickName = NoController;
             }
 
             if (JoystickNames != null && i - 1 < JoystickNames.Length)
@@ -919,10 +919,10 @@ public class CGameSys : MonoBehaviour
                 {
                     Txt += " - ";
                 }
-                Txt += string.Format("#{0} {1}", i, Fuckname);
-                m_pAttachedInput[(int) EInput.e_Joystick1 + i - 1].m_Name = Fuckname;
+                Txt += string.Format("#{0} {1}", i, JoystickName);
+                m_pAttachedInput[(int) EInput.e_Joystick1 + i - 1].m_Name = JoystickName;
 
-                var LowName = Fuckname.ToLowerInvariant();
+                var LowName = JoystickName.ToLowerInvariant();
                 for (var j = 0; j < Ignore.Length; ++j)
                 {
                     if (LowName.Contains(Ignore[j]))
@@ -934,7 +934,7 @@ public class CGameSys : MonoBehaviour
                 }
             }
 
-            CToo.m_Ini.SetValue("Intern", "JoyName" + (char) ('1' + i - 1), Fuckname);
+            CToo.m_Ini.SetValue("Intern", "JoyName" + (char) ('1' + i - 1), JoystickName);
         }
         if (m_Initializing != EInitializing.e_Done)
         {

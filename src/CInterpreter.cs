@@ -145,18 +145,18 @@ public class CInterpreter
                                         // A count mismatch only logs a warning. Extra parameters
                                         // are ignored and missing ones become the number 0.
                                         if (Param.Length != Function.m_Leaf.Length) Debug.LogWarningFormat("Not correct number of params for Function '{0}' (Got {1} ; Needed = {2})", FunctionName, Param.Length, Function.m_Leaf.Length);
-                                        for (int plop = 0; plop < Function.m_Leaf.Length; ++plop)
+                                        for (int ParamIndex = 0; ParamIndex < Function.m_Leaf.Length; ++ParamIndex)
                                         {
-                                            if (plop < Param.Length)
+                                            if (ParamIndex < Param.Length)
                                             {
-                                                RecursEval(Param[plop]);
+                                                RecursEval(Param[ParamIndex]);
                                                 // After RecursEval in tree mode, the subtree it just
                                                 // built is always the last entry of m_ArrayLeaf.
-                                                Function.m_Leaf[plop] = m_ArrayLeaf[m_ArrayLeaf.Count - 1];
+                                                Function.m_Leaf[ParamIndex] = m_ArrayLeaf[m_ArrayLeaf.Count - 1];
                                             }
                                             else
                                             {
-                                                Function.m_Leaf[plop] = new CTreeLeafNum();
+                                                Function.m_Leaf[ParamIndex] = new CTreeLeafNum();
                                             }
                                         }
                                         m_ArrayLeaf.Add(Function);

@@ -3269,7 +3269,7 @@ public partial class CMenuManagerSys
 		this.Uninit();
 	}
 
-	internal static void Prout(string Str)
+	internal static void Log(string Str)
 	{
 		Debug.Log(Str);
 	}

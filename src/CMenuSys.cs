@@ -254,7 +254,7 @@ public class CMenuSys {
 					// slot 1 the text after it, and text outside the brackets is kept. Example:
 					// "Le[:|s] chat" gives "Le chat" and "Les chat".
 					int	ChOff = Line.IndexOf("[:");
-					for (int EngName=0; EngName<2; ++EngName) {
+					for (int Slot=0; Slot<2; ++Slot) {
 						string	str;
 						if (ChOff >= 0) {
 							int	a = 0, b = ChOff;
@@ -264,9 +264,9 @@ public class CMenuSys {
 								b += 2;
 								int d = Line.IndexOf("]", b);
 								int i;
-								// Skips EngName '|' separators inside the bracket; if one is
+								// Skips Slot '|' separators inside the bracket; if one is
 								// missing, b becomes 0 and that bracket adds nothing.
-								for (i=0; i<EngName && b > 0; ++i) {
+								for (i=0; i<Slot && b > 0; ++i) {
 									b = Line.IndexOf("|", b, d-b) + 1;
 								}
 								if (b > 0) {
@@ -291,10 +291,10 @@ public class CMenuSys {
 						}
 				
 						if (Default) {
-							CT.m_EnglishText[EngName] = str;
+							CT.m_EnglishText[Slot] = str;
 						}
 						else {
-							CT.m_Text[EngName] = str;
+							CT.m_Text[Slot] = str;
 						}
 					}
 				}	// Code.Length > 0

@@ -1276,8 +1276,8 @@ public class CNetworkSys : CNetworkBase
             m_PingAvr = (int) ((m_PingAvr + ((Count + 1) / 2)) / Count);
             Array.Sort(m_WorkingPing, 0, Count, m_PingComparer);
             int FirstBigDrop = -1;
-            int EndBeetween1and2Percent = Count * 4 / 10;
-            for (j=1; j<EndBeetween1and2Percent; ++j)
+            int DropSearchEnd = Count * 4 / 10;
+            for (j=1; j<DropSearchEnd; ++j)
             {
                 if (m_WorkingPing[j] < m_WorkingPing[j-1] / 2)
                     FirstBigDrop = j;
@@ -1291,7 +1291,7 @@ public class CNetworkSys : CNetworkBase
             m_AutoLag = Mathf.RoundToInt((m_WorkingPing[i] * 0.5f + CGameSys.m_TimeByFrame - 1)  / CGameSys.m_TimeByFrame);
 
             if (FirstBigDrop != -1)
-                m_AutoLag += (FirstBigDrop * 2 + EndBeetween1and2Percent / 2) / EndBeetween1and2Percent;
+                m_AutoLag += (FirstBigDrop * 2 + DropSearchEnd / 2) / DropSearchEnd;
             m_AutoLag = Mathf.RoundToInt(m_AutoLag * CGameSys.m_TimeByFrame);
 
             switch (m_AutoLagMode)

@@ -1126,13 +1126,13 @@ public static void EndGroup() { m_AddX = m_BakAddX; m_AddY = m_BakAddY; m_LocalM
 /// The scroll offset is added to the local mouse positions so that hit tests match the scrolled
 /// content. EndScrollView resets them.
 /// </summary>
-public static Vector2 BeginScrollView(Rect Area, Vector2 SaveGameListScroll, Rect TotalArea)
+public static Vector2 BeginScrollView(Rect Area, Vector2 ScrollPosition, Rect TotalArea)
 {
-	SaveGameListScroll = GUI.BeginScrollView(AutoGetLocal(Area), SaveGameListScroll, AutoGetLocal(TotalArea));
-	Vector2 Bidon = AutoGetVirtualSize(SaveGameListScroll);
-	m_LocalMousePos += Bidon;
-	m_LocalMouseDownPos += Bidon;
-	return SaveGameListScroll;
+	ScrollPosition = GUI.BeginScrollView(AutoGetLocal(Area), ScrollPosition, AutoGetLocal(TotalArea));
+	Vector2 ScrollOffset = AutoGetVirtualSize(ScrollPosition);
+	m_LocalMousePos += ScrollOffset;
+	m_LocalMouseDownPos += ScrollOffset;
+	return ScrollPosition;
 }
 
 public static void EndScrollView() { m_LocalMousePos = m_VirtualMousePos; m_LocalMouseDownPos = m_VirtualMouseDownPos; GUI.EndScrollView(); }
