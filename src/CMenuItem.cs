@@ -2463,7 +2463,7 @@ public class CMenuItem
 				continue;
 			}
 			if( s == "symbolselected" ) {
-				m_gi.m_Flag &= (CGraphicItem.ERenderFlag)(~CGraphicItem.ERenderFlag.e_Rf_NoSymbolSelected);
+				m_gi.m_Flag &= ~CGraphicItem.ERenderFlag.e_Rf_NoSymbolSelected;
 				m_gi.m_FontParam.m_NoSymbolSelected = false; // This allow to define it after font
 				continue;
 			}

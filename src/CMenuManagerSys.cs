@@ -1095,7 +1095,7 @@ public partial class CMenuManagerSys
 			// Only section-less entries with two-character names are parameters. The second
 			// character '1'..'5' selects parameters 0..4; for example, a name ending in '3' sets
 			// parameter 2.
-			int index = (int)(pEntry.m_Name[1] - '1');
+			int index = pEntry.m_Name[1] - '1';
 			if (index >= 0 && index < 5)
 			{
 				if (Str != null)

@@ -93,7 +93,7 @@ public class CMenuSys {
 		if (Default) {
 			// One slot per line plus slot 0; trimmed to the lines before the first "#alternate" so
 			// the alternate sections get no slots of their own.
-			int	Capacity = (int)Lines.Length + 1;
+			int	Capacity = Lines.Length + 1;
 			for (int i=0; i<Lines.Length; ++i) {
 				string	L = Lines[i];
 				if (CToo.StartsWithCase(L, "#alternate")) {

@@ -1273,7 +1273,7 @@ public class CNetworkSys : CNetworkBase
             int j;
             int Count = i;
             int SumPointMs = m_PingAvr;
-            m_PingAvr = (int) ((m_PingAvr + ((Count + 1) / 2)) / Count);
+            m_PingAvr = (m_PingAvr + ((Count + 1) / 2)) / Count;
             Array.Sort(m_WorkingPing, 0, Count, m_PingComparer);
             int FirstBigDrop = -1;
             int DropSearchEnd = Count * 4 / 10;
@@ -1745,7 +1745,7 @@ public class CNetworkSys : CNetworkBase
                     break;
                 if (j == 0)
                 {
-                    LastHostRequestRunFlag = (byte) (++ m_HostRequestRunFlag);
+                    LastHostRequestRunFlag = ++ m_HostRequestRunFlag;
                 }
             }
         }
