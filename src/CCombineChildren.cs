@@ -247,8 +247,7 @@ public class CCombineChildren : MonoBehaviour {
 
             foreach (KeyValuePair<Material, CChainList> hashEntry in hash)
             {
-                CChainList PrevElement = hashEntry.Value;
-                FullElementList.Add(PrevElement);
+                FullElementList.Add(hashEntry.Value);
             }
 
             // In play mode .mesh gives the filter its own instance; in the editor sharedMesh
@@ -390,8 +389,7 @@ public class CCombineChildren : MonoBehaviour {
 
     public static void SaveMeshAsAsset(GameObject Obj, string Path = null)
     {
-        Mesh MyMesh = Obj.GetComponent<MeshFilter>().sharedMesh;
-        SaveAsset(MyMesh, Path);
+        SaveAsset(Obj.GetComponent<MeshFilter>().sharedMesh, Path);
     }
 
     public static void SaveAsset(Object Asset, string Path = null, string Extension = "asset")

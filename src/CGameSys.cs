@@ -600,8 +600,7 @@ public class CGameSys : MonoBehaviour
             var Neg = Str.Contains(String.Format("/apps/{0}/", m_SteamAppID)) && Str.Contains("/icon_thumbsDown.png") && !Str.Contains("#--##");
             if (Neg)
             {
-                var SupportUrl = String.Format("http://www.solrovia.example/SteamSupport.php?Game={0}&Id={1}", m_SteamAppID, SteamUser.GetSteamID());
-                CToo.ShellOpen(SupportUrl);
+                CToo.ShellOpen(String.Format("http://www.solrovia.example/SteamSupport.php?Game={0}&Id={1}", m_SteamAppID, SteamUser.GetSteamID()));
             }
             CToo.m_Ini.SetValue("Menu", "SteamNegReview", Neg);
         }
@@ -1858,8 +1857,7 @@ public class CGameSys : MonoBehaviour
         if (m_Trial && ShowPageOnExit)
         {
             CToo.m_Ini.SetValue("Intern", "ShowPageOnExit", false);
-            string DocName = "Doc/" + CMenuManagerSys.GetTextDirect("Doc_Order") + ".html";
-            CToo.ShellOpen(DocName);
+            CToo.ShellOpen("Doc/" + CMenuManagerSys.GetTextDirect("Doc_Order") + ".html");
         }
 
         if (m_pNetwork != null)

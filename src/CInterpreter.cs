@@ -477,8 +477,7 @@ public class CInterpreter
 			return new CTreeLeafText(Str);
 
         m_SplitSeparator[0] = m_Operator[OpNum];
-        var Part = Str.Split(m_SplitSeparator, StringSplitOptions.None);
-        return CreateLeaf(OpNum, Part);
+        return CreateLeaf(OpNum, Str.Split(m_SplitSeparator, StringSplitOptions.None));
     }
 
     /// <summary>

@@ -271,8 +271,7 @@ public class CMenu : CChainElement {
 			SVariableRealTime	RealTime = GetVariableRT(pName);
 			if (RealTime == null) {
 				RealTime = new SVariableRealTime() { Name = pName };
-				CTooIni.CEntry	entry = RealTime.Entry;
-				entry.m_Name = RealTime.Name;
+				RealTime.Entry.m_Name = RealTime.Name;
 				m_DicVariableRT.Add(pName.ToLowerInvariant(), RealTime);
 				m_NbVariableRT++;
 			}

@@ -1724,8 +1724,7 @@ public partial class CMenuManagerSys
 
 	public static void EmitVideoDevice(CMenuItem.SAction Action)
 	{
-		string section = Action.pCfg.GetString(0);
-		CToo.m_Ini.SetValue(section, "Device", SystemInfo.graphicsDeviceName);
+		CToo.m_Ini.SetValue(Action.pCfg.GetString(0), "Device", SystemInfo.graphicsDeviceName);
 	}
 
 	public static string GetTextCode(float f)

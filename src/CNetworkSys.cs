@@ -690,8 +690,7 @@ public class CNetworkSys : CNetworkBase
                 lock (m_SendingThreaded)
                 {
 					m_SendingThreaded.Start(CNetworkRoot.EFreeMessage.e_AskMyHostInfo);
-                    string MyId = Message.GetString();
-                    m_SendingThreaded.Send(MyId);
+                    m_SendingThreaded.Send(Message.GetString());
                 }
                 break;
         }

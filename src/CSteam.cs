@@ -217,8 +217,7 @@ public class CSteam : MonoBehaviour
 			m_SteamUGCQueryCompleted = CallResult<SteamUGCQueryCompleted_t>.Create(OnRequestDetails);
 		UGCQueryHandle_t QueryHandle = SteamUGC.CreateQueryUGCDetailsRequest(FileList, NbItem);
 		SteamUGC.SetReturnKeyValueTags(QueryHandle, true);
-		SteamAPICall_t SteamApiCall = SteamUGC.SendQueryUGCRequest(QueryHandle);
-		m_SteamUGCQueryCompleted.Set(SteamApiCall);
+		m_SteamUGCQueryCompleted.Set(SteamUGC.SendQueryUGCRequest(QueryHandle));
 		// Returns only the number of mods found now; names and Type tags arrive later in
 		// OnRequestDetails.
 		return NbMods;

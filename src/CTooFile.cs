@@ -1188,8 +1188,7 @@ public class CTooFile
         try
         {
             Path                        = AddPath(Path, AddBasePath);
-            string[] FilesFound             = Directory.GetDirectories(Path, Mask);
-            return FilesFound;
+            return Directory.GetDirectories(Path, Mask);
         }
         catch (Exception)
         {
@@ -1621,8 +1620,7 @@ public class CTooFile
     //------------------------------------------------------------------
     public byte[]                   ReadBytes()
     {
-        int     Nb          = ReadInt();
-        return  ReadBytes(Nb);
+        return  ReadBytes(ReadInt());
     }
 
     //------------------------------------------------------------------
@@ -2164,8 +2162,7 @@ public class CTooFile
 
     public int[]        ReadArrayInt(int Size)
     {
-        int[]       MyArray         = new int[Size];
-        return Read(MyArray);
+        return Read(new int[Size]);
     }
     public void         Write(int[] MyArray)
     {
