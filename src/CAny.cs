@@ -427,7 +427,7 @@ public class CTooInterface
             case EInput.e_Mouse:
                 m_Type = EType.e_Mouse;
                 m_AxisName = new string[2] { "Mouse X", "Mouse Y" };
-                m_ButtonState = new bool[7];
+                m_ButtonState = new bool[(int)EInButton.es_MaxMouseButtons];
                 m_FirstButtonIndex = KeyCode.Mouse0;
                 break;
             case EInput.e_Keyboard1:
@@ -440,16 +440,16 @@ public class CTooInterface
                 {
                     // The joystick index is counted from the EInput value minus 3, so the first
                     // joystick entry gives Index 0.
-                    int Index = (int)Input - 3;
+                    int Index = Input - EInput.e_Joystick1;
                     m_Type = EType.e_Joystick;
                     if (m_Twin == null)
                     {
-                        m_ButtonState = new bool[20];
+                        m_ButtonState = new bool[CGameSys.es_NbJoyButton];
                         // Each joystick has a block of 20 consecutive key codes, so joystick Index
                         // starts 20 * Index codes after Joystick1Button0.
-                        m_FirstButtonIndex = KeyCode.Joystick1Button0 + Index * 20;
+                        m_FirstButtonIndex = KeyCode.Joystick1Button0 + Index * CGameSys.es_NbJoyButton;
                     }
-                    m_AxisName = new string[10];
+                    m_AxisName = new string[CGameSys.es_NbJoystickAxis];
                     for (int i = 0; i < m_AxisName.Length; ++i)
                         m_AxisName[i] = CInput.GetJoyAxisName(Index, i);
                     break;

@@ -15,10 +15,10 @@ public class CDspStereoUpmix : MonoBehaviour
             for (var i = 0; i < Data.Length; i += NbChannels)
             {
                 Data[i] *= m_GlobalScale;
-                Data[i + 1] *= m_GlobalScale;
-                Data[i + 2] = (Data[i] + Data[i + 1]) * m_CenterScale;
-                Data[i + 4] = Data[i] * m_BackScale;
-                Data[i + 5] = Data[i + 1] * m_BackScale;
+                Data[i + (int)EChannel6.e_Right] *= m_GlobalScale;
+                Data[i + (int)EChannel6.e_Center] = (Data[i] + Data[i + (int)EChannel6.e_Right]) * m_CenterScale;
+                Data[i + (int)EChannel6.e_BackLeft] = Data[i] * m_BackScale;
+                Data[i + (int)EChannel6.e_BackRight] = Data[i + (int)EChannel6.e_Right] * m_BackScale;
             }
         }
         else
@@ -28,10 +28,10 @@ public class CDspStereoUpmix : MonoBehaviour
                 for (var i = 0; i < Data.Length; i += NbChannels)
                 {
                     Data[i] *= m_GlobalScale;
-                    Data[i + 1] *= m_GlobalScale;
-                    Data[i + 2] = (Data[i] + Data[i + 1]) * m_CenterScale;
-                    Data[i + 3] = Data[i] * m_BackScale;
-                    Data[i + 4] = Data[i + 1] * m_BackScale;
+                    Data[i + (int)EChannel5.e_Right] *= m_GlobalScale;
+                    Data[i + (int)EChannel5.e_Center] = (Data[i] + Data[i + (int)EChannel5.e_Right]) * m_CenterScale;
+                    Data[i + (int)EChannel5.e_BackLeft] = Data[i] * m_BackScale;
+                    Data[i + (int)EChannel5.e_BackRight] = Data[i + (int)EChannel5.e_Right] * m_BackScale;
                 }
             }
             else if (NbChannels >= 0x4)
@@ -39,9 +39,9 @@ public class CDspStereoUpmix : MonoBehaviour
                 for (var i = 0; i < Data.Length; i += NbChannels)
                 {
                     Data[i] *= m_GlobalScale;
-                    Data[i + 1] *= m_GlobalScale;
-                    Data[i + 2] = Data[i] * m_BackScale;
-                    Data[i + 3] = Data[i + 1] * m_BackScale;
+                    Data[i + (int)EChannel4.e_Right] *= m_GlobalScale;
+                    Data[i + (int)EChannel4.e_BackLeft] = Data[i] * m_BackScale;
+                    Data[i + (int)EChannel4.e_BackRight] = Data[i + (int)EChannel4.e_Right] * m_BackScale;
                 }
             }
         }

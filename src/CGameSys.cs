@@ -477,7 +477,7 @@ public class CGameSys : MonoBehaviour
             var In = (EInput) i;
             if (In == EInput.e_Keyboard2)
             {
-                CopyFrom = m_pAttachedInput[1];
+                CopyFrom = m_pAttachedInput[(int) EInput.e_Keyboard1];
             }
             else if (In > EInput.e_Joystick1 && (int) In < es_MaxAttachedInterface && In - EInput.e_Joystick1 >= JoyNames.Length)
             {

@@ -1,7 +1,7 @@
 using UnityEngine;
 	public class CGeometry
 	{
-		public static float[] Sinus = new float[4096];
+		public static float[] Sinus = new float[I_2PI];
 		
 		public const int I_PI = 2048;
         public const int I_2PI = 4096;

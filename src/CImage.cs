@@ -641,9 +641,9 @@ public class CImage : CReference {
 
 	private const int es_MaxStage = 8;
 
-	public static readonly int[] m_TextureId = new int[8];
+	public static readonly int[] m_TextureId = new int[es_MaxStage];
 
-	public static readonly int[] m_ColorId = new int[8];
+	public static readonly int[] m_ColorId = new int[es_MaxStage];
 
 	public static int m_MainTextureId;
 
@@ -728,7 +728,7 @@ public class CImage : CReference {
 			ParseDeformVertex(cSection.GetString("DeformVertexes", null, true));
 			int stageCount = 1;
 
-			for (int i = 2; i <= 8; i++) {
+			for (int i = 2; i <= es_MaxStage; i++) {
 				string key = "Texture" + i;
 				string value = cSection.GetString(key, null, true);
 

@@ -19,10 +19,10 @@ public static class CLoop // static because we don't want to GetComponent for th
     /// <summary>
     /// Arrays are indexed by the ELoop value and must stay in step with m_LoopName.
     /// </summary>
-    private static readonly bool[] m_InLoop = new bool[6];
+    private static readonly bool[] m_InLoop = new bool[(int)ELoop.e_Nb];
 
-    private static readonly int[] m_NbCrash = new int[6];
-    private static readonly double[] m_LastCrashTime = new double[6];
+    private static readonly int[] m_NbCrash = new int[(int)ELoop.e_Nb];
+    private static readonly double[] m_LastCrashTime = new double[(int)ELoop.e_Nb];
     public static double m_AnyLastCrashTime = -99999.0f;
     public static bool m_FirstCrash = true;
 

@@ -91,11 +91,11 @@ public class CMat3D
 	/// Masking with 4095 wraps any int into the table, negatives included. For example, -1 &amp;
 	/// 4095 = 4095.
 	/// </summary>
-	public float GetSin(int Ang) { return CGeometry.Sinus[Ang & 4095]; }
+	public float GetSin(int Ang) { return CGeometry.Sinus[Ang & (CGeometry.I_2PI - 1)]; }
 	/// <summary>
 	/// Cosine is read as the sine a quarter turn ahead: cos(a) = sin(a + 1024).
 	/// </summary>
-	public float GetCos(int Ang) { return CGeometry.Sinus[(Ang + 1024) & 4095 ]; }
+	public float GetCos(int Ang) { return CGeometry.Sinus[(Ang + CGeometry.I_HalfPI) & (CGeometry.I_2PI - 1) ]; }
 	
 	public void RotationAxis(CPositionF Axis, int Angle)
 	{
@@ -141,7 +141,7 @@ public class CMat3D
 	public CMat3D Rxyz(int a, int b, int c)
 	{
 		// Wraps each angle into 0..4095 before the table lookups.
-		a &= 4095; b &= 4095; c &= 4095;
+		a &= CGeometry.I_2PI - 1; b &= CGeometry.I_2PI - 1; c &= CGeometry.I_2PI - 1;
 		float sinx = GetSin(a); float cosx = GetCos(a);
 		float siny = GetSin(b); float cosy = GetCos(b);
 		float sinz = GetSin(c); float cosz = GetCos(c);
@@ -161,7 +161,7 @@ public class CMat3D
 	/// </summary>
 	public CMat3D Rzxy(int a, int b, int c)
 	{
-		a &= 4095; b &= 4095; c &= 4095;
+		a &= CGeometry.I_2PI - 1; b &= CGeometry.I_2PI - 1; c &= CGeometry.I_2PI - 1;
 		float sinx = GetSin(a); float cosx = GetCos(a);
 		float siny = GetSin(b); float cosy = GetCos(b);
 		float sinz = GetSin(c); float cosz = GetCos(c);

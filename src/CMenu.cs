@@ -138,11 +138,11 @@ public class CMenu : CChainElement {
 	public CMenuItem[]	m_pItem;				// All items
 	public CMenuItem	m_pItemList;			// Current list of menu items when being parsed
 	public CMenuItem	m_pSelectedOnEnter;		// Selected item on enter the menu
-	public CMenuItem[]	m_pItemLink = new CMenuItem[5];	// Links to the visible items
+	public CMenuItem[]	m_pItemLink = new CMenuItem[(int)EItemLink.e_IL_Max];	// Links to the visible items
 												//	link 0 specifies which one is selected : nw, ne, se, sw
 												//	link 1 specifies menu management on_exit(), render() and on_enter()
 												//	link 3 specifies the item which launched a Sub menu
-	public CMenu[]		m_pMenuBackLink = new CMenu[5];	// Parent menu for each m_pItemLink
+	public CMenu[]		m_pMenuBackLink = new CMenu[(int)EItemLink.e_IL_Max];	// Parent menu for each m_pItemLink
 	public CMenuItem	m_pDefaultHelpBox;		// If there's one, launch it to the CMenuManagerSys.m_pHelpBox when nothing is focused
 
 	public Color		m_BackColor;			// Background color

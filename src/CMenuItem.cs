@@ -1469,9 +1469,9 @@ public class CMenuItem
 			NameText = CToo.GetString(Buf, ref Offset, true);
 			Char = CToo.GetChar(NameText, 0);
 			if (Char == '#' && CToo.GetChar (NameText, 1) == '{') {
-				// 4096 << Mode puts ForText and ForHelp on neighbouring render-flag bits. Mode
+				// e_Rf_IniNumber << Mode puts ForText and ForHelp on neighbouring render-flag bits. Mode
 				// must be 0 or 1 here, since the enclosing test excludes -1.
-				m_gi.m_Flag |= (CGraphicItem.ERenderFlag)(4096 << (int)Mode);
+				m_gi.m_Flag |= (CGraphicItem.ERenderFlag)((int)CGraphicItem.ERenderFlag.e_Rf_IniNumber << (int)Mode);
 				InternalText = CMenuManagerSys.GetIniText( NameText.Substring( 1 ) );
 				pTarget = null;
 			} else if (CToo.IsExpressionStart (Char)) {

@@ -781,7 +781,7 @@ public partial class CMenuManagerSys
 			activated = false;
 		}
 		// While the mouse drags a slider, repeat has no delay, so every frame updates the value.
-		if (CMenuManagerSys.m_MouseDrag != 0L && In == CGameSys.m_pAttachedInput[0] && CMenuManagerSys.m_MousePercent != -1f)
+		if (CMenuManagerSys.m_MouseDrag != 0L && In == CGameSys.m_pAttachedInput[(int)EInput.e_Mouse] && CMenuManagerSys.m_MousePercent != -1f)
 		{
 			repeatDelay = 0f;
 		}
@@ -1096,7 +1096,7 @@ public partial class CMenuManagerSys
 			// character '1'..'5' selects parameters 0..4; for example, a name ending in '3' sets
 			// parameter 2.
 			int index = pEntry.m_Name[1] - '1';
-			if (index >= 0 && index < 5)
+			if (index >= 0 && index < CMenu.es_NbParam)
 			{
 				if (Str != null)
 				{
@@ -1377,7 +1377,7 @@ public partial class CMenuManagerSys
 		}
 		bool ret = true;
 		bool cancelled = false;
-		if (CMenuManagerSys.m_EscPressed || CMenuManagerSys.Activated(CGameSys.m_pAttachedInput[0], EInButton.e_MenuBack))
+		if (CMenuManagerSys.m_EscPressed || CMenuManagerSys.Activated(CGameSys.m_pAttachedInput[(int)EInput.e_Mouse], EInButton.e_MenuBack))
 		{
 			cancelled = true;
 			CMenuManagerSys.m_TextInputDone = true;
@@ -2717,7 +2717,7 @@ public partial class CMenuManagerSys
 		// The last digit of the section picks the keyboard; for example, "Keys2" gives keyboard 1
 		// and attached input 2.
 		int KeyboardNum = (Section.Length > 0) ? (Section[Section.Length - 1] - '1') : 0;
-		CTooInterface Interface = CGameSys.m_pAttachedInput[1 + KeyboardNum];
+		CTooInterface Interface = CGameSys.m_pAttachedInput[(int)EInput.e_Keyboard1 + KeyboardNum];
 		CToo.m_Ini.SetValue("Intern", "WaitingInput", true);
 		while (!Done)
 		{
@@ -2911,11 +2911,11 @@ public partial class CMenuManagerSys
 		bool Done = false;
 		bool WaitingForRelease = false;
 		bool DoingCombination = Mode >= CMenuManagerSys.EKeyCfgMode.e_Combination;
-		float[] AxisStart = new float[10];
+		float[] AxisStart = new float[CGameSys.es_NbJoystickAxis];
 		string Section = Action.pCfg.m_pEntry.m_Section.m_Name;
 		int JoyNum = (Section.Length > 0) ? (Section[Section.Length - 1] - '1') : 0;
 		// Joysticks start at attached input 3, and each joystick has 20 button codes.
-		CTooInterface Interface = CGameSys.m_pAttachedInput[3 + JoyNum];
+		CTooInterface Interface = CGameSys.m_pAttachedInput[(int)EInput.e_Joystick1 + JoyNum];
 		CMenuManagerSys.m_HideMouse = true;
 		CMenuManagerSys.m_MouseBlockedToConfigureInput = true;
 		// Axis positions at the start are the baseline, so a stick already resting off centre does
@@ -2924,8 +2924,8 @@ public partial class CMenuManagerSys
 		{
 			AxisStart[i] = CInput.GetJoyAxis(JoyNum, i);
 		}
-		KeyCode FirstButton = KeyCode.Joystick1Button0 + JoyNum * 20;
-		KeyCode LastButton = KeyCode.Joystick1Button0 + (JoyNum + 1) * 20 - 1;
+		KeyCode FirstButton = KeyCode.Joystick1Button0 + JoyNum * CGameSys.es_NbJoyButton;
+		KeyCode LastButton = KeyCode.Joystick1Button0 + (JoyNum + 1) * CGameSys.es_NbJoyButton - 1;
 		CInput.m_IgnoreKey = 0;
 		// The movement threshold is the smaller of the dead zone and what is left above it, with a
 		// 0.15 margin. A dead zone of 0.5 gives min(0.5, 0.35) = 0.35.
@@ -4476,7 +4476,7 @@ public partial class CMenuManagerSys
 
 		public CMenu m_Menu;
 
-		public CTooIni.CEntry[] m_Param = CArray.New<CTooIni.CEntry>(5, true);
+		public CTooIni.CEntry[] m_Param = CArray.New<CTooIni.CEntry>(CMenu.es_NbParam, true);
 	}
 
 	public enum ECheckBuild

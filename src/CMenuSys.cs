@@ -113,7 +113,7 @@ public class CMenuSys {
 					m_LocalText[i].Init();
 				}
 				m_LocalText[0].m_Code = string.Empty;
-				for (int i=0; i<2; ++i) {
+				for (int i=0; i<CCodeText.es_NbAlt; ++i) {
 					m_LocalText[0].m_EnglishText[i] = "Unknown Code!";
 				}
 			}
@@ -254,7 +254,7 @@ public class CMenuSys {
 					// slot 1 the text after it, and text outside the brackets is kept. Example:
 					// "Le[:|s] chat" gives "Le chat" and "Les chat".
 					int	ChOff = Line.IndexOf("[:");
-					for (int Slot=0; Slot<2; ++Slot) {
+					for (int Slot=0; Slot<CCodeText.es_NbAlt; ++Slot) {
 						string	str;
 						if (ChOff >= 0) {
 							int	a = 0, b = ChOff;

@@ -21,7 +21,7 @@ public class CTF
     /// Sized 4096+1024 so LoadSin reads that many entries from the file; Sin and Cos mask their
     /// index to 0..4095, so only the first 4096 are looked up here.
     /// </summary>
-    public static CTooFloat[] m_Sin   = new CTooFloat[4096+1024];
+    public static CTooFloat[] m_Sin   = new CTooFloat[CGeometry.I_2PI + CGeometry.I_HalfPI];
     public static CTooFloat[] m_Acos  = new CTooFloat[2001];
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -32,13 +32,13 @@ public class CTF
 	// 4096 is the equivalent to 360 degree,
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static CTooFloat  Sin(int Ang)
-	{   return m_Sin[Ang & (4096-1)];
+	{   return m_Sin[Ang & (CGeometry.I_2PI - 1)];
 	}
 
 	// Note: Cos(x) = Sin(x+0.25)
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static CTooFloat  Cos(int Ang)
-	{	return m_Sin[Ang + 1024 & (4096-1)];
+	{	return m_Sin[Ang + CGeometry.I_HalfPI & (CGeometry.I_2PI - 1)];
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -393,8 +393,8 @@ void Start() {
 		m_BoxWhite = new GUIStyle(m_GuiSkin.box); m_BoxWhite.normal.background = Resources.Load("Gui/BaseUI/BoxWhite") as Texture2D; m_BoxWhite.alignment = TextAnchor.MiddleRight;
 		m_ButtonStyle = m_GuiSkin.GetStyle("Button");
 		m_ToggleStyle = m_GuiSkin.GetStyle("Toggle");
-		m_UnityFont = new Font[3];
-		m_Style = new GUIStyle[3];
+		m_UnityFont = new Font[(int) EFont.e_Nb];
+		m_Style = new GUIStyle[(int) EFont.e_Nb];
 			m_Style[(int) EFont.e_Normal] = m_GuiSkin.GetStyle("NormalFont");
 			m_Style[(int) EFont.e_Big] = m_GuiSkin.GetStyle("BigFont");
 			m_Style[(int) EFont.e_Small] = m_GuiSkin.GetStyle("SmallFont");
