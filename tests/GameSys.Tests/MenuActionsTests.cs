@@ -3,7 +3,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// The menu actions (issue 7) as the player meets them: each group of actions reached from the main
+// The menu actions as the player meets them: each group of actions reached from the main
 // menu with keys, through the player loop (Return opens, arrows move, x/c lower/raise a slider).
 public class MenuActionsTests
 {
