@@ -297,6 +297,8 @@ public static class CClassCopyGenerator
             if (FieldType.IsArray)
             {
                 Array MyArray = MyValue as Array;
+                if (MyArray == null)
+                    continue;
 
                 Type ArrayType = GetElementWithinArray(FieldType);
 
@@ -318,6 +320,8 @@ public static class CClassCopyGenerator
                         for (int j = 0; j < MyArray.Length; j++)
                         {
                             Array MySubArray = MyArray.GetValue(j) as Array;
+                            if (MySubArray == null)
+                                continue;
                             for (int i = 0; i < MySubArray.Length; i++)
                             {
                                 if (SubCopy)

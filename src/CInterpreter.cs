@@ -37,7 +37,7 @@ public class CInterpreter
         // at that time.
         m_Variables = Var;
         m_Ini = Ini ?? CToo.m_Ini;
-        return Eval(Str, (CTooIni)null);
+        return Eval(Str, Ini);
     }
 
     public static double Eval(string Str, CTooIni Ini = null)
@@ -125,10 +125,16 @@ public class CInterpreter
                             {
                                 if (m_EvalTree)
                                 {
-                                    // Parameters are split on every comma, so a nested call with
-                                    // several arguments inside a parameter would be split at its
-                                    // inner commas too.
-                                    var Param = FunctionParam.Split(',');
+                                    // Parameters are split on the commas outside any inner
+                                    // parenthesis, so a nested call keeps its own arguments.
+                                    var Param = new List<string>();
+                                    for (int k = 0, Depth = 0, From = 0; k <= FunctionParam.Length; ++k)
+                                    {
+                                        char Pc = k < FunctionParam.Length ? FunctionParam[k] : ',';
+                                        if (Pc == '(') ++Depth;
+                                        else if (Pc == ')') --Depth;
+                                        else if (Pc == ',' && Depth == 0) { Param.Add(FunctionParam.Substring(From, k - From)); From = k + 1; }
+                                    }
                                     CTreeFunction Function = null;
                                     switch (FunctionName.ToLowerInvariant())
                                     {
@@ -144,10 +150,10 @@ public class CInterpreter
                                     {
                                         // A count mismatch only logs a warning. Extra parameters
                                         // are ignored and missing ones become the number 0.
-                                        if (Param.Length != Function.m_Leaf.Length) Debug.LogWarningFormat("Not correct number of params for Function '{0}' (Got {1} ; Needed = {2})", FunctionName, Param.Length, Function.m_Leaf.Length);
+                                        if (Param.Count != Function.m_Leaf.Length) Debug.LogWarningFormat("Not correct number of params for Function '{0}' (Got {1} ; Needed = {2})", FunctionName, Param.Count, Function.m_Leaf.Length);
                                         for (int ParamIndex = 0; ParamIndex < Function.m_Leaf.Length; ++ParamIndex)
                                         {
-                                            if (ParamIndex < Param.Length)
+                                            if (ParamIndex < Param.Count)
                                             {
                                                 RecursEval(Param[ParamIndex]);
                                                 // After RecursEval in tree mode, the subtree it just
@@ -248,13 +254,14 @@ public class CInterpreter
             double Value2;
             // A '-' directly after another operator is a sign, not a subtraction. For "2*-3" the
             // parts are "2*" and "3"; "2*" ends with "*", so the parts are merged back to "2*-3"
-            // and handed to the deeper levels.
+            // and handed to the deeper levels. An empty part between two '-' ("3--3", left by a
+            // negative group) makes the second one the sign of the part after it.
             if (OpNum == (int)EOperator.e_Minus && j > 0)
             {
                 var Ope = Part[j - 1].Trim();
                 for (int i = OpNum + 1; i < m_Operator.Length; ++i)
                 {
-                    if (CToo.EndsWith(Ope, m_Operator[i]))
+                    if (CToo.EndsWith(Ope, m_Operator[i]) || (Ope.Length == 0 && j > 1))
                     {
                         // j steps back over the merged part, so the outer loop's --j then moves
                         // past both parts.
@@ -367,9 +374,9 @@ public class CInterpreter
     public static double ParseValue(string Part)
     {
         char First = Part[0];
-        // Text that starts with a digit, or any text when no variable dictionary is set, is parsed
-        // as a literal.
-        if ((First >= '0' && First <= '9') || m_Variables == null)
+        // Text that starts with a digit or a sign, or any text when no variable dictionary is set,
+        // is parsed as a literal.
+        if ((First >= '0' && First <= '9') || First == '-' || m_Variables == null)
         {
             // Only a lowercase "0x" prefix is read as hex, and its value is unsigned.
             if (Part.Length > 1 && Part[0] == '0' && Part[1] == 'x')
@@ -562,10 +569,9 @@ public class CInterpreter
             Node.m_RightLeaf = CreateLeaf(Part);
         }
         Node.m_LeftLeaf = CreateLeaf(OpNum, Token, TokenIndex - 1);
-        // Two constant operands are folded into one number when the tree is built. A ':' node on
-        // two constants therefore becomes a number sum, because the node's GetValue is the base
-        // version, which parses the joined string.
-        if (Node.m_LeftLeaf.GetType() == ELeaf.e_Constant && Node.m_RightLeaf.GetType() == ELeaf.e_Constant)
+        // Two constant operands are folded into one number when the tree is built. A ':' node
+        // stays, so its joined text is kept.
+        if (!Node.IsString() && Node.m_LeftLeaf.GetType() == ELeaf.e_Constant && Node.m_RightLeaf.GetType() == ELeaf.e_Constant)
         {
             return new CTreeLeafNum(Node.GetValue());
         }

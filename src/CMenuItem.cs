@@ -2085,7 +2085,7 @@ public class CMenuItem
 				// The condition's numeric value is how many actions follow inside its block, so
 				// evaluation can skip them when false.
 				pAction.pCfg.SetValue(m_NbAction - NbActionBefore, -2);
-				if( ( m_Flag & CMenuItem.EFlag.es_OnRender ) != 0 ) {
+				if( ( pAction.Flag & CMenuItem.EFlag.es_OnRender ) != 0 ) {
 					pAction = m_pActionList;
 					while (pAction != pFirstActionToRender) {
 						pAction.Flag |= CMenuItem.EFlag.es_OnRender;

@@ -595,7 +595,7 @@ public static class CSoundEngine {
     public static CRandomSound GetRandomSound(string ObjName, string ClipName, string ObjFamily = null) {
         int i = ObjName.IndexOf('^');
         if (i >= 0) // Remove variations for 3d monsters names which are named 'Name^0000', '^8C00', etc..
-            ObjName = ObjName.Substring(i + 1);
+            ObjName = ObjName.Substring(0, i);
 
         Dictionary<string, CRandomSound> List;
         // Results are cached per object and clip, including null for missing sounds, so failed

@@ -24,12 +24,11 @@ public static class CSystemImage
     }
 
     /// <summary>
-    /// Only RGB is interpolated when HasAlpha is false, so alpha stays at the default of the new
-    /// Color.
+    /// Only RGB is interpolated when HasAlpha is false, so alpha stays 1 (opaque).
     /// </summary>
     static public Color InterpolateCubic( Color v0, Color v1, Color v2, Color v3, float Fraction, bool HasAlpha )
     {
-        Color Out = new Color();
+        Color Out = new Color( 0, 0, 0, 1 );
         int NbComponents = ( HasAlpha ) ? 4 : 3;
 
         for ( int i = 0; i < NbComponents; i++ )

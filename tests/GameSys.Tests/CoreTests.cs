@@ -208,14 +208,19 @@ public class CoreTests
         Assert.Equal(17, CInterpreter.Eval("0x10+1", Var));
         Assert.Equal(5, CInterpreter.Eval("{Game.Num}*2", Var));
         Assert.Equal(8, CInterpreter.Eval("(a+b)*(4-2)-2", Var));
+        Assert.Equal(6, CInterpreter.Eval("3-(0-3)", Var));                  // a negative group after '-'
+        File.WriteAllText(Path.Combine(Dir, "F.ini"), "[Game]\r\nNum=4\r\n");
+        Assert.Equal(8, CInterpreter.Eval("{Game.Num}*2", Var, new CTooIni("F.ini")));    // the ini passed in
 
         Assert.Equal(3, CInterpreter.EvalTree("min(a,3)+1").GetValue(Var));
         Assert.Equal(5, CInterpreter.EvalTree("lerp(0,10,0.5)").GetValue(Var));
         Assert.Equal(3, CInterpreter.EvalTree("clamp(5,0,3)").GetValue(Var));
+        Assert.Equal(2, CInterpreter.EvalTree("clamp(8,0,min(a,3))").GetValue(Var));
         Assert.Equal(2, CInterpreter.EvalTree("8/2/2").GetValue(Var));
         Assert.Equal(6, CInterpreter.EvalTree("floor({Game.Num})*b").GetValue(Var));
         Assert.Equal("yes", CInterpreter.EvalTree("ifelse(a>1,@yes,@no)").GetString());
         Assert.Equal("2x", CInterpreter.EvalTree("a:@x").GetString());
+        Assert.Equal("xy", CInterpreter.EvalTree("x:y").GetString());         // two texts stay joined
     }
 
     [Fact]

@@ -17,6 +17,8 @@ public class CCopyGraph
     public CCopyPart m_Part = new CCopyPart();
     public CCopyPart[] m_Parts = { new CCopyPart(), new CCopyPart() };
     public SCopyPair[] m_Pairs = new SCopyPair[2];
+    public CCopyPart[] m_Spare = { new CCopyPart() };
+    public CCopyPart[][] m_Rows = { new[] { new CCopyPart() } };
 }
 public class CCopyPart { public float m_Weight; }
 public struct SCopyPair { public int m_A; }
@@ -43,6 +45,7 @@ public class LibraryTests
 
         // A linear ramp stays linear inside the image: half size samples between two source pixels.
         Texture2D Half = Src.Scale(0.5f);
+        Assert.Equal(1f, Half.GetPixels()[5].a);       // without alpha the result is opaque
         Assert.Equal(4, Half.width);
         Assert.Equal(2, Half.height);
         Assert.Equal(2.5f / 8f, Half.GetPixels()[5].r, 4);
@@ -94,6 +97,8 @@ public class LibraryTests
         Src.m_Counts[0] = 5;
         Assert.Equal(1, Dst.m_Counts[0]);
 
+        Src.m_Spare = null;                             // null arrays and rows are walked past
+        Src.m_Rows[0] = null;
         List<object> Saved = CClassCopyGenerator.CompareEverything(Src);
         Src.m_Parts[1].m_Weight = 3f;
         Src.m_Pairs[0].m_A = 4;

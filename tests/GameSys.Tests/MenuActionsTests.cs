@@ -150,7 +150,8 @@ public class MenuActionsTests
     public void MenuSubmenuAndBack()
     {
         Boot("MenuNavigation", "Menu/Pre.menu", "def X 0\n#if 0\nadd X 100\n#elif 1\nadd X 20\n#endif\n"      // not in MenuList: read below
-            + "#if 1\nadd X 1\n#elif 1\nadd X 10\n#else\nadd X 1000\n#endif\n#ifnot 1\nadd X 2000\n#elifnot 1\nadd X 3000\n#else\nadd X 300\n#endif\nitem R\n{\npos X 0 Left\n}\n");
+            + "#if 1\nadd X 1\n#elif 1\nadd X 10\n#else\nadd X 1000\n#endif\n#ifnot 1\nadd X 2000\n#elifnot 1\nadd X 3000\n#else\nadd X 300\n#endif\nitem R\n{\npos X 0 Left\n}\n"
+            + "item T\n{\ntext MenuYes\nonrenderif /Intern/EditResult 1\n{\nlog \"r\"\n}\nonactionif /Intern/EditResult 1\n{\nlog \"a\"\n}\n}\n");
         Open("Controls");
         Assert.Same(CMenuManagerSys.GetMenu("Controls"), CMenuManagerSys.m_pTopMenu);
         CTestGame.Focus("JoyAction");     // an item of the submenu ControlsJoy, reached from Controls
@@ -162,6 +163,7 @@ public class MenuActionsTests
         var Menu = new CMenu();     // a menu file's preprocessor: one branch of an #if / #elif / #else is read
         Menu.Init("Pre.menu");
         Assert.Equal(321f, Menu.GetItem("R").m_gi.m_Pos.x);
+        Assert.Equal(0, (int)(Menu.GetItem("T").m_Flag & CMenuItem.EFlag.es_Unselectable));     // an OnActionIf after an OnRenderIf is no OnRender
     }
 
     [Fact]

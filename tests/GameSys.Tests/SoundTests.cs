@@ -148,6 +148,7 @@ public class SoundTests
         Assert.Equal("BaseOut", Name(CSoundEngine.GetClip("Menu", "Sound03", null)));          // Redir
         Assert.Null(CSoundEngine.GetClip("Menu", "Sound09", null));                             // nowhere
         Assert.Equal("MonsterRoar", Name(CSoundEngine.GetClip("Ogre", "Roar", null)));          // Redir
+        Assert.Equal("MonsterRoar", Name(CSoundEngine.GetClip("Ogre^8C00", "Roar", null)));     // a variation of Ogre
         Assert.Equal("MonsterRoar", Name(CSoundEngine.GetClip("Goblin", "Roar", "Monster")));   // family
         Assert.Equal("GoblinHit", Name(CSoundEngine.GetClip("Goblin", "Hit", "Monster")));      // <Obj><Clip> file
         Assert.Null(CSoundEngine.GetClip("Ogre", "Step", "Monster"));                           // <None> wins
